@@ -1,0 +1,266 @@
+using MonsterChess.Content;
+using MonsterChess.Meta.Run;
+using MonsterChess.Meta.Saves;
+using MonsterChess.Sim.Battle;
+using MonsterChess.Sim.Types;
+using MonsterChess.Sim.Units;
+
+namespace MonsterChess.Meta.Achievements;
+
+/// <summary>
+/// The one translator between game reports and the achievement book. Reporters don't know
+/// counters exist; the book doesn't know battles exist.
+/// </summary>
+public static class AchievementEvents
+{
+    /// <summary>The gambler is recognised only by their ID, never their display name.</summary>
+    public const string GamblerId = "grinning_gambler";
+
+    public const int StreakLength = 10;
+    public const int LongStreakLength = 25;
+    public const int RichGold = 100;
+    public const int PharmacistSaves = 3;
+    public const int SpecialistBoard = 3;
+    public const int ArmyBoard = 10;
+    public const int SpeedrunTicks = 300;
+    public const int IronWillResists = 3;
+    public const int CrowdControlTargets = 5;
+    public const int SeeingDoubleShinies = 2;
+    /// <summary>
+    /// Counts units that grew while not on the player's side; a growth of one of the player's own
+    /// units adds nothing.
+    /// </summary>
+    public const int GrowthSpurtGrowths = 2;
+    public const int ShinyTeamShinies = 3;
+    public const int PhotoFinishTicks = 2610;
+    private const int QuadEffective = 64;
+    public const int ClutchPercent = 10;
+
+    /// <param name="before">The encounter as it was presented, captured at start.</param>
+    public static AchievementDelta FromBattle(
+        BattleContext before, BattleReport report, BattleResult result, AfterBattle after)
+    {
+        AchievementDelta delta = new ();
+        delta.Best("best-act", before.Act);
+        delta.Best("best-level", after.BestLevel);
+        delta.Best("best-gold", after.Gold);
+
+        // Ownership comes only from the spawn echo. No echo, no ownership: a unit the log
+        // never introduces counts as the enemy's.
+        Dictionary<int, Team> teams = [];
+        Dictionary<int, int> maxByUnit = [], hpByUnit = [];
+        int mine = 0, theirs = 0, mineShed = 0;
+        HashSet<int> mineStart = [];
+        bool collision = false, shed = false, greatFall = false, quadMultiplier = false, mirror = false;
+        bool overcharged = false, spread = false, mightChange = false;
+        int growths = 0;
+
+        Dictionary<int, string> startSpecies = [];
+        HashSet<int> framesShed = [];
+        Dictionary<int, int> conditionChanges = [];
+        Dictionary<int, int> confusedHurtAt = [], deathTick = [];
+
+        // A unit without a spawn echo defaults to the enemy, so the player's side is never
+        // assumed.
+        bool IsMine(int unitId) => teams.GetValueOrDefault(unitId, Team.Enemy) == Team.Player;
+
+        foreach (BattleEvent e in result.Events)
+        {
+            switch (e)
+            {
+                case UnitSpawned s:
+                    teams[s.UnitId] = s.Team;
+                    // Any enemy that spawns after tick 0 sets this flag.
+                    mightChange |= s.Tick > 0 && s.Team == Team.Enemy;
+                    if (s.Tick == 0)
+                    {
+                        startSpecies[s.UnitId] = s.SpeciesId;
+                    }
+
+                    // Only the tick-0 presentation is the prebattle count.
+                    maxByUnit[s.UnitId] = s.MaxHp;
+                    hpByUnit[s.UnitId] = s.MaxHp;
+                    if (s.Tick == 0 && s.Team == Team.Player)
+                    {
+                        mine++;
+                        mineStart.Add(s.UnitId);
+                    }
+                    else if (s.Tick == 0)
+                    {
+                        theirs++;
+                    }
+
+                    break;
+                case UnitTransformed t:
+                    maxByUnit[t.UnitId] = t.MaxHp;
+                    mirror |= IsMine(t.UnitId) && before.SpeciesOf(t.SpeciesId) is { } f
+                              && before.Mythicals.Contains(f);
+                    break;
+                case UnitGrew g:
+                    // Only growths of units the log does not credit to the player are counted.
+                    growths += IsMine(g.UnitId) ? 0 : 1;
+                    maxByUnit[g.UnitId] = g.MaxHp;
+                    hpByUnit[g.UnitId] = g.Hp;
+                    break;
+                case DamageDealt d:
+                    hpByUnit[d.TargetId] = d.RemainingHp;
+                    collision |= d.Removed > 0 && IsMine(d.TargetId);
+                    // Effectiveness is in sixteenths, so 64 is four times normal damage; negative
+                    // source IDs never count.
+                    quadMultiplier |= d.EffectivenessSixteenths >= QuadEffective
+                                      && IsMine(d.SourceId)
+                                      && d.SourceId >= 0;
+                    // Remove both tests and clears the empowered mark, so only the first hit after
+                    // an empowerment can count, and it counts only when that hit is at least quad
+                    // effective.
+                    overcharged |= framesShed.Remove(d.SourceId) && d.EffectivenessSixteenths >= QuadEffective;
+                    break;
+                case UnitHealed heal:
+                    hpByUnit[heal.UnitId] = heal.RemainingHp;
+                    break;
+                case PotionUsed potion:
+                    hpByUnit[potion.UnitId] = potion.RemainingHp;
+                    break;
+                case UnitDied died:
+                    shed |= IsMine(died.UnitId);
+                    // Only units present at tick 0 count toward the comeback share, so later
+                    // arrivals don't inflate it.
+                    mineShed += mineStart.Contains(died.UnitId) ? 1 : 0;
+                    deathTick[died.UnitId] = died.Tick;
+                    break;
+                case UnitEmpowered up when IsMine(up.UnitId):
+                    framesShed.Add(up.UnitId);
+                    break;
+                case StatusResisted resisted when IsMine(resisted.UnitId):
+                    conditionChanges[resisted.UnitId] =
+                        conditionChanges.GetValueOrDefault(resisted.UnitId) + 1;
+                    break;
+                case StatusHurt { Condition: StatusCondition.Confused } hurt:
+                    confusedHurtAt[hurt.UnitId] = hurt.Tick;
+                    break;
+                // Only an enemy caster's miss counts, and only in a boss battle.
+                case SpellMissed miss when !IsMine(miss.CasterId) && before.Kind == NodeKind.Boss:
+                    greatFall = true;
+                    break;
+                case SpellTargets hit when IsMine(hit.CasterId):
+                    // Counts only targets not on the player's side; five or more in one cast sets
+                    // the flag.
+                    spread |= hit.UnitIds.Count(id => !IsMine(id)) >= CrowdControlTargets;
+                    break;
+            }
+        }
+
+        // A ditto of mine facing a board of nothing but dittos.
+        bool ditto = startSpecies.Any(p => IsMine(p.Key) && p.Value == "ditto")
+                     && startSpecies.Where(p => !IsMine(p.Key)).ToArray() is { Length: > 0 } rivals
+                     && rivals.All(p => p.Value == "ditto");
+
+        // An enemy that fell on the very tick its confusion hurt it.
+        bool sacrifice = deathTick.Any(d => !IsMine(d.Key)
+                                            && confusedHurtAt.GetValueOrDefault(d.Key, -1) == d.Value);
+
+        delta.Add("mutual-destructions", Once(report.Outcome == BattleOutcome.Draw));
+        delta.Add("mirror-matches", Once(mirror));
+        delta.Add("ditto-standoffs", Once(ditto));
+        delta.Add("self-knockouts", Once(sacrifice));
+        delta.Add("pocket-sand", Once(greatFall));
+        delta.Add("iron-wills", Once(conditionChanges.Values.Any(n => n >= IronWillResists)));
+        delta.Add("overcharged-hits", Once(overcharged));
+        delta.Add("crowd-control", Once(spread));
+        delta.Add("mythical-starts", Once(before.Depth == 1 && before.PartyHasMythical));
+        delta.Add("quad-hits", Once(quadMultiplier));
+        delta.Add("potion-saves", report.PotionSaves.Count);
+        delta.Add("pharmacist-battles", Once(report.PotionSaves.Count >= PharmacistSaves));
+        delta.Add("rich-moments", Once(after.Gold >= RichGold));
+
+        if (report.Outcome is BattleOutcome.Win)
+        {
+            bool boss = before.Kind == NodeKind.Boss;
+            int[] survivors = result.SurvivingUnitIds.Where(IsMine).ToArray();
+            // Integer form of "HP below 10% of max": 9 HP of 100 gives 900 < 1000, while 10 HP
+            // gives 1000, which fails.
+            bool clutch = survivors.Length == 1
+                          && hpByUnit.ContainsKey(survivors[0])
+                          && hpByUnit[survivors[0]] * RichGold < maxByUnit[survivors[0]] * ClutchPercent;
+
+            delta.Add("wins", 1);
+            delta.Add("bosses-beaten", Once(boss));
+            delta.Add("flawless-wins", Once(!shed));
+            delta.Add("flawless-bosses", Once(!shed && boss));
+            delta.Add("solo-wins", Once(mine == 1));
+            delta.Add("underdog-wins", Once(mine < theirs));
+            delta.Add("giant-wins", Once(before.Enemies.Any(u => u.Giant != GiantScale.None)));
+            delta.Add("clutch-wins", Once(clutch));
+            // Equality, not at-least, so the counter moves only on the battle that reaches exactly
+            // this streak length.
+            delta.Add("streaks", Once(after.WinStreak == StreakLength));
+            delta.Add("long-streaks", Once(after.WinStreak == LongStreakLength));
+            delta.Add("late-streaks", Once(after.LateWinStreak == LongStreakLength));
+            delta.Add("perfect-wins", Once(!collision));
+            delta.Add("speedrun-wins", Once(result.Ticks < SpeedrunTicks));
+            delta.Add("photo-finish-wins", Once(result.Ticks > PhotoFinishTicks));
+            // At least half of the starting side fell: 2 of 4 gives 4 >= 4.
+            delta.Add("comeback-wins", Once(mine >= 2 && mineShed * 2 >= mine));
+            delta.Add("specialist-bosses", Once(boss && SharesAType(before.BoardTypes)));
+            delta.Add("army-wins", Once(mine >= ArmyBoard));
+            // 2700 sits above the photo-finish threshold of 2610, so a battle of 2700 ticks or
+            // more meets both counters.
+            delta.Add("timeout-wins", Once(result.Ticks >= 2700));
+            delta.Add("seeing-double", Once(before.Enemies.Count(u => u.Shiny) >= SeeingDoubleShinies));
+            delta.Add("growth-spurts", Once(before.Kind == NodeKind.Ordinary && growths >= GrowthSpurtGrowths));
+            delta.Add("coach-regrets", Once(mightChange));
+            delta.Add("night-owls", Once(boss && before.Light == TimeOfDay.Night && before.Weather == Weather.Cloudy));
+            delta.Add("shiny-teams", Once(boss && before.BoardShinies >= ShinyTeamShinies));
+            delta.Add("hunted-survivals", Once(before.Hunted is { } hunt && survivors.Any(id
+                          => startSpecies.TryGetValue(id, out string? name)
+                             && before.SpeciesOf(name) == hunt)));
+
+            if (before.Weather is not Weather.None)
+            {
+                // A separate counter exists for each weather, and a win with no weather adds to
+                // none of them.
+                delta.Add(AchievementCounters.WeatherWin(before.Weather), 1);
+            }
+        }
+
+        return delta;
+    }
+
+    public static AchievementDelta FromVisitor(EventReport report) =>
+        new AchievementDelta()
+            .Add(AchievementCounters.Visitor(report.EventId), 1)
+            .Add("gambler-wins", Once(report.EventId == GamblerId &&
+                                      report.Effects.OfType<GoldChanged>().Any(g => g.Amount > 0)))
+            .Add("premier-crafts", Once(report.Effects.OfType<Crafted>()
+                .Any(c => c.Prize == CraftPrize.PremierBalls)));
+
+    /// <summary>
+    /// Only receiving a Mythical is what this counter records.
+    /// </summary>
+    public static AchievementDelta FromCollectorTrade(int rewardSpecies, IReadOnlySet<int> mythicals) =>
+        new AchievementDelta().Add("fair-trades", Once(mythicals.Contains(rewardSpecies)));
+
+    public static AchievementDelta FromSkyVisit() =>
+        new AchievementDelta().Add("sky-watches", 1);
+
+    /// <summary>
+    /// Needs at least three board entries, then checks whether some type is shared by every one of
+    /// them; an empty intersection at any step means no match.
+    /// </summary>
+    private static bool SharesAType(IReadOnlyList<IReadOnlyList<ElementType>> board) =>
+        board.Count >= SpecialistBoard
+        && board.Skip(1).Aggregate(
+            board[0].AsEnumerable(),
+            (common, types) => common.Intersect(types)).Any();
+
+    private static int Once(bool done) => done ? 1 : 0;
+
+    public static AchievementDelta FromEvolution(Species evolved) =>
+        new AchievementDelta().Add("evolutions", 1).Add("third-stage-evolutions", evolved.Stage == 2 ? 1 : 0);
+
+    /// <summary>
+    /// Whole minutes, rounded down: 119999 ms gives 1.
+    /// </summary>
+    public static AchievementDelta FromStats(PlayStats stats) =>
+        new AchievementDelta().Best("battle-minutes", stats.BattleMilliseconds / 60000);
+}

@@ -1,0 +1,15 @@
+namespace MonsterChess.Playback;
+
+using MonsterChess.Sim.Units;
+using System.Collections.Generic;
+
+/// <summary>
+/// Tick is a double, so a frame can fall between whole ticks.
+/// </summary>
+public sealed record PlaybackFrame(
+    double Tick,
+    System.Collections.Generic.IReadOnlyList<UnitFrame> Units,
+    System.Collections.Generic.IReadOnlyList<EffectFrame> Effects,
+    Team? Winner,
+    Scenery Scenery
+);

@@ -1,0 +1,22 @@
+namespace MonsterChess.Playback;
+
+using MonsterChess.Sim.Core;
+
+public sealed record GroundMark(Hex Hex, string SpellId, int StartTick, int Order);
+
+public enum KickKind
+{
+    Forward,
+    Flare,
+}
+
+public sealed record Kick(Hex Hex, KickKind Kind, int StartTick, double Ticks);
+
+/// <summary>
+/// FlareA and FlareB are shared by the whole scenery; a Kick holds no flare value of its own.
+/// </summary>
+public sealed record Scenery(
+    System.Collections.Generic.IReadOnlyList<GroundMark> Marks,
+    System.Collections.Generic.IReadOnlyList<Kick> Kicks,
+    double FlareA,
+    double FlareB);
