@@ -415,8 +415,8 @@ public sealed class BattlePlayback
     {
         WalkDirection.Right => new BoardPoint(1, 0),
         WalkDirection.Left => new BoardPoint(-1, 0),
-        WalkDirection.Upper => new BoardPoint(0, -1),
-        WalkDirection.Lower => new BoardPoint(0, 1),
+        WalkDirection.Down => new BoardPoint(0, -1),
+        WalkDirection.Up => new BoardPoint(0, 1),
         _ => default,
     };
 

@@ -1,7 +1,4 @@
 using MonsterChess.Sim.Battle;
-using MonsterChess.Sim.Events;
-using MonsterChess.Sim.Geometry;
-using MonsterChess.Sim.Spells;
 using MonsterChess.Sim.Types;
 using MonsterChess.Sim.Units;
 

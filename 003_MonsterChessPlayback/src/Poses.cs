@@ -225,7 +225,7 @@ public static class Poses
     {
         // Two monsters with seeds one apart sit 0.37 s apart on the loop.
         double offset = input.Seed * 0.37;
-        if (input.Stunned || input.Status == StatusCondition.Staggered)
+        if (input.Stunned || input.Status == StatusCondition.Paralysis)
         {
             // Returning only the offset freezes the loop at its phase, so a stunned monster holds
             // still instead of snapping to a shared pose.
@@ -234,8 +234,8 @@ public static class Poses
 
         double rate = input.Status switch
         {
-            StatusCondition.Burning or StatusCondition.Seared => 1.5,
-            StatusCondition.Chilled => 0.5,
+            StatusCondition.Burn or StatusCondition.Poison => 1.5,
+            StatusCondition.Slow => 0.5,
             _ => 1.0,
         };
 
@@ -313,29 +313,29 @@ public static class Poses
 
         switch (input.Status)
         {
-            case StatusCondition.Chilled:
+            case StatusCondition.Slow:
             {
                 // Held flatter than a breath.
                 p.Sy *= 0.92;
                 break;
             }
 
-            case StatusCondition.Staggered:
+            case StatusCondition.Paralysis:
             {
                 // A one-pixel shake.
                 p.X += (int)(t * 8 + input.Seed) % 3 - 1;
                 break;
             }
 
-            case StatusCondition.Confused:
+            case StatusCondition.Confusion:
             {
                 // A slow sway side to side.
                 p.Rotation += 0.12 * Math.Sin(2 * Math.PI * t / 0.9 + input.Seed);
                 break;
             }
 
-            case StatusCondition.Burning:
-            case StatusCondition.Seared:
+            case StatusCondition.Burn:
+            case StatusCondition.Poison:
             {
                 // A shiver.
                 if ((int)(t * 6 + input.Seed) % 4 == 0)

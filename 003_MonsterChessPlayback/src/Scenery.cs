@@ -4,12 +4,6 @@ using MonsterChess.Sim.Core;
 
 public sealed record GroundMark(Hex Hex, string SpellId, int StartTick, int Order);
 
-public enum KickKind
-{
-    Forward,
-    Flare,
-}
-
 public sealed record Kick(Hex Hex, KickKind Kind, int StartTick, double Ticks);
 
 /// <summary>

@@ -111,15 +111,15 @@ internal sealed class UnitTrack {
 
   /// <summary>
   /// Cuts the last glide off at a tick if it is still running there.
-  /// With hold it is also marked so that no later move continues it.
+  /// With charging it is also marked so that no later move continues it.
   /// </summary>
-  internal void SettleBy(int tick, bool hold = false) {
+  internal void SettleBy(int tick, bool charging = false) {
     if (glides.Count == 0) return;
 
     var last = glides[^1];
     // Min keeps a glide that already ended earlier unchanged. A tick before the glide's start
     // gives a negative duration, and PositionAt treats that glide as already at its end.
-    glides[^1] = last with { Duration = Math.Min(last.Duration, tick - last.Start), Held = last.Held || hold };
+    glides[^1] = last with { Duration = Math.Min(last.Duration, tick - last.Start), Held = last.Held || charging };
   }
 
   public void MarkDied(int tick) => diedAt = tick;
@@ -439,7 +439,7 @@ internal sealed class UnitTrack {
     }
 
     // Before any turn, the heading depends on the team.
-    return Team == Team.Organization ? new BoardPoint(0, -1) : new BoardPoint(0, 1);
+    return Team == Team.B ? new BoardPoint(0, -1) : new BoardPoint(0, 1);
   }
 
   private BoardPoint LungeOffsetAt(double tick) {

@@ -20,7 +20,7 @@ public static class WeatherLook
     public const float PlacementShare = 0.5f;
 
     /// <summary>The weathers that keep a match by day: sunlight.</summary>
-    public static bool ForcesDay(Weather weather) => weather == Weather.Sunlight;
+    public static bool ForcesDay(Weather weather) => weather == Weather.Sun;
 
     /// <summary>The daylight under a weather: rain cool and dark, sunlight warm and bright, a sandstorm
     /// amber and flat, a snowfall pale and a little dim.</summary>
@@ -33,7 +33,7 @@ public static class WeatherLook
             Saturation = light.Saturation * 0.7f,
             CloudStrength = 0,
         },
-        Weather.Sunlight => light with
+        Weather.Sun => light with
         {
             Slope = light.Slope * new Vector3(1.08f, 1.05f, 0.95f),
             Offset = light.Offset + new Vector3(0.02f, 0.01f, 0),
@@ -72,7 +72,7 @@ public static class WeatherLook
     public static WeatherGround Ground(Weather weather, int mapAct) => weather switch
     {
         Weather.Rain => new WeatherGround(GroundKind.Puddles, Puddle[mapAct - 1], 0f, 1f),
-        Weather.Sunlight => new WeatherGround(GroundKind.Dry, Dry[mapAct - 1], 0f, 1f),
+        Weather.Sun => new WeatherGround(GroundKind.Dry, Dry[mapAct - 1], 0f, 1f),
         Weather.Sandstorm => new WeatherGround(GroundKind.Sand, SandGround[mapAct - 1], 0f, 1f),
         Weather.Snow => new WeatherGround(GroundKind.Snow, Flakes[0][0], 10f, ReducedShare),
         _ => new WeatherGround(GroundKind.None, "000000", 0f, 0f),

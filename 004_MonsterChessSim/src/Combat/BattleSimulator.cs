@@ -1,6 +1,5 @@
 using MonsterChess.Sim.Battle;
 using MonsterChess.Sim.Core;
-using MonsterChess.Sim.Effects;
 using MonsterChess.Sim.Types;
 using MonsterChess.Sim.Units;
 
@@ -422,7 +421,7 @@ public static partial class BattleSimulator
             {
                 events.Add(new DotPulsed(tick, unit.Id));
                 int dealt = Hits.Land(unit, unit.DotDamage,
-                    unit.DotEffectiveness, tick, events, unit.DotSource, unit.DotSpecial, random: false);
+                    unit.DotEffectiveness, tick, events, unit.DotSource, unit.DotSpecial);
                 int drained = unit.Drain(dealt);
                 if (drained > 0)
                 {
@@ -438,8 +437,7 @@ public static partial class BattleSimulator
             {
                 events.Add(new StatusHurt(tick, unit.Id, pulse));
                 Hits.Land(unit, chip, 16, tick, events, unit.StatusSource,
-                    special: pulse == StatusCondition.Burn,
-                    random: false);
+                    special: pulse == StatusCondition.Burn);
             }
             if (ended)
             {
