@@ -67,7 +67,7 @@ public static class BattleStats
         // Only spawned units are listed, and only player units whose id falls inside the monster
         // map; a unit with no damage still appears with zeros.
         return species.Keys
-            .Where(unit => teams[unit] == Team.Player && unit < battle.MonsterIdByUnitId.Count)
+            .Where(unit => teams[unit] == Team.A && unit < battle.MonsterIdByUnitId.Count)
             .Select(unit => (unit, stats: new FighterStats(
                 battle.MonsterIdByUnitId[unit],
                 species[unit],

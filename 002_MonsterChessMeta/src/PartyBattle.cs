@@ -81,7 +81,7 @@ public static class PartyBattle
         NodeKind kind, int extraXp = 0)
     {
         var progression = party.Progression;
-        var won = result.Winner == Team.Friendly;
+        var won = result.Winner == Team.A;
         var elite = kind is NodeKind.Elite or NodeKind.Mimic;
         // Monsters no longer in the party are dropped, so the average covers only those still
         // owned.

@@ -9,8 +9,8 @@ public static class SimConstants
     // Clock, battle length and sudden-death collapse
     public const int TicksPerSecond = 30;
     /// <summary>
-    /// 2700 ticks at 30 per second is a 90-second battle; a timed-out result reports this value as
-    /// its tick.
+    /// 2700 ticks at 30 per second is a 90-second battle; Sudden Death strikes begin at this tick
+    /// (there is no timeout).
     /// </summary>
     public const int MaxTicks = 2700;
     /// <summary>

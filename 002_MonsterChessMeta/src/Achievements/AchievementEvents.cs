@@ -62,7 +62,7 @@ public static class AchievementEvents
 
         // A unit without a spawn echo defaults to the enemy, so the player's side is never
         // assumed.
-        bool IsMine(int unitId) => teams.GetValueOrDefault(unitId, Team.Enemy) == Team.Player;
+        bool IsMine(int unitId) => teams.GetValueOrDefault(unitId, Team.B) == Team.A;
 
         foreach (BattleEvent e in result.Events)
         {
@@ -71,7 +71,7 @@ public static class AchievementEvents
                 case UnitSpawned s:
                     teams[s.UnitId] = s.Team;
                     // Any enemy that spawns after tick 0 sets this flag.
-                    mightChange |= s.Tick > 0 && s.Team == Team.Enemy;
+                    mightChange |= s.Tick > 0 && s.Team == Team.B;
                     if (s.Tick == 0)
                     {
                         startSpecies[s.UnitId] = s.SpeciesId;
@@ -80,7 +80,7 @@ public static class AchievementEvents
                     // Only the tick-0 presentation is the prebattle count.
                     maxByUnit[s.UnitId] = s.MaxHp;
                     hpByUnit[s.UnitId] = s.MaxHp;
-                    if (s.Tick == 0 && s.Team == Team.Player)
+                    if (s.Tick == 0 && s.Team == Team.A)
                     {
                         mine++;
                         mineStart.Add(s.UnitId);
@@ -135,7 +135,7 @@ public static class AchievementEvents
                     conditionChanges[resisted.UnitId] =
                         conditionChanges.GetValueOrDefault(resisted.UnitId) + 1;
                     break;
-                case StatusHurt { Condition: StatusCondition.Confused } hurt:
+                case StatusHurt { Condition: StatusCondition.Confusion } hurt:
                     confusedHurtAt[hurt.UnitId] = hurt.Tick;
                     break;
                 // Only an enemy caster's miss counts, and only in a boss battle.
@@ -189,7 +189,7 @@ public static class AchievementEvents
             delta.Add("flawless-bosses", Once(!shed && boss));
             delta.Add("solo-wins", Once(mine == 1));
             delta.Add("underdog-wins", Once(mine < theirs));
-            delta.Add("giant-wins", Once(before.Enemies.Any(u => u.Giant != GiantScale.None)));
+            delta.Add("giant-wins", Once(before.Enemies.Any(u => u.Giant != GiantSize.None)));
             delta.Add("clutch-wins", Once(clutch));
             // Equality, not at-least, so the counter moves only on the battle that reaches exactly
             // this streak length.
@@ -207,15 +207,15 @@ public static class AchievementEvents
             // more meets both counters.
             delta.Add("timeout-wins", Once(result.Ticks >= 2700));
             delta.Add("seeing-double", Once(before.Enemies.Count(u => u.Shiny) >= SeeingDoubleShinies));
-            delta.Add("growth-spurts", Once(before.Kind == NodeKind.Ordinary && growths >= GrowthSpurtGrowths));
+            delta.Add("growth-spurts", Once(before.Kind == NodeKind.Wild && growths >= GrowthSpurtGrowths));
             delta.Add("coach-regrets", Once(mightChange));
-            delta.Add("night-owls", Once(boss && before.Light == TimeOfDay.Night && before.Weather == Weather.Cloudy));
+            delta.Add("night-owls", Once(boss && before.Light == TimeOfDay.Night));
             delta.Add("shiny-teams", Once(boss && before.BoardShinies >= ShinyTeamShinies));
             delta.Add("hunted-survivals", Once(before.Hunted is { } hunt && survivors.Any(id
                           => startSpecies.TryGetValue(id, out string? name)
                              && before.SpeciesOf(name) == hunt)));
 
-            if (before.Weather is not Weather.None)
+            if (before.Weather is not Weather.Clear)
             {
                 // A separate counter exists for each weather, and a win with no weather adds to
                 // none of them.

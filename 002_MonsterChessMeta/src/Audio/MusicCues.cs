@@ -52,7 +52,7 @@ public static class MusicCues
     /// Any team other than Player reads as a defeat.
     /// </summary>
     public static MusicTrack ForWinner(Team winner) =>
-        winner == Team.Player ? MusicTrack.Victory : MusicTrack.Defeat;
+        winner == Team.A ? MusicTrack.Victory : MusicTrack.Defeat;
 
     /// Which pool follows a fight's ending once it ends, or null for any other track.
     public static IReadOnlyList<MusicTrack>? AfterEnding(MusicTrack track) =>

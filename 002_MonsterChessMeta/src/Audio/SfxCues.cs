@@ -8,7 +8,7 @@ namespace MonsterChess.Meta.Audio;
 public static class SfxCues
 {
     /// A move's type onto its cue.
-    public static SfxCue ForType(ElementType type) => (SfxCue)((int)SfxCue.Normal + (int)type);
+    public static SfxCue ForType(ElementType type) => (SfxCue)((int)SfxCue.CastNormal + (int)type);
 
     /// The sfx file's name: hit_super, status_tick.
     public static string Id(SfxCue cue) => string.Concat(cue.ToString().Select(

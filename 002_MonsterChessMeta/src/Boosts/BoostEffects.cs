@@ -105,12 +105,12 @@ public static class BoostEffects
     /// </summary>
     private static UnitStats Change(UnitStats s, AmuletStat stat, double total) => stat switch
     {
-        AmuletStat.MaxHp => s with { MaxHp = AmuletEffects.Grow(s.MaxHp, total) },
+        AmuletStat.Hp => s with { MaxHp = AmuletEffects.Grow(s.MaxHp, total) },
         AmuletStat.Attack => s with { Attack = AmuletEffects.Grow(s.Attack, total) },
         AmuletStat.Defense => s with { Defense = AmuletEffects.Grow(s.Defense, total) },
         AmuletStat.SpecialAttack => s with { SpecialAttack = AmuletEffects.Grow(s.SpecialAttack, total) },
         AmuletStat.SpecialDefense => s with { SpecialDefense = AmuletEffects.Grow(s.SpecialDefense, total) },
-        AmuletStat.AttackInterval => s with { AttackInterval = AmuletEffects.Shrink(s.AttackInterval, total) },
+        AmuletStat.AttackSpeed => s with { AttackInterval = AmuletEffects.Shrink(s.AttackInterval, total) },
         _ => throw new ArgumentOutOfRangeException(nameof(stat), stat, "Not a stat a vitamin raises."),
     };
 }

@@ -1,5 +1,4 @@
 using MonsterChess.Content;
-using MonsterChess.Meta.Achievements;
 using MonsterChess.Sim.Core;
 
 namespace MonsterChess.Meta.Boosts;

@@ -106,12 +106,12 @@ public static class BoostRules
     public static string Name(EtherKind kind) => kind == EtherKind.Ether ? "Ether" : "Max Ether";
     public static AmuletStat Stat(Vitamin kind) => kind switch
     {
-        Vitamin.HpUp => AmuletStat.MaxHp,
+        Vitamin.HpUp => AmuletStat.Hp,
         Vitamin.Protein => AmuletStat.Attack,
         Vitamin.Iron => AmuletStat.Defense,
         Vitamin.Calcium => AmuletStat.SpecialAttack,
         Vitamin.Zinc => AmuletStat.SpecialDefense,
-        _ => AmuletStat.AttackInterval,
+        _ => AmuletStat.AttackSpeed,
     };
     /// <summary>The name of the stat a vitamin raises, as a shelf shows it.</summary>
     public static string StatName(Vitamin kind) => kind switch
@@ -183,7 +183,7 @@ public static class BoostRules
             return (Vitamin)rng.NextInt(6);
         }
         // Rolls 70 to 91 give Ether (22 in 100), and 92 to 99 give Max Ether (8 in 100).
-        ether = roll < 92 ? EtherKind.Ether : EtherKind.MaxEther;
+        ether = roll < 92 ? EtherKind.Ether : EtherKind.Max;
         return null;
     }
 

@@ -264,7 +264,7 @@ public static class SmartBot
                     BotIntent.Require(run.GiveMonster(sacrifice.Id, out _), "give monster");
                 break;
 
-            case EventAccepts.Bench:
+            case EventAccepts.Nothing:
             {
                 var empty = party.Bench.ToList().IndexOf(null);
                 if (empty >= 0 && run.CanTakeVisitor(new BenchLocation(empty)).Ok)
@@ -276,7 +276,7 @@ public static class SmartBot
                 UseStonesVisitor(run, visitor, party);
                 break;
 
-            case EventAccepts.Deal:
+            case EventAccepts.Crafter:
                 if (run.CanTakeDeal().Ok)
                     BotIntent.Require(run.TakeDeal(out _), "take the crafter's deal");
                 break;

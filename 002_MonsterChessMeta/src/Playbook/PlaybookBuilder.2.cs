@@ -49,6 +49,35 @@ public static partial class PlaybookBuilder
         });
     }
 
+    /// What a battle gives the board and the bench, what a level costs, and what XP costs in gold.
+    private static PlaybookTab Experience(Progression progression)
+    {
+        // Sample levels for the cost table: the first five, then every fifth up to 30.
+        var levels = Enumerable.Range(1, 5).Concat(Enumerable.Range(2, 5).Select(i => i * 5));
+        return new PlaybookTab("Experience", new PlaybookBlock[]
+        {
+            new PlaybookParagraph("Every battle, won or lost, gives XP to your whole team, board and bench. "
+                + "XP amulets add their bonus to every monster's share."),
+            new PlaybookTable(Row("Battle", "On the board", "On the bench"), new[]
+            {
+                Row("Lost", $"{progression.XpPerBattle} XP", BenchCell(progression)),
+                Row("Won", $"{progression.XpPerWin} XP", BenchCell(progression)),
+                Row("Elite or Mimic won", $"{progression.XpPerBattle + progression.EliteXpWinBonus} XP",
+                    $"{progression.EliteBenchXpOnWin} XP"),
+            }),
+            new PlaybookParagraph("A bench monster is behind when its level is below the average level of the board. "
+                + $"Bench slot {progression.TrainingSlot + 1} trains: its monster earns what a fighter would, "
+                + $"and at least {progression.EliteBenchXpOnWin} XP when an elite or a Mimic falls."),
+            new PlaybookHeading("Levels"),
+            new PlaybookParagraph("Each level costs more XP than the last. XP left over from a big gain carries "
+                + "on, so one gain can raise several levels."),
+            new PlaybookTable(Row("Level", "XP to the next", "XP from level 1"),
+                levels.Select(l => Row($"{l}", $"{progression.XpToNext(l)}", $"{progression.XpToReach(l)}")).ToArray()),
+            new PlaybookHeading("Buying XP"),
+            new PlaybookParagraph($"{progression.XpPrice} gold buys a monster {progression.XpPerPurchase} XP."),
+        });
+    }
+
     /// The bench's XP per battle, and its catch-up XP for those behind.
     private static string BenchCell(Progression progression)
         => $"{progression.BenchXpPerBattle} XP ({progression.BenchCatchUpXp} if behind)";

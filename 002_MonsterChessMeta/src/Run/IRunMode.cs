@@ -1,10 +1,7 @@
 using System.Linq;
 using MonsterChess.Content;
-using MonsterChess.Meta.Achievements;
 using MonsterChess.Sim.Battle;
 using MonsterChess.Sim.Core;
-using MonsterChess.Sim.Rules;
-using MonsterChess.Sim.Systems;
 
 namespace MonsterChess.Meta.Run;
 

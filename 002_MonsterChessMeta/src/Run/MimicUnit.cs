@@ -1,13 +1,8 @@
 using System.Linq;
 using MonsterChess.Content;
-using MonsterChess.Sim.AI;
 using MonsterChess.Sim.Core;
-using MonsterChess.Sim.Effects;
-using MonsterChess.Sim.Rules;
 using MonsterChess.Sim.Types;
 using MonsterChess.Sim.Units;
-using Stat = MonsterChess.Sim.Units.Stat;
-using MonsterChess.Sim.Conditions;
 
 namespace MonsterChess.Meta.Run;
 

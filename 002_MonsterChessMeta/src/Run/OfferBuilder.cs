@@ -150,7 +150,9 @@ public sealed class OfferBuilder
 
     // Walks a species up its evolutions while the level clears each step by at least two and the
     // target is in the run's pool; where the line branches, one branch is picked at random.
-    public int FieldedForm(int baseId, int level, DeterministicRandom rng)
+    public int FieldedForm(int baseId, int level, DeterministicRandom rng) => FieldedForm(catalog, run, baseId, level, rng);
+
+    internal static int FieldedForm(SpeciesCatalog catalog, RunCatalog run, int baseId, int level, DeterministicRandom rng)
     {
         Species current = catalog.ById(baseId);
         while (true)

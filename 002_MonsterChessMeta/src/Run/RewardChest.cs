@@ -1,11 +1,7 @@
 using MonsterChess.Content;
 using MonsterChess.Meta.Boosts;
 using MonsterChess.Sim.Core;
-using MonsterChess.Sim.Effects;
-using MonsterChess.Sim.Rules;
 using MonsterChess.Sim.Types;
-using Stat = MonsterChess.Sim.Units.Stat;
-using MonsterChess.Sim.Conditions;
 
 namespace MonsterChess.Meta.Run;
 

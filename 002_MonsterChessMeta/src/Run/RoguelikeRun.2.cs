@@ -7,14 +7,13 @@ using MonsterChess.Meta.Modes;
 using MonsterChess.Meta.Saves;
 using MonsterChess.Sim.Battle;
 using MonsterChess.Sim.Core;
-using MonsterChess.Sim.Moves;
 using MonsterChess.Sim.Types;
 using MonsterChess.Sim.Units;
 
 namespace MonsterChess.Meta.Run;
 
 /// <summary>The run as a state machine: OnMap -> Placement -> Battle -> (Picking -> OnMap)*, until
-/// the run is Won or Defeat. Methods that the current <see cref="Phase"/> forbids refuse with the
+/// a loss ends the run. Methods that the current <see cref="Phase"/> forbids refuse with the
 /// wrong-phase result untouched; <see cref="Travel"/> and <see cref="Pick"/> refuse with a named
 /// reason. Every public attempt is one journal intent.</summary>
 public sealed partial class RoguelikeRun : IRunMode
@@ -53,7 +52,7 @@ public sealed partial class RoguelikeRun : IRunMode
 			case LoadoutItem.Potion:
 				Party.GrantPotion();
 				break;
-			case LoadoutItem.KaBall or LoadoutItem.HegaBall or LoadoutItem.FuriousBall or LoadoutItem.DefenderBall:
+			case LoadoutItem.Pokeball or LoadoutItem.GreatBall or LoadoutItem.UltraBall or LoadoutItem.PremierBall:
 				var ball = Extension.LoadoutBall(item);
 				// An item the extension maps to no ball grants nothing.
 				if (ball is not null) Grant(ball);
@@ -70,6 +69,13 @@ public sealed partial class RoguelikeRun : IRunMode
 				Party.GrantEther(EtherKind.Max);
 				break;
 		}
+	}
+
+	/// <summary>Loadout stones, one at a time, each of a type suiting the party as it stands.</summary>
+	private void GrantLoadoutStones(int count, DeterministicRandom rng)
+	{
+		for (var i = 0; i < count; i++)
+			Party.GrantStones(offers.StoneTypes(Party, 1, rng)[0], 1);
 	}
 
 	/// <summary>Random Tm ids for the party's final forms, drawn tier by tier up to <paramref name="count"/>.</summary>
@@ -168,8 +174,8 @@ public sealed partial class RoguelikeRun : IRunMode
 				// The late-act level bonus rides every rolled, non-mimic encounter.
 				encounter = Shown(encounter);
 			}
-			// A tier-4 species in the encounter marks the act's mythical as seen.
-			if (encounter.Units.Any(u => Party.Tiers.TryGetValue(u.SpeciesId, out var tier) && tier == 4))
+			// A tier-7 species in the encounter marks the act's mythical as seen.
+			if (encounter.Units.Any(u => Party.Tiers.TryGetValue(u.SpeciesId, out var tier) && tier == 7))
 				Mythicals.Saw(Act);
 			// Caching the roll per node keeps a preview and the later travel on the same
 			// encounter, and makes the mythical mark fire once per node.
@@ -286,37 +292,37 @@ public sealed partial class RoguelikeRun : IRunMode
 	}
 
 	public IntentResult Learn(int monsterId, string spellId, int slot)
-		=> Journal.Intent("Learn", () => Phase is RunPhase.Won or RunPhase.Defeat ? Wrong() : Party.Learn(monsterId, spellId, slot), monsterId, spellId, slot);
+		=> Journal.Intent("Learn", () => Phase is RunPhase.Lost ? Wrong() : Party.Learn(monsterId, spellId, slot), monsterId, spellId, slot);
 
 	public IntentResult SwapMoves(int monsterId, int a, int b)
-		=> Journal.Intent("SwapMoves", () => Phase is RunPhase.Won or RunPhase.Defeat ? Wrong() : Party.SwapMoves(monsterId, a, b), monsterId, a, b);
+		=> Journal.Intent("SwapMoves", () => Phase is RunPhase.Lost ? Wrong() : Party.SwapMoves(monsterId, a, b), monsterId, a, b);
 
 	public IntentResult ArrangeInventory(int from, int to)
-		=> Journal.Intent("ArrangeInventory", () => Phase is RunPhase.Won or RunPhase.Defeat ? Wrong() : Party.ArrangeInventory(from, to), from, to);
+		=> Journal.Intent("ArrangeInventory", () => Phase is RunPhase.Lost ? Wrong() : Party.ArrangeInventory(from, to), from, to);
 
 	public IntentResult SortInventory(IReadOnlyList<string> present)
-		=> Journal.Intent("SortInventory", () => Phase is RunPhase.Won or RunPhase.Defeat ? Wrong() : Party.SortInventory(present), string.Join("|", present));
+		=> Journal.Intent("SortInventory", () => Phase is RunPhase.Lost ? Wrong() : Party.SortInventory(present), string.Join("|", present));
 
 	public IntentResult LearnTm(int monsterId, string tmId, int slot)
-		=> Journal.Intent("LearnTm", () => Phase is RunPhase.Won or RunPhase.Defeat ? Wrong() : Party.LearnTm(monsterId, tmId, slot), monsterId, tmId, slot);
+		=> Journal.Intent("LearnTm", () => Phase is RunPhase.Lost ? Wrong() : Party.LearnTm(monsterId, tmId, slot), monsterId, tmId, slot);
 
 	public IntentResult UseVitamin(int monsterId, Vitamin kind)
-		=> Journal.Intent("UseVitamin", () => Phase is RunPhase.Won or RunPhase.Defeat ? Wrong() : Party.UseVitamin(monsterId, kind), monsterId, kind);
+		=> Journal.Intent("UseVitamin", () => Phase is RunPhase.Lost ? Wrong() : Party.UseVitamin(monsterId, kind), monsterId, kind);
 
 	public IntentResult UseEther(int monsterId, EtherKind kind, int slot)
-		=> Journal.Intent("UseEther", () => Phase is RunPhase.Won or RunPhase.Defeat ? Wrong() : Party.UseEther(monsterId, kind, slot), monsterId, kind, slot);
+		=> Journal.Intent("UseEther", () => Phase is RunPhase.Lost ? Wrong() : Party.UseEther(monsterId, kind, slot), monsterId, kind, slot);
 
 	public IntentResult SellVitamin(Vitamin kind)
-		=> Journal.Intent("SellVitamin", () => Phase is RunPhase.Won or RunPhase.Defeat ? Wrong() : Party.SellVitamin(kind), kind);
+		=> Journal.Intent("SellVitamin", () => Phase is RunPhase.Lost ? Wrong() : Party.SellVitamin(kind), kind);
 
 	public IntentResult SellEther(EtherKind kind)
-		=> Journal.Intent("SellEther", () => Phase is RunPhase.Won or RunPhase.Defeat ? Wrong() : Party.SellEther(kind), kind);
+		=> Journal.Intent("SellEther", () => Phase is RunPhase.Lost ? Wrong() : Party.SellEther(kind), kind);
 
 	public IntentResult UseRareCandy(int monsterId)
-		=> Journal.Intent("UseRareCandy", () => Phase is RunPhase.Won or RunPhase.Defeat ? Wrong() : Party.UseRareCandy(monsterId), monsterId);
+		=> Journal.Intent("UseRareCandy", () => Phase is RunPhase.Lost ? Wrong() : Party.UseRareCandy(monsterId), monsterId);
 
 	public IntentResult SellRareCandy()
-		=> Journal.Intent("SellRareCandy", () => Phase is RunPhase.Won or RunPhase.Defeat ? Wrong() : Party.SellRareCandy());
+		=> Journal.Intent("SellRareCandy", () => Phase is RunPhase.Lost ? Wrong() : Party.SellRareCandy());
 
 	/// <summary>Rerolls the shop's offers.</summary>
 	public IntentResult Reroll()

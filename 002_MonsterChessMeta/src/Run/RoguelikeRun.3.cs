@@ -2,8 +2,6 @@ using System.Text.Json.Nodes;
 using MonsterChess.Meta.Saves;
 using MonsterChess.Sim.Battle;
 using MonsterChess.Sim.Core;
-using MonsterChess.Sim.Data;
-using MonsterChess.Sim.Rules;
 using MonsterChess.Sim.Types;
 
 namespace MonsterChess.Meta.Run;
@@ -44,7 +42,7 @@ public sealed partial class RoguelikeRun : IRunMode
     /// <summary>Drops a potion on the free hex nearest the board's first hex, for the
     /// developer's suite, so tests never depend on a pickup rate.</summary>
     public PotionItem DevDropPotion() => Journal.Call(
-        nameof(DevDropPotion), () => (PotionItem)Place(new PotionItem(BoardGeometry.AllHexes[0])));
+        nameof(DevDropPotion), () => (PotionItem)Place(new PotionItem(BoardGeometry.AllHexes[0], 0)));
 
     private BoardItem? Place(BoardItem item)
     {
@@ -118,10 +116,10 @@ public sealed partial class RoguelikeRun : IRunMode
 
     /// <summary>
     /// The 15% base chance is raised by the run's start visitor bonus. The Naturalist only appears
-    /// on wild, battle and mimic nodes.
+    /// on wild, elite and mimic nodes.
     /// </summary>
     private void RollNaturalist() => NaturalistHere = Mode.HasNaturalist &&
-        CurrentNode!.Kind is NodeKind.Wild or NodeKind.Battle or NodeKind.Mimic &&
+        CurrentNode!.Kind is NodeKind.Wild or NodeKind.Elite or NodeKind.Mimic &&
         random.Naturalist.Chance(15 + Start.VisitorChancePercent);
 
     private void NaturalistLeaves() => NaturalistHere = false;

@@ -1,20 +1,11 @@
 using MonsterChess.Content;
-using MonsterChess.Meta.Dex;
 using MonsterChess.Meta.Modes;
-using MonsterChess.Meta.Records;
 using MonsterChess.Meta.Saves;
-using MonsterChess.Meta.Trainer;
 using MonsterChess.Meta.Upgrades;
 using MonsterChess.Sim.Battle;
 using MonsterChess.Sim.Core;
-using MonsterChess.Sim.Effects;
-using MonsterChess.Sim.Items;
-using MonsterChess.Sim.Species;
-using MonsterChess.Sim.Statuses;
-using MonsterChess.Sim.Teams;
 using MonsterChess.Sim.Types;
 using MonsterChess.Sim.Units;
-using MonsterChess.Sim.Weather;
 using System.Text.Json.Nodes;
 
 namespace MonsterChess.Meta.Run;
@@ -26,7 +17,7 @@ public sealed partial class RoguelikeRun : IRunMode
     {
         // A snapshot fills collections that start empty and assumes the starter phase, so it can
         // only be read into a run that has done nothing yet.
-        if (Journal.Entries.Count > 0 || Phase != RunPhase.Starter)
+        if (Journal.Entries.Count > 0 || Phase != RunPhase.ChoosingStarter)
             throw new InvalidOperationException("Only a fresh run takes a snapshot.");
         if (SaveJson.Enum<RunPhase>(SaveJson.Str(state, "phase")) is not RunPhase phase)
             return "The save has no phase.";
@@ -60,7 +51,7 @@ public sealed partial class RoguelikeRun : IRunMode
             ? formation.OfType<JsonObject>().Select(u => ReadMimicUnit(u, ids)).OfType<MimicUnit>().ToArray()
             : null;
 
-        if (phase != RunPhase.Starter && Party.Monsters.Count == 0)
+        if (phase != RunPhase.ChoosingStarter && Party.Monsters.Count == 0)
             return NothingLeftReason;
 
         // Negative health, depth and lure depth clamp to zero, and the act to at least one, so a
@@ -198,7 +189,7 @@ public sealed partial class RoguelikeRun : IRunMode
         restockAfterPicks = SaveJson.Bool(state, "restockAfterPicks");
         stoneRolledAtNode = SaveJson.Bool(state, "stoneRolled");
 
-        if (phase != RunPhase.Starter)
+        if (phase != RunPhase.ChoosingStarter)
         {
             var shopState = SaveJson.Obj(state, "shop");
             // Without a saved shop a fresh one is stocked for the current act.

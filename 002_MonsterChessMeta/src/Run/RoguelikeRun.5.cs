@@ -6,7 +6,6 @@ using MonsterChess.Meta.Saves;
 using MonsterChess.Sim;
 using MonsterChess.Sim.Battle;
 using MonsterChess.Sim.Core;
-using MonsterChess.Sim.Terrain;
 using MonsterChess.Sim.Types;
 using MonsterChess.Sim.Units;
 
@@ -40,11 +39,11 @@ public sealed partial class RoguelikeRun : IRunMode
                 var moves = u.Count > 4 && u[4] is JsonArray ms && ms.Any(m => ids.Move(SaveJson.Str(m)) is not null)
                     ? ids.Moves(ms, species) : null;
                 return new EncounterUnit(species, SaveJson.Int(u[1]), SaveJson.Int(u[2]),
-                    u.Count > 3 ? SaveJson.Enum<GiantSize>(SaveJson.Str(u[3])) ?? GiantSize.Normal : GiantSize.Normal,
+                    u.Count > 3 ? SaveJson.Enum<GiantSize>(SaveJson.Str(u[3])) ?? GiantSize.None : GiantSize.None,
                     moves,
-                    HuntQuest: hunted is not null && u.Count > 5 && u[5] is JsonValue v && v.TryGetValue(out bool x) && x,
-                    HuntAct: u.Count > 6 && u[6] is JsonValue w && w.TryGetValue(out bool y) && y,
-                    HuntSpot: u.Count > 7 && u[7] is JsonValue z && z.TryGetValue(out bool xz) && xz);
+                    Hunts: hunted is not null && u.Count > 5 && u[5] is JsonValue v && v.TryGetValue(out bool x) && x,
+                    Lured: u.Count > 6 && u[6] is JsonValue w && w.TryGetValue(out bool y) && y,
+                    Shiny: u.Count > 7 && u[7] is JsonValue z && z.TryGetValue(out bool xz) && xz);
             })
             .Where(e => e is not null).ToArray();
         if (units.Length == 0) return null!;
@@ -78,13 +77,13 @@ public sealed partial class RoguelikeRun : IRunMode
         // Fourteen numbers are seven numerator and denominator pairs, as WriteMatch writes them. A
         // wrong count or any null entry reads as no match.
         if (saved is not { Count: 14 } || saved.Any(n => n is null)) return null;
-        int N(int i) => saved[i]!.GetValue<int>();
-        return new MatchFactors(N(0), N(1), N(2), N(3), N(4), N(5), N(6));
+        Ratio R(int i) => new(saved[i]!.GetValue<long>(), saved[i + 1]!.GetValue<long>());
+        return new MatchFactors(R(0), R(2), R(4), R(6), R(8), R(10), R(12));
     }
 
     /// <summary>One side dish in this run: a rare candy, or whatever the mode's extension
     /// carries.</summary>
-    BoardItem WareItem(StoneWare ware) => ware == StoneWare.RareCandy ? new RareCandyItem()
+    BoardItem WareItem(StoneWare ware) => ware == StoneWare.RareCandy ? new RareCandyItem(default, 0)
         : Extension.WareItem(ware) ?? throw new InvalidOperationException($"There is no {ware}.");
     /// <summary>Which of this run's dishes a buying visitor is after, drawn from the event
     /// stream.</summary>
@@ -118,7 +117,7 @@ public sealed partial class RoguelikeRun : IRunMode
             ids.Moves(saved["moves"] as JsonArray, species),
             SaveJson.Ints(SaveJson.Arr(saved, "castCuts")).ToArray(),
             new UnitStats(stats[0], stats[1], stats[2], stats[3], stats[4], stats[5], stats[6], stats[7], stats[8], stats[9]),
-            SaveJson.Enum<GiantSize>(SaveJson.Str(saved, "giant")) ?? GiantSize.Normal, SaveJson.Bool(saved, "shiny"),
+            SaveJson.Enum<GiantSize>(SaveJson.Str(saved, "giant")) ?? GiantSize.None, SaveJson.Bool(saved, "shiny"),
             SaveJson.Int(saved, "column"), SaveJson.Int(saved, "row"));
     }
 
@@ -339,9 +338,9 @@ public sealed partial class RoguelikeRun : IRunMode
 
     void RecordStreak(BattleOutcome outcome, IReadOnlyList<FighterStats> fighters)
     {
-        WinStreak = outcome == BattleOutcome.PlayerWin ? WinStreak + 1 : 0;
+        WinStreak = outcome == BattleOutcome.Win ? WinStreak + 1 : 0;
         // Any loss, and any win before the late act, resets this streak to 0.
-        LateWinStreak = outcome == BattleOutcome.PlayerWin && Act >= LateStreakAct ? LateWinStreak + 1 : 0;
+        LateWinStreak = outcome == BattleOutcome.Win && Act >= LateStreakAct ? LateWinStreak + 1 : 0;
         var byType = new Dictionary<ElementType, int>();
         foreach (var f in fighters.Where(f => f.Dealt > 0))
         {

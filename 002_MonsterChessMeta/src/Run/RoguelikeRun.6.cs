@@ -262,7 +262,7 @@ public sealed partial class RoguelikeRun : IRunMode
         {
             tutorOffers.Remove(stale);
         }
-        return tutorOffers.TryGetValue(monsterId, out TutorDraw? live) ? live.Moves : null;
+        return tutorOffers.TryGetValue(monsterId, out TutorDraw live) ? live.Moves : null;
     }
 
     /// <summary>What the tutor charges for one move — <see cref="RunRules.TutorPrice"/>'s

@@ -47,7 +47,7 @@ public sealed partial class RoguelikeRun : IRunMode
             RequireGrantAccepted(Party.Recruit(species, level, left, out _, null, false));
             effects.Add(new Recruited(species, level));
         }
-        else if (def.Accepts == EventAccepts.ItemSlots) PayFromSlots(def, effects);
+        else if (def.Accepts == EventAccepts.Stones) PayFromSlots(def, effects);
         else if (def.Accepts == EventAccepts.Crafter)
         {
             TakeCrafterPrice(effects);

@@ -1,20 +1,9 @@
 using MonsterChess.Content;
 using MonsterChess.Meta.Boosts;
-using MonsterChess.Meta.Collection;
-using MonsterChess.Meta.Config;
-using MonsterChess.Meta.Content;
-using MonsterChess.Meta.Encounters;
-using MonsterChess.Meta.Opponent;
 using MonsterChess.Meta.Saves;
-using MonsterChess.Meta.Store;
 using MonsterChess.Meta.Upgrades;
-using MonsterChess.Meta.Visitors;
 using MonsterChess.Sim.Battle;
-using MonsterChess.Sim.Characters;
 using MonsterChess.Sim.Core;
-using MonsterChess.Sim.Items;
-using MonsterChess.Sim.Moves;
-using MonsterChess.Sim.Progression;
 using MonsterChess.Sim.Types;
 using MonsterChess.Sim.Units;
 using System.Text.Json.Nodes;
@@ -62,10 +51,10 @@ public sealed partial class RoguelikeRun
         rolled = null;
         savingPotions = Array.Empty<Hex>();
 
-        // No survivors on either side counts as a loss even when a winner is reported; otherwise
-        // anything short of a Team A win is a draw.
-        var outcome = result.SurvivingUnitIds.Count == 0 ? BattleOutcome.Loss
-            : result.Winner == Team.A ? BattleOutcome.Win : BattleOutcome.Draw;
+        // No survivors on either side counts as a draw even when a winner is reported; otherwise
+        // anything short of a Team A win is a loss.
+        var outcome = result.SurvivingUnitIds.Count == 0 ? BattleOutcome.Draw
+            : result.Winner == Team.A ? BattleOutcome.Win : BattleOutcome.Loss;
         // Mimic fights leave the streak, tank and damage records untouched.
         if (node != NodeKind.Mimic)
         {

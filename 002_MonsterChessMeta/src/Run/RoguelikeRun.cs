@@ -372,7 +372,7 @@ public sealed partial class RoguelikeRun : IRunMode
             }
         }
 
-        if (CurrentNode!.Kind is NodeKind.Wild or NodeKind.Trainer or NodeKind.Mimic && random.Collector.Chance(15 + Start.VisitorChancePercent))
+        if (CurrentNode!.Kind is NodeKind.Wild or NodeKind.Elite or NodeKind.Mimic && random.Collector.Chance(15 + Start.VisitorChancePercent))
         {
             CollectorOffer = DrawCollectorDeal();
             CollectorHere = true;

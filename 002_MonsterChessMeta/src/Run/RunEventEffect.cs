@@ -1,5 +1,3 @@
-using MonsterChess.Meta.Core;
-using MonsterChess.Meta.Data;
 using MonsterChess.Sim.Types;
 
 namespace MonsterChess.Meta.Run;
@@ -45,3 +43,21 @@ public sealed record AmuletGained(string AmuletId) : EventEffect;
 
 /// <summary>An element stone change for a monster type.</summary>
 public sealed record StonesSpent(ElementType Type, int Count) : EventEffect;
+
+/// <summary>A TM handed over as a visitor's price.</summary>
+public sealed record TmTaken(string TmId) : EventEffect;
+
+/// <summary>BP the naturalist paid for the species found since the last visit.</summary>
+public sealed record NaturalistPaid(int Gain) : EventEffect;
+
+/// <summary>A monster grown one size; <paramref name="Size"/> is its size afterwards.</summary>
+public sealed record GrewGiant(int MonsterId, GiantSize Size) : EventEffect;
+
+/// <summary>A lure set: a Mythical is on its way.</summary>
+public sealed record LureSet() : EventEffect;
+
+/// <summary>What the crafter made, and how many.</summary>
+public sealed record Crafted(CraftPrize Prize, int Count) : EventEffect;
+
+/// <summary>A visitor's event as it played out: its id and every effect, in order.</summary>
+public sealed record EventReport(string EventId, IReadOnlyList<EventEffect> Effects);

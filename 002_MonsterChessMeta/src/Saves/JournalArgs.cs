@@ -1,6 +1,5 @@
 using System.Globalization;
 using MonsterChess.Meta.Boosts;
-using MonsterChess.Meta.Board;
 using MonsterChess.Meta.Run;
 using MonsterChess.Sim.Core;
 using MonsterChess.Sim.Types;

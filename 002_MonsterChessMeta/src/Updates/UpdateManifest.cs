@@ -6,10 +6,6 @@ using System.Text.Json.Nodes;
 
 namespace MonsterChess.Meta.Updates;
 
-/// <summary>The verdict on a downloaded update - the file is checked against its recorded size and hash before it
-/// replaces the running build.</summary>
-public enum UpdateCheck { Ok, WrongSize, WrongHash, Unreadable }
-
 /// <summary>What the hosting publishes: one small JSON file naming the latest release, its size and its hash.</summary>
 public sealed record UpdateManifest(string Version, string Url, string Sha256, long Size, string Notes)
 {

@@ -101,6 +101,47 @@ public sealed class UpgradeProgress
         return body.Concat(HMACSHA256.HashData(Key, body)).ToArray();
     }
 
+    /// <summary>
+    /// Reads files of every version from FirstVersion to Version. Never throws and never partially
+    /// populates: missing, truncated, wrong magic, wrong version, or a failed MAC all yield fresh
+    /// progress.
+    /// </summary>
+    public static UpgradeProgress FromBytes(byte[]? file)
+    {
+        // The shortest file is the magic, the version byte and the tag.
+        if (file is null || file.Length < Magic.Length + 1 + MacLength) return new UpgradeProgress();
+
+        byte[] body = file[..^MacLength];
+        // The tag is checked before any parsing, with a fixed-time comparison.
+        if (!CryptographicOperations.FixedTimeEquals(HMACSHA256.HashData(Key, body), file.AsSpan(body.Length)))
+            return new UpgradeProgress();
+
+        try
+        {
+            using var reader = new BinaryReader(new MemoryStream(body), Encoding.UTF8);
+            if (!reader.ReadBytes(Magic.Length).AsSpan().SequenceEqual(Magic)) return new UpgradeProgress();
+            byte version = reader.ReadByte();
+            if (version < FirstVersion || version > Version) return new UpgradeProgress();
+
+            var progress = new UpgradeProgress { Balance = reader.ReadInt64(), Lifetime = reader.ReadInt64() };
+            int count = reader.ReadInt32();
+            for (int i = 0; i < count; i++)
+            {
+                string id = reader.ReadString();
+                progress.ranks[id] = reader.ReadInt32();
+            }
+            progress.lastLoadouts = ReadList(reader);
+            progress.lastAmulets = ReadList(reader);
+            // A version 1 file has no baseline, so it stays 0.
+            if (version >= Version) progress.SpeciesBaseline = reader.ReadInt64();
+            return progress;
+        }
+        catch (Exception exc) when (exc is EndOfStreamException or IOException or FormatException)
+        {
+            return new UpgradeProgress();
+        }
+    }
+
     static void WriteList(BinaryWriter writer, List<string> items)
     {
         writer.Write(items.Count);

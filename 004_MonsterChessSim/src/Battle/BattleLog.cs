@@ -156,6 +156,12 @@ public static class BattleLog
             MewtwoStrike strike =>
                 string.Create(CultureInfo.InvariantCulture,
                     $"{tick} mewtwo target={strike.TargetId} type={strike.Type} power={strike.Power}"),
+            SpellCharging charging =>
+                string.Create(CultureInfo.InvariantCulture,
+                    $"{tick} charge unit={charging.CasterId} spell={charging.SpellId} ticks={charging.Ticks}"),
+            SpellRepeated repeated =>
+                string.Create(CultureInfo.InvariantCulture,
+                    $"{tick} repeat unit={repeated.CasterId} spell={repeated.SpellId} hit={repeated.Hit}"),
             MewtwoCatastrophe =>
                 string.Create(CultureInfo.InvariantCulture, $"{tick} mewtwo-catastrophe"),
             _ => throw new ArgumentOutOfRangeException(
@@ -172,7 +178,7 @@ public static class BattleLog
     /// </summary>
     private static string Format(Hex hex)
     {
-        (int row, int col) = BoardGeometry.ToOffset(hex);
+        (int col, int row) = BoardGeometry.ToOffset(hex);
         // Invariant culture keeps negative offsets as a plain hyphen-minus, so a tile renders as
         // e.g. "-1,3" on every machine; the comma inside is why positions never appear next to a
         // comma-separated list on the same line.

@@ -8,7 +8,8 @@ namespace MonsterChess.Sim.Battle;
 /// the ids of the surviving units and the recorded events.
 /// </summary>
 /// <remarks>
-/// Re. <c>Ticks</c>: end tick of the battle, or <see cref="SimConstants.MaxTicks"/> on timeout.
+/// Re. <c>Ticks</c>: end tick of the battle. There is no timeout: from <see cref="SimConstants.MaxTicks"/>
+/// on, Sudden Death strikes and later the board collapse bring the battle to its end.
 /// </remarks>
 public sealed record BattleResult(
     Team Winner,

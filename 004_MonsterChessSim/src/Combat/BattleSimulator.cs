@@ -84,7 +84,6 @@ public static partial class BattleSimulator
                 Act(unit, units, occupancy, projectiles, battleTick, events, rng);
             }
             ReportEnergy(units, reportedEnergy, reportedCut, battleTick, events);
-            ReportEnergy(units, reportedEnergy, reportedCut, battleTick, events);
             if (battleTick >= nextMewtwo)
             {
                 // The first strike seeds its power from team B's living Special Attack, and every
@@ -118,7 +117,7 @@ public static partial class BattleSimulator
             }
             if (growth is not null && nextGrowth < growth.AtPercents.Count)
             {
-                nextGrowth = TryGrow(units, setup.TeamA.Count, growth, nextGrowth, startingHp, battleTick, events);
+                nextGrowth = TryGrow(units, setup.TeamA.Count, setup.TeamB.Count, growth, nextGrowth, startingHp, battleTick, events);
             }
             Team? winner = DecideWinner(units);
             if (winner.HasValue)
@@ -327,7 +326,7 @@ public static partial class BattleSimulator
     /// unit that has a growth form and has not grown yet takes it.  Returns
     /// the index of the next threshold.
     /// </summary>
-    private static int TryGrow(List<Unit> units, int teamACount, TeamBGrowth growth, int next, long startingHp, int tick, List<BattleEvent> events)
+    private static int TryGrow(List<Unit> units, int teamACount, int teamBCount, TeamBGrowth growth, int next, long startingHp, int tick, List<BattleEvent> events)
     {
         long remainingHp = 0;
         bool playersAlive = false;
@@ -362,10 +361,10 @@ public static partial class BattleSimulator
             foreach (Unit unit in units)
             {
                 // Team A is placed first, so team B's Ids start at teamACount and the slot maps
-                // each unit to its growth form. A summoned unit's slot can fall beyond the list,
-                // and then it is skipped.
+                // each unit to its growth form. A summoned unit comes after team B and has no
+                // slot, so it is skipped.
                 int slot = unit.Id - teamACount;
-                if (unit.Alive && unit.Team == Team.B && !unit.Grown && slot < growth.Grown.Count &&
+                if (unit.Alive && unit.Team == Team.B && !unit.Grown && slot < teamBCount && slot < growth.Grown.Count &&
                     growth.Grown[slot] is not null && (grower is null || unit.CurrentHp > grower.CurrentHp))
                 {
                     grower = unit;
@@ -408,6 +407,9 @@ public static partial class BattleSimulator
             if (unit.TickStun())
             {
                 events.Add(new StunEnded(tick, unit.Id));
+                // The cooldowns start afresh as the action gate opens.
+                unit.AttackCooldown = unit.EffectiveAttackInterval;
+                unit.MoveCooldown = unit.EffectiveMoveInterval;
             }
             if (unit.TickImmunity())
             {
@@ -473,7 +475,7 @@ public static partial class BattleSimulator
     /// one is queued.  A target is then acquired: a charge fires its cast, and
     /// a repeating spell lands its next hit.
     /// </summary>
-    private static void Channel(Unit unit, List<Unit> units, Projectiles projectiles, int tick, List<BattleEvent> events, DeterministicRandom rng)
+    private static void Channel(Unit unit, List<Unit> units, bool[] occupancy, Projectiles projectiles, int tick, List<BattleEvent> events, DeterministicRandom rng)
     {
         // The countdown is decremented before the check. A channel set to N ticks fires on the Nth
         // call.
@@ -498,7 +500,7 @@ public static partial class BattleSimulator
             // it.
             unit.Channel = null;
         }
-        Unit? target = Targeting.Acquire(unit, units);
+        Unit? target = Targeting.Acquire(unit, units, occupancy);
         if (target is null)
         {
             return;
@@ -514,7 +516,15 @@ public static partial class BattleSimulator
         else
         {
             events.Add(new SpellRepeated(tick, unit.Id, spell.Id, nextHit));
-            spell.Invoke(new SpellContext(unit, units, tick, events, target, rng, unit.ChannelDamagePercent));
+            // A walking spell's repeat walks again, as its first hit did.
+            if (spell.Walks)
+            {
+                projectiles.Launch(unit, spell, target, tick, events, unit.ChannelDamagePercent);
+            }
+            else
+            {
+                spell.Invoke(new SpellContext(unit, units, tick, events, target, rng, unit.ChannelDamagePercent));
+            }
         }
     }
 
@@ -522,12 +532,19 @@ public static partial class BattleSimulator
 
     /// <summary>
     /// Casts a spell at the target.  A blinded caster may miss.  An empowered
-    /// caster's boost and any blindness are consumed.  Returns whether the
-    /// spell went off.
+    /// caster's boost and any blindness are consumed; a banked boost the spell
+    /// cannot use lapses.  Returns whether the spell went off.
     /// </summary>
 
     private static bool Cast(Unit caster, IBehaviour spell, Unit target, List<Unit> units, Projectiles projectiles, int tick, List<BattleEvent> events, DeterministicRandom rng)
     {
+        // The boost is kept for one move only. It lapses before the cast, so a spell that banks a
+        // new boost on its caster keeps it.
+        if (caster.EmpowerPercent > 0 && !caster.EmpowersMove(spell.DamageType))
+        {
+            caster.ClearEmpower();
+            events.Add(new EmpowerEnded(tick, caster.Id));
+        }
         events.Add(new SpellCast(tick, caster.Id, spell.Id));
         bool rolls = caster.BlindChance > 0 && spell.CanMiss;
         // At 100 or more the miss is certain and no random draw is taken. This keeps the random
@@ -544,7 +561,7 @@ public static partial class BattleSimulator
         }
         else if (spell.Walks)
         {
-            projectiles.Launch(caster, spell, target, tick, events);
+            projectiles.Launch(caster, spell, target, tick, events, attackMultiplier);
         }
         else
         {

@@ -12,7 +12,8 @@ internal sealed class Projectiles
 {
     private readonly List<Flight> flights = new();
 
-    public void Launch(Unit caster, IBehaviour spell, Unit target, int tick, List<BattleEvent> events)
+    public void Launch(Unit caster, IBehaviour spell, Unit target, int tick, List<BattleEvent> events,
+        int damagePercent = 100)
     {
         // The target need not lie on a straight line; without an exact direction the nearest one
         // is used.
@@ -23,7 +24,7 @@ internal sealed class Projectiles
         // A zero-step path is still logged as launched but is never tracked.
         if (steps.Count > 0)
         {
-            flights.Add(new Flight(caster, spell, tick, steps));
+            flights.Add(new Flight(caster, spell, tick, steps, damagePercent));
         }
     }
 
@@ -74,7 +75,7 @@ internal sealed class Projectiles
         events.Add(new ProjectileStruck(tick, flight.Caster.Id, flight.Spell.Id));
         // The first struck unit becomes the context target; every struck unit is passed on as a
         // victim.
-        var context = new SpellContext(flight.Caster, units, tick, events, struck[0], rng);
+        var context = new SpellContext(flight.Caster, units, tick, events, struck[0], rng, flight.DamagePercent);
         flight.Spell.Strike(context, struck);
     }
 
@@ -93,17 +94,22 @@ internal sealed class Projectiles
 
     private sealed class Flight
     {
-        public Flight(Unit caster, IBehaviour spell, int launchTick, IReadOnlyList<IReadOnlyList<Hex>> steps)
+        public Flight(Unit caster, IBehaviour spell, int launchTick, IReadOnlyList<IReadOnlyList<Hex>> steps,
+            int damagePercent)
         {
             Caster = caster;
             Spell = spell;
             LaunchTick = launchTick;
             Steps = steps;
+            DamagePercent = damagePercent;
         }
 
         public Unit Caster { get; }
         public IBehaviour Spell { get; }
         public int LaunchTick { get; }
+
+        /// <summary>The percent the launching cast dealt at, an empower's boost included.</summary>
+        public int DamagePercent { get; }
 
         /// <summary>The hexes covered at each step of the flight.</summary>
         public IReadOnlyList<IReadOnlyList<Hex>> Steps { get; }

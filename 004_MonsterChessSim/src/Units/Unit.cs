@@ -1,3 +1,4 @@
+#nullable disable
 using System;
 using System.Collections.Generic;
 using MonsterChess.Sim.Battle;
@@ -813,6 +814,16 @@ public sealed class Unit
         var priorMaxHp = Spec.Stats.MaxHp;
         Spec = grown;
         Grown = true;
+        // A form with another move list gets fresh rests, as at Transform; a pending cast or live
+        // channel of the old list goes with them.
+        if (moveRests.Length != (grown.Moves?.Count ?? 0))
+        {
+            moveRests = new int[grown.Moves?.Count ?? 0];
+            moveRestsView = Array.AsReadOnly(moveRests);
+            NextMove = 0;
+            pendingIndex = -1;
+            Channel = null;
+        }
         // The long avoids overflow in the product; the floor of 1 keeps a grown unit from dropping
         // to zero. Example: 30/100 HP growing to 150 max gives 45.
         CurrentHp = Math.Max(1, (int)((long)CurrentHp * grown.Stats.MaxHp / priorMaxHp));

@@ -27,9 +27,9 @@ public static class CaptureAchievements
         // of one enemy never stand in for another.
         var sweep = before.Enemies.Count >= CleanSweepBoard
             && caught.Select(c => c.EnemyIndex).Distinct().Count() == before.Enemies.Count;
-        // Any one qualifying Quick-ball catch earns the single lucky-throw credit below; more
+        // Any one qualifying Poké Ball catch earns the single lucky-throw credit below; more
         // catches in the same battle add nothing.
-        var lucky = caught.Count(c => c.Kind == BallKind.Quick && (before.Mythicals.Contains(c.SpeciesId) || Giant(c) != 0));
+        var lucky = caught.Count(c => c.Kind == BallKind.Poke && (before.Mythicals.Contains(c.SpeciesId) || Giant(c) != 0));
         return new AchievementDelta()
             .Add("big-catches", capture.Caught.Count >= FullHouseCatches ? 1 : 0)
             .Add("shinies-caught", capture.ShinyCaught.Count)

@@ -277,7 +277,7 @@ public sealed class CaptureExtension : ModeExtension
 
     private IntentResult BringFromDepositCore(int slot, int speciesId, bool shiny, int level)
     {
-        if (Run.Phase != RunPhase.Preparation) return Wrong();
+        if (Run.Phase != RunPhase.ChoosingStarter) return Wrong();
         if (slot < 0 || slot >= Run.Party.Limits.BenchSlots) return IntentResult.Refused("There is no such bench slot.");
         if (!Run.Party.Tiers.ContainsKey(speciesId)) return IntentResult.Refused("No such species.");
         if (level < 1) return IntentResult.Refused(NoSuchLevelReason);
@@ -303,7 +303,7 @@ public sealed class CaptureExtension : ModeExtension
 
     private IntentResult StartFromDepositCore()
     {
-        if (Run.Phase != RunPhase.Preparation) return Wrong();
+        if (Run.Phase != RunPhase.ChoosingStarter) return Wrong();
         if (fromDeposit.Count < 2)
             return IntentResult.Refused(DepositTooSmallReason);
         // fromDeposit is sorted, so the lowest bench slot leads and sets the starter species.

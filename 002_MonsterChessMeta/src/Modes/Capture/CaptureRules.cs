@@ -64,11 +64,11 @@ public static class CaptureRules
     /// <summary>One catch's full chance, sizes and boss included, in permille.</summary>
     public static int SizedPokeChancePermille(int permille, bool boss, GiantSize giant, int act) => Math.Max(1, boss
         ? permille / BossChanceDivisor
-        : giant == GiantSize.Standard ? permille : permille * 100 / GiantDivisorHundredths(act));
+        : giant == GiantSize.None ? permille : permille * 100 / GiantDivisorHundredths(act));
 
     /// <summary>A catch's size: a caught boss comes out Giant, save species 132; any other catch keeps its size.</summary>
     public static GiantSize CaughtSize(bool boss, int speciesId, GiantSize giant) =>
-        boss ? speciesId == 132 ? GiantSize.Standard : GiantSize.Giant : giant;
+        boss ? speciesId == 132 ? GiantSize.None : GiantSize.Big : giant;
 
     /// <summary>
     /// The catch chance of a tier's base form, in permille: 40.0% for tiers 1 and 2, 24.0% for 3 and 4, 12.0% for
