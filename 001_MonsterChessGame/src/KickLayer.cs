@@ -15,7 +15,7 @@ public partial class KickLayer : Node2D
     /// shadow and light keep the constructed burst — impact notes by what
     /// impacting looks like, and those two do not impact.
     private static readonly ElementType[] TypedLandings =
-        { ElementType.Fire, ElementType.Earth, ElementType.Water, ElementType.Wind };
+        { ElementType.Fire, ElementType.Ground, ElementType.Water, ElementType.Flying };
 
     private const int StepCap = 40, LandingCap = 80;
     private const float FeetUnits = 0.45f;

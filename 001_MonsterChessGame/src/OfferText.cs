@@ -28,7 +28,7 @@ public static class OfferText
 	{
 		BallKind.Great => "\nCatch chance x1.5",
 		BallKind.Ultra => "\nCatch chance x2.5",
-		BallKind.UltraTriple => "\nCatch chance x7.5 (3 Ultra Balls)",
+		BallKind.Premier => "\nCatch chance x7.5 (3 Ultra Balls)",
 		_ => string.Empty
 	};
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Godot;
 using MonsterChess.Meta;
+using Run = MonsterChess.Meta.Run;
 
 namespace MonsterChess.Game
 {

@@ -93,7 +93,7 @@ public partial class UnitView : Node2D
         // Only views set up through a Species are rebuilt when the frame's species name differs;
         // the seed is kept and facing follows the team.
         if (configuredSpecies is not null && screen.Content.SpeciesBySimId.TryGetValue(frame.SpeciesId, out var sp)
-         && sp.Name != configuredSpecies) Configure(sp, frame.Team == TeamSide.DexOwner ? Facing.Right : Facing.Left, configuredSeed);
+         && sp.Name != configuredSpecies) Configure(sp, frame.Team == Team.A ? Facing.Right : Facing.Left, configuredSeed);
         var target = screen.ToScreen(frame.Position);
         // Measured before Position moves at 101: a first placement or a jump over MaxStep passes
         // 0, so the visual snaps instead of walking.
@@ -160,7 +160,7 @@ public partial class UnitView : Node2D
         // Stun stars, the sleep z and the freeze puff move with ArtClock, so these states redraw
         // every frame even with unchanged values.
         var needsMark = frame.Stunned || newBar.Ready ||
-            frame.Status is StatusCondition.Freeze or StatusCondition.Sleep;
+            frame.Status is StatusCondition.Slow or StatusCondition.Sleep;
         // Otherwise redraw only when a drawn value changes.
         if (needsMark || newBar != bar || frame.Stunned != stunned || frame.Buffs != buffs
             || frame.Status != status || frame.BlindChance != blindChance
@@ -232,7 +232,7 @@ public partial class UnitView : Node2D
             DrawTextureRect(DefenseIcon, new Rect2(x, iconY - IconSize / 2f, IconSize, IconSize), false);
             x += IconSize;
         }
-        if (buffs.HasFlag(BuffFlags.Enraged))
+        if (buffs.HasFlag(BuffFlags.AttackSpeed))
         {
             for (int i = 0; i < 2; i++)
             {
@@ -266,10 +266,10 @@ public partial class UnitView : Node2D
                 var k = t % 1f;
                 PixelText.DrawOutlined(this, UiFonts.Kind.Value, new Vector2(8, center.Y - 6 - IconSize * k), "z", UiPalette.White with { A = 1f - k });
             }
-            else if (status == StatusCondition.Freeze && (int)(t * 6) % 3 == 0)
+            else if (status == StatusCondition.Slow && (int)(t * 6) % 3 == 0)
             {
                 // brief steam puff
-                DrawPolyline(new[] { new Vector2(12, -12), new Vector2(8, -6), new Vector2(14, -4), new Vector2(10, 2) }, StatusStyle.Colour(StatusCondition.Freeze), 2f, true);
+                DrawPolyline(new[] { new Vector2(12, -12), new Vector2(8, -6), new Vector2(14, -4), new Vector2(10, 2) }, StatusStyle.Colour(StatusCondition.Slow), 2f, true);
             }
         }
 

@@ -1,6 +1,7 @@
 using System.Text.Json.Nodes;
 using MonsterChess.Meta.Boosts;
 using MonsterChess.Meta.Modes.Capture;
+using MonsterChess.Meta.Playbook;
 using MonsterChess.Meta.Run;
 using MonsterChess.Meta.Saves;
 using MonsterChess.Sim.Core;
@@ -52,6 +53,9 @@ public sealed class GameMode
 
     /// <summary>The mode's part of the run.</summary>
     public ModeExtension Extend(RoguelikeRun run) => new CaptureExtension(run);
+
+    /// <summary>The mode's own tab in the playbook, after the common ones; null for none.</summary>
+    public PlaybookTab? ExtraPlaybookTab() => CapturePlaybook.Tab();
 
     /// <summary>
     /// The shop floor: four slots of balls, drawn by the act's ball weights, the last one a Potion;

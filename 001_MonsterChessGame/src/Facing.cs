@@ -1,0 +1,4 @@
+namespace MonsterChess.Game;
+
+/// <summary>Which way a monster's sprite looks.</summary>
+public enum Facing { Left, Right }
