@@ -49,7 +49,7 @@ public static class MusicCues
     };
 
     /// <summary>
-    /// Any team other than Player reads as a defeat.
+    /// Any team other than the player's, A, reads as a defeat.
     /// </summary>
     public static MusicTrack ForWinner(Team winner) =>
         winner == Team.A ? MusicTrack.Victory : MusicTrack.Defeat;

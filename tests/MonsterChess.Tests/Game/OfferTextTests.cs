@@ -24,6 +24,7 @@ public class OfferTextTests
         { new PotionOffer(), "Potion\nHeals 2 HP, saves a fainting monster from the board" },
         { new PokeballOffer(BallKind.Poke), "Poké Ball\nDrag onto a wild or boss enemy: if it faints, the ball may catch it" },
         { new PokeballOffer(BallKind.Premier), "Premier Ball\nDrag onto a wild or boss enemy: if it faints, the ball may catch it\nCatch chance x7.5 (3 Ultra Balls)" },
+        { new VitaminOffer(Vitamin.Iron), "Iron\nRaises one monster's Defense by 5%, up to 3 per monster, then by 1% each up to 30%, then by 0.5% each up to 100%, then by 0.1% each." },
         { new EtherOffer(EtherKind.Max), "Max Ether\nOne move casts 1/3 of the bar sooner. Never below half the bar." },
     };
 
