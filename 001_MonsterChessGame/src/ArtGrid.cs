@@ -6,7 +6,7 @@ namespace MonsterChess.Game;
 public static class ArtGrid
 {
     /// <summary>The side of one art pixel on screen.</summary>
-    public const float Cell = 2f;
+    private const float Cell = 2f;
 
     /// <summary>The nearest grid point.</summary>
     public static Vector2 Snap(Vector2 point) => point.Snapped(new Vector2(Cell, Cell));

@@ -15,6 +15,7 @@ public partial class MapScreen : Control
 
     private readonly RoguelikeRun run;
     private MapLead? lead;
+    private int leadSpecies;
 
     public MapScreen(RoguelikeRun run)
     {
@@ -58,10 +59,14 @@ public partial class MapScreen : Control
         _ => "78c850",
     });
 
-    // The lead waits for the party's first monster (the starter is chosen with the map already shown).
+    // The lead waits for the party's first monster (the starter is chosen with the map already shown), and is made
+    // anew when that monster evolves or another takes its place.
     public override void _Process(double delta)
     {
-        if (lead is not null || (lead = MapLead.For(run)) is null) return;
-        AddChild(lead);
+        var species = run.Party.Monsters.Count > 0 ? run.Party.Monsters[0].SpeciesId : 0;
+        if (lead is not null && species == leadSpecies) return;
+        if (lead is not null) RemoveChild(lead);
+        leadSpecies = species;
+        if ((lead = MapLead.For(run)) is not null) AddChild(lead);
     }
 }

@@ -1,12 +1,9 @@
 // Stands in for the Godot engine: resource loading. The repository holds no art and no scenes, so every
-// load gives a blank placeholder resource that carries its path.
+// load gives a blank placeholder resource.
 namespace Godot;
 
 /// <summary>A loaded resource.</summary>
-public class Resource
-{
-    public string ResourcePath { get; set; } = "";
-}
+public class Resource { }
 
 /// <summary>A 2D texture; on the stand-in a blank placeholder.</summary>
 public class Texture2D : Resource { }
@@ -30,7 +27,6 @@ public static class GD
             if (!Cache.TryGetValue(path, out var resource))
             {
                 resource = (Resource)Activator.CreateInstance(typeof(T))!;
-                resource.ResourcePath = path;
                 Cache[path] = resource;
             }
             return (T)(object)resource;

@@ -20,7 +20,7 @@ public class Node : GodotObject
     /// <summary>The tree this node is in, or null while it is outside any.</summary>
     internal SceneTree? Tree { get; private set; }
 
-    public bool IsInsideTree() => Tree is not null;
+    internal bool IsInsideTree() => Tree is not null;
 
     /// <summary>Called once, the first time the node enters a tree, after all its children are ready.</summary>
     public virtual void _Ready() { }
@@ -48,7 +48,7 @@ public class Node : GodotObject
 
     public IReadOnlyList<Node> GetChildren() => children.ToArray();
 
-    public Node? GetParent() => parent;
+    internal Node? GetParent() => parent;
 
     /// <summary>The parent as <typeparamref name="T"/>; another type throws <see cref="InvalidCastException"/>.</summary>
     public T GetParent<T>() where T : class => (T)(object)parent!;

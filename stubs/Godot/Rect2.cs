@@ -2,7 +2,7 @@
 namespace Godot;
 
 /// <summary>A rectangle of floats: a corner and a size.</summary>
-public struct Rect2 : IEquatable<Rect2>
+public struct Rect2
 {
     public Vector2 Position { get; set; }
     public Vector2 Size { get; set; }
@@ -15,18 +15,10 @@ public struct Rect2 : IEquatable<Rect2>
     /// <summary>Whether the point lies inside: the start edges count, the end edges do not.</summary>
     public readonly bool HasPoint(Vector2 point) =>
         point.X >= Position.X && point.Y >= Position.Y && point.X < End.X && point.Y < End.Y;
-
-    public static bool operator ==(Rect2 a, Rect2 b) => a.Equals(b);
-    public static bool operator !=(Rect2 a, Rect2 b) => !a.Equals(b);
-
-    public readonly bool Equals(Rect2 other) => Position == other.Position && Size == other.Size;
-    public override readonly bool Equals(object? obj) => obj is Rect2 other && Equals(other);
-    public override readonly int GetHashCode() => HashCode.Combine(Position, Size);
-    public override readonly string ToString() => $"[P: {Position}, S: {Size}]";
 }
 
 /// <summary>A rectangle of ints: a corner and a size.</summary>
-public struct Rect2I : IEquatable<Rect2I>
+public struct Rect2I
 {
     public Vector2I Position { get; set; }
     public Vector2I Size { get; set; }
@@ -35,12 +27,4 @@ public struct Rect2I : IEquatable<Rect2I>
     public Rect2I(int x, int y, int width, int height) : this(new(x, y), new(width, height)) { }
 
     public readonly Vector2I End => Position + Size;
-
-    public static bool operator ==(Rect2I a, Rect2I b) => a.Equals(b);
-    public static bool operator !=(Rect2I a, Rect2I b) => !a.Equals(b);
-
-    public readonly bool Equals(Rect2I other) => Position == other.Position && Size == other.Size;
-    public override readonly bool Equals(object? obj) => obj is Rect2I other && Equals(other);
-    public override readonly int GetHashCode() => HashCode.Combine(Position, Size);
-    public override readonly string ToString() => $"[P: {Position}, S: {Size}]";
 }

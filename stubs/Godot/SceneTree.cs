@@ -5,7 +5,7 @@ namespace Godot;
 /// <summary>The tree of nodes the engine runs.</summary>
 public sealed class SceneTree
 {
-    public Node Root { get; }
+    private Node Root { get; }
 
     /// <summary>Puts <paramref name="root"/> in the tree: its subtree enters and is readied, children first.</summary>
     public SceneTree(Node root)

@@ -2,7 +2,7 @@
 namespace Godot;
 
 /// <summary>A 2D affine transform: <c>X</c> and <c>Y</c> are the basis columns, <c>Origin</c> the translation.</summary>
-public struct Transform2D : IEquatable<Transform2D>
+public struct Transform2D
 {
     public Vector2 X;
     public Vector2 Y;
@@ -33,12 +33,4 @@ public struct Transform2D : IEquatable<Transform2D>
 
     public static Transform2D operator *(Transform2D left, Transform2D right) =>
         new(left.X * right.X.X + left.Y * right.X.Y, left.X * right.Y.X + left.Y * right.Y.Y, left * right.Origin);
-
-    public static bool operator ==(Transform2D a, Transform2D b) => a.Equals(b);
-    public static bool operator !=(Transform2D a, Transform2D b) => !a.Equals(b);
-
-    public readonly bool Equals(Transform2D other) => X == other.X && Y == other.Y && Origin == other.Origin;
-    public override readonly bool Equals(object? obj) => obj is Transform2D other && Equals(other);
-    public override readonly int GetHashCode() => HashCode.Combine(X, Y, Origin);
-    public override readonly string ToString() => $"[X: {X}, Y: {Y}, O: {Origin}]";
 }

@@ -32,7 +32,6 @@ public struct Vector2 : IEquatable<Vector2>
     public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.X - b.X, a.Y - b.Y);
     public static Vector2 operator -(Vector2 v) => new(-v.X, -v.Y);
     public static Vector2 operator *(Vector2 v, float scale) => new(v.X * scale, v.Y * scale);
-    public static Vector2 operator *(float scale, Vector2 v) => new(v.X * scale, v.Y * scale);
     public static Vector2 operator /(Vector2 v, float divisor) => new(v.X / divisor, v.Y / divisor);
     public static bool operator ==(Vector2 a, Vector2 b) => a.Equals(b);
     public static bool operator !=(Vector2 a, Vector2 b) => !a.Equals(b);
@@ -44,7 +43,7 @@ public struct Vector2 : IEquatable<Vector2>
 }
 
 /// <summary>A 2D vector of ints.</summary>
-public struct Vector2I : IEquatable<Vector2I>
+public struct Vector2I
 {
     public int X;
     public int Y;
@@ -52,11 +51,4 @@ public struct Vector2I : IEquatable<Vector2I>
     public Vector2I(int x, int y) { X = x; Y = y; }
 
     public static Vector2I operator +(Vector2I a, Vector2I b) => new(a.X + b.X, a.Y + b.Y);
-    public static bool operator ==(Vector2I a, Vector2I b) => a.Equals(b);
-    public static bool operator !=(Vector2I a, Vector2I b) => !a.Equals(b);
-
-    public readonly bool Equals(Vector2I other) => X == other.X && Y == other.Y;
-    public override readonly bool Equals(object? obj) => obj is Vector2I other && Equals(other);
-    public override readonly int GetHashCode() => HashCode.Combine(X, Y);
-    public override readonly string ToString() => $"({X}, {Y})";
 }

@@ -10,11 +10,7 @@ public sealed class MoveSet : IEquatable<MoveSet>
     private readonly string?[] slots = new string?[Slots];
 
     /// <summary>The ids fill the slots in order; fewer than four leave the rest empty.</summary>
-    public MoveSet(params string?[] ids)
-    {
-        if (ids.Length > Slots) throw new ArgumentException($"A move set holds at most {Slots} moves.", nameof(ids));
-        ids.CopyTo(slots, 0);
-    }
+    public MoveSet(params string?[] ids) => ids.CopyTo(slots, 0);
 
     public static MoveSet None { get; } = new();
 

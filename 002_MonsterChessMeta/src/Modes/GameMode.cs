@@ -73,10 +73,8 @@ public sealed class GameMode
                 continue;
             }
 
-            var roll = rng.NextInt(weights.Sum());
-            var kind = 0;
-            while (roll >= weights[kind]) roll -= weights[kind++];
-            yield return new ShopSlot(new PokeballOffer((BallKind)kind), CaptureRules.BallPrice((BallKind)kind));
+            var kind = (BallKind)OfferBuilder.DrawTier(weights, Enumerable.Repeat(1, weights.Count).ToArray(), rng);
+            yield return new ShopSlot(new PokeballOffer(kind), CaptureRules.BallPrice(kind));
         }
 
         yield return new ShopSlot(new PotionOffer(), CaptureRules.PotionPrice);

@@ -313,6 +313,7 @@ public sealed partial class RoguelikeRun : IRunMode
             ["visitor"] = Visitor?.Id,
             ["visitorSpecies"] = VisitorSpecies,
             ["visitorWare"] = VisitorWare?.ToString(),
+            ["stoneSlots"] = new JsonArray(stoneSlots.Select(s => s is { } put ? new JsonArray(put.Type.ToString(), put.Count) : null).ToArray()),
             ["seen"] = SaveJson.Strings(seenEvents.Order(StringComparer.Ordinal)),
             ["amulets"] = new JsonArray(amuletOrder.Select(id => (JsonNode)new JsonArray(id, amuletCounts[id])).ToArray()),
             ["items"] = new JsonArray(boardItems.Select(i => OfferJson.Write(i, Mode)).ToArray()),

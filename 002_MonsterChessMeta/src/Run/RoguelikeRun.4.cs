@@ -168,6 +168,11 @@ public sealed partial class RoguelikeRun : IRunMode
                 ? ware
                 : StoneWare.RareCandy)
             : null;
+        // Stones put down in the visitor's slots, [type, count] each, null for an empty slot.
+        for (var i = 0; i < StoneSlotCount; i++)
+            stoneSlots[i] = SaveJson.Arr(state, "stoneSlots").ElementAtOrDefault(i) is JsonArray put
+                && SaveJson.Enum<ElementType>(SaveJson.Str(put.ElementAtOrDefault(0))) is ElementType type
+                ? (type, SaveJson.Int(put.ElementAtOrDefault(1))) : null;
 
         foreach (string seen in SaveJson.Strings(SaveJson.Arr(state, "seen")))
         {

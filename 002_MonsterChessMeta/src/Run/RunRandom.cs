@@ -102,14 +102,9 @@ public sealed class RunRandom
 
     private DeterministicRandom Keyed(string name, params int[] keys) => new(Key(seed, name, keys));
 
-    /// <summary>An index drawn by the weights.</summary>
-    private static int Pick(IReadOnlyList<int> weights, DeterministicRandom rng)
-    {
-        int roll = rng.NextInt(weights.Sum());
-        int i = 0;
-        while (roll >= weights[i]) roll -= weights[i++];
-        return i;
-    }
+    /// <summary>An index drawn by the weights, as the offers draw a tier.</summary>
+    private static int Pick(IReadOnlyList<int> weights, DeterministicRandom rng) =>
+        OfferBuilder.DrawTier(weights, weights.Select(_ => 1).ToArray(), rng);
 
     /// <summary>
     /// A stream's seed from a root, a name and integer keys, each folded in with SplitMix64. The name

@@ -814,8 +814,8 @@ public sealed class Unit
         var priorMaxHp = Spec.Stats.MaxHp;
         Spec = grown;
         Grown = true;
-        // A form with another move list gets fresh rests, as at Transform; a pending cast or live
-        // channel of the old list goes with them.
+        // A form with a move list of another length gets fresh rests, as at Transform; a pending
+        // cast or live channel of the old list goes with them.
         if (moveRests.Length != (grown.Moves?.Count ?? 0))
         {
             moveRests = new int[grown.Moves?.Count ?? 0];

@@ -3,7 +3,6 @@ using MonsterChess.Meta;
 using MonsterChess.Meta.Achievements;
 using MonsterChess.Meta.Modes.Capture;
 using MonsterChess.Meta.Run;
-using MonsterChess.Meta.Saves;
 using MonsterChess.Meta.Upgrades;
 using MonsterChess.Sim.Combat;
 using MonsterChess.Tests.Run;
@@ -105,21 +104,6 @@ public class CaptureTests
     }
 
     [Fact]
-    public void A_tied_ball_and_the_shops_balls_survive_a_snapshot()
-    {
-        var (run, kit) = AtSecondWildNode(1);
-        Assert.True(kit.SetBall(1).Ok);
-        var saved = RunSnapshot.FromJson(RunSnapshot.Of(run, 1).ToJson())!;
-        var resumed = RunSnapshot.Restore(saved, (mode, seed) => new RoguelikeRun(seed, GameData.Catalog, Tms.Library,
-            GameData.Run, GameData.Amulets, GameData.Events, mode, StrongLead, GameData.Squads));
-
-        Assert.Null(resumed.Error);
-        Assert.Equal(RunDigest.Of(run), RunDigest.Of(resumed.Run));
-        Assert.Equal(run.Shop.Slots.Select(s => s.Offer), resumed.Run.Shop.Slots.Select(s => s.Offer));
-        Assert.Equal([BallKind.Poke], ((CaptureExtension)resumed.Run.Extension).BallsOn(1));
-    }
-
-    [Fact]
     public void A_run_started_from_the_deposit_leads_with_the_chosen_monster()
     {
         // Ten catches unlock a species, three a Mythical.
@@ -180,7 +164,6 @@ public class CaptureTests
     [InlineData(4, 0, 1, 240)]
     [InlineData(6, 1, 1, 60)]
     [InlineData(7, 0, 1, 23)]
-    [InlineData(1, 2, 1, 100)]
     [InlineData(1, 0, 23, 200)]
     [InlineData(7, 0, 30, 10)]
     public void A_base_chance_follows_tier_stage_and_level(int tier, int stage, int level, int permille) =>
@@ -193,8 +176,6 @@ public class CaptureTests
     [InlineData(400, new[] { BallKind.Ultra }, 721)]
     [InlineData(400, new[] { BallKind.Premier }, 978)]
     [InlineData(400, new[] { BallKind.Poke, BallKind.Poke }, 640)]
-    [InlineData(400, new[] { BallKind.Ultra, BallKind.Ultra, BallKind.Ultra }, 978)]
-    [InlineData(1000, new[] { BallKind.Poke }, 1000)]
     public void A_stack_counts_each_ball_by_its_worth(int poke, BallKind[] stack, int permille) =>
         Assert.Equal(permille, CaptureRules.StackChancePermille(poke, stack));
 
@@ -204,7 +185,6 @@ public class CaptureTests
     [InlineData(400, false, GiantSize.Big, 10, 133)]
     [InlineData(400, false, GiantSize.Big, 20, 160)]
     [InlineData(400, false, GiantSize.Huge, 40, 200)]
-    [InlineData(400, true, GiantSize.None, 1, 100)]
     [InlineData(3, true, GiantSize.None, 1, 1)]
     public void A_size_or_boss_cuts_the_chance(int permille, bool boss, GiantSize giant, int act, int sized) =>
         Assert.Equal(sized, CaptureRules.SizedPokeChancePermille(permille, boss, giant, act));

@@ -79,7 +79,7 @@ public class MapScreenTests
     }
 
     [Fact]
-    public void MapLeadStandsOnTheCurrentNodeOrBeforeTheFirstTravelAtThePanelsEdge()
+    public void MapLeadStandsOnTheCurrentNodeOrBeforeTheFirstTravelAtThePanelsEdgeAndFollowsThePartysHead()
     {
         // The lead's feet are the centre of its shadow's rows.
         static (Vector2 Feet, DrawTextureRectRegionCommand Sprite) Lead(MapScreen screen)
@@ -100,10 +100,19 @@ public class MapScreenTests
         Assert.InRange(feet.Y, here.Y - half, here.Y + half);
 
         run = Travelled(0);
-        (feet, _) = Lead(Drawn(run));
+        var screen = new MapScreen(run);
+        var tree = new SceneTree(screen);
+        tree.Step(1.0 / 60);
+        (feet, _) = Lead(screen);
         var first = run.ReachableNodes()[0];
         var level = MapScreen.CentreOf(run.Map, first).Y;
         Assert.InRange(feet.X, MapScreen.MapPanel.Position.X, MapScreen.MapPanel.Position.X + 64f);
         Assert.InRange(feet.Y, level - MapScreen.IconSize(first.Kind) / 2f, level + MapScreen.IconSize(first.Kind) / 2f);
+
+        // Another monster at the party's head takes the starter's place on the map.
+        Assert.True(run.Party.Recruit(133, 5, out _).Ok);
+        Assert.True(run.Party.Sell(run.Party.Monsters[0].Id).Ok);
+        tree.Step(1.0 / 60);
+        Assert.Same(SpriteSheets.For(133), Lead(screen).Sprite.Texture);
     }
 }

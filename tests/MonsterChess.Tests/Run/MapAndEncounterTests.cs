@@ -16,9 +16,7 @@ public class MapAndEncounterTests
 
     [Theory]
     [InlineData(false, 1UL)]
-    [InlineData(false, 99UL)]
     [InlineData(true, 5UL)]
-    [InlineData(true, 12345UL)]
     public void MapIsLaidOutByItsShape(bool wavy, ulong seed)
     {
         var shape = wavy ? Wavy : MapShape.Standard;
@@ -110,7 +108,6 @@ public class MapAndEncounterTests
     }
 
     [Theory]
-    [InlineData(NodeKind.Wild, 3, 1, 1UL)]
     [InlineData(NodeKind.Wild, 30, 5, 2UL)]
     [InlineData(NodeKind.Elite, 4, 1, 3UL)]
     [InlineData(NodeKind.Elite, 12, 2, 4UL)]

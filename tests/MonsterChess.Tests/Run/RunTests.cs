@@ -4,7 +4,9 @@ using MonsterChess.Meta.Modes.Capture;
 using MonsterChess.Meta.Run;
 using MonsterChess.Meta.Saves;
 using MonsterChess.Meta.Upgrades;
+using MonsterChess.Sim.Battle;
 using MonsterChess.Sim.Combat;
+using MonsterChess.Sim.Units;
 using Xunit;
 
 namespace MonsterChess.Tests.Run;
@@ -77,6 +79,19 @@ public class RunTests
             : won ? RunPhase.Picking : RunPhase.Placement;
         Assert.Equal(phase, run.Phase);
         return report;
+    }
+
+    /// <summary>Enemies left standing make a loss, which costs life; a fight nobody survives is a draw, free off a boss.</summary>
+    [Theory]
+    [InlineData(true, BattleOutcome.Loss)]
+    [InlineData(false, BattleOutcome.Draw)]
+    public void ALossLeavesEnemiesStandingADrawLeavesNobody(bool enemiesStand, BattleOutcome outcome)
+    {
+        var (run, _) = Placed();
+        var setup = run.TryStartBattle(out _)!.Setup;
+        var survivors = enemiesStand ? Enumerable.Range(setup.TeamA.Count, setup.TeamB.Count).ToArray() : [];
+        var report = run.ResolveBattle(new BattleResult(Team.B, 1, survivors, []));
+        Assert.Equal((outcome, enemiesStand), (report.Outcome, report.HpLost > 0));
     }
 
     [Fact]

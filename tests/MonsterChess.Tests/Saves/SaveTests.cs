@@ -7,6 +7,7 @@ using MonsterChess.Meta.Saves;
 using MonsterChess.Meta.Upgrades;
 using MonsterChess.Sim.Combat;
 using MonsterChess.Sim.Core;
+using MonsterChess.Sim.Types;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text.Json.Nodes;
@@ -119,6 +120,17 @@ public class SaveTests
         Assert.True(run.Travel(run.ReachableNodes()[0].Id).Ok);
         run.DevSummonVisitor("lost_pokemon");
         return (run, JsonNode.Parse(RunSnapshot.Of(run, Seed).ToJson())!);
+    }
+
+    /// <summary>Stones put down at a visitor who takes them are still down after a resume.</summary>
+    [Fact]
+    public void StonesPutDownAtAVisitorAreResumed()
+    {
+        var (run, _) = Placed();
+        run.DevSummonVisitor("healer");
+        run.Party.GrantStones(ElementType.Bug, 10);
+        Assert.True(run.PutStones(3, ElementType.Bug, 10).Ok);
+        Assert.Equal((ElementType.Bug, 10), Restored(RunSnapshot.Of(run, Seed).ToBytes()).StoneSlot(3));
     }
 
     [Fact]

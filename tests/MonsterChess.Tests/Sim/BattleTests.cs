@@ -9,9 +9,9 @@ namespace MonsterChess.Tests.Sim;
 
 public class BattleTests
 {
-    /// <summary>A test move: a special Normal hit on each victim, with an optional sure status.</summary>
+    /// <summary>A test move: a special Normal hit on each victim, with an optional sure status or stun.</summary>
     private sealed record TestMove(string Id, StatusCondition Status = StatusCondition.None,
-        int ChargeTicks = 0, int Hits = 1, bool Walks = false, int? Range = null) : IBehaviour
+        int ChargeTicks = 0, int Hits = 1, bool Walks = false, int? Range = null, int Stun = 0) : IBehaviour
     {
         public ElementType? DamageType => ElementType.Normal;
         public void Invoke(SpellContext context) => Strike(context, [context.Target]);
@@ -19,10 +19,18 @@ public class BattleTests
         {
             foreach (var victim in victims)
             {
-                context.DealDamage(victim, new MoveSpec(Id, ElementType.Normal, 30, MoveCategory.Special));
+                var move = new MoveSpec(Id, ElementType.Normal, 30, MoveCategory.Special);
+                context.DealDamage(victim, move);
                 if (Status != StatusCondition.None) context.ApplyStatus(victim, Status, 100);
+                if (Stun > 0) context.Stun(victim, move, Stun);
             }
         }
+    }
+
+    /// <summary>A test move that banks a boost for the caster's next move of one type.</summary>
+    private sealed record Bank(string Id, ElementType Type) : IBehaviour
+    {
+        public void Invoke(SpellContext context) => context.Empower(context.Caster, 100, Type);
     }
 
     private static UnitSpec Spec(string id, int hp = 100, int range = 1, int energyMax = 30,
@@ -119,16 +127,46 @@ public class BattleTests
     }
 
     [Fact]
+    public void ASleepingOrStunnedUnitDoesNothingUntilItWakes()
+    {
+        var foe = Spec("foe", 400, energyMax: 0, moves: [new TestMove("doze", StatusCondition.Sleep), new TestMove("bash", Stun: 40)]);
+        var events = BattleSimulator.Run(new BattleSetup([new(Spec("a", 400), 3, 3)], [new(foe, 3, 4)], 1)).Events;
+
+        var held = events.OfType<StatusApplied>().Select(e => (e.Tick, e.Ticks))
+            .Concat(events.OfType<UnitStunned>().Select(e => (e.Tick, e.Ticks))).ToList();
+        Assert.Equal([40, 90], held.Select(h => h.Ticks).Distinct().Order());
+        Assert.All(held, h => Assert.DoesNotContain(events, e => e.Tick > h.Tick && e.Tick < h.Tick + h.Ticks
+            && e is UnitAttacked { AttackerId: 0 } or UnitMoved { UnitId: 0 }));
+        Assert.Contains(events, e => e is UnitAttacked { AttackerId: 0 });
+    }
+
+    [Fact]
     public void AMoveOffItsLineWalksToACellItCanBeCastFrom()
     {
         // Energy 0 means every ready attack picks the move; the foe stands out of every walk line.
         var caster = Spec("caster", energyMax: 0, moves: [new TestMove("beam", Walks: true)]);
         var result = BattleSimulator.Run(new BattleSetup([new(caster, 0, 0)], [new(Spec("foe", 300, range: 9), 4, 7)], 1));
 
-        var events = result.Events.ToList();
-        var launch = events.OfType<ProjectileLaunched>().First();
-        Assert.Contains(events.Take(events.IndexOf(launch)), e => e is UnitMoved { UnitId: 0 });
-        Assert.NotNull(WalkPath.DirectionTo(launch.From, BoardGeometry.FromOffset(4, 7)));
+        // It launches from the nearest cell on a walk line with the foe, not from wherever the walk
+        // toward the foe first meets one.
+        var launch = result.Events.OfType<ProjectileLaunched>().First();
+        Assert.Equal((BoardGeometry.FromOffset(4, 3), WalkDirection.Up), (launch.From, launch.Direction));
+    }
+
+    [Fact]
+    public void ABankedBoostLapsesOnAMoveOfAnotherTypeAndRidesAWalkedOne()
+    {
+        var caster = Spec("caster", 400, energyMax: 0, moves: [new Bank("fire", ElementType.Fire),
+            new TestMove("plain", Walks: true), new Bank("normal", ElementType.Normal), new TestMove("boosted", Walks: true)]);
+        var foe = Spec("foe", 400);
+        var events = BattleSimulator.Run(new BattleSetup([new(caster, 3, 0)], [new(foe, 3, 4)], 1)).Events.ToList();
+
+        // The fire boost lapses as the normal move is cast, not as it is banked.
+        Assert.IsType<EmpowerEnded>(events[events.FindIndex(e => e is SpellCast { SpellId: "plain" }) - 1]);
+        // The normal boost rides the walked move to its strike: doubled, it beats any plain roll.
+        var struck = events.FindIndex(e => e is ProjectileStruck { SpellId: "boosted" });
+        var unboosted = DamageCalculator.Compute(caster, foe, new MoveSpec("boosted", ElementType.Normal, 30, MoveCategory.Special), 100);
+        Assert.True(Assert.IsType<DamageDealt>(events[struck + 1]).Amount > unboosted.Amount);
     }
 
     [Fact]
