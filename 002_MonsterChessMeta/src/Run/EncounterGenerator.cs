@@ -1,4 +1,5 @@
 using MonsterChess.Content;
+using MonsterChess.Meta.Achievements;
 using MonsterChess.Meta.Boosts;
 using MonsterChess.Sim.Battle;
 using MonsterChess.Sim.Combat;
@@ -74,7 +75,7 @@ public sealed class EncounterGenerator
         {
             themes = RunRules.MapThemes(mapAct);
             var weights = TierWeights(act, stronger: kind != NodeKind.Wild);
-            int count = Math.Min(MostUnits, RunRules.EnemyCount(kind, enemyDepth) + (strongWild ? 1 : 0));
+            int count = SquadSize(kind, enemyDepth, strongWild);
             // The streak counter rolls once for the squad; the tank counter takes the first units.
             var resisting = streak is { } top && rng.Chance(top.ChancePercent) ? Resisting(top.Top) : null;
             var countering = tank is { } t ? Countering(t.SpeciesId) : null;
@@ -112,7 +113,7 @@ public sealed class EncounterGenerator
     {
         int level = RunRules.EnemyLevel(kind, enemyDepth, progression);
         var themes = RunRules.MapThemes(mapAct);
-        int count = Math.Min(MostUnits, RunRules.EnemyCount(kind, enemyDepth) + (strongWild ? 1 : 0));
+        int count = SquadSize(kind, enemyDepth, strongWild);
         var mythicals = Mythicals;
         var species = new List<int>();
         if (mythicals.Count > 0) species.Add(mythicals[rng.NextInt(mythicals.Count)]);
@@ -207,6 +208,10 @@ public sealed class EncounterGenerator
         return open.Length == 0 ? null : open[rng.NextInt(open.Length)];
     }
 
+    /// <summary>The node's count of enemies, one more for a strong squad, never more than a board seats.</summary>
+    private static int SquadSize(NodeKind kind, int enemyDepth, bool strongWild) =>
+        Math.Min(MostUnits, RunRules.EnemyCount(kind, enemyDepth) + (strongWild ? 1 : 0));
+
     private IReadOnlyList<int> Mythicals => run.ShopByTier.Count > 6 ? run.ShopByTier[6] : [];
 
     /// <summary>The act's weights of tiers 1 to 6 (Mythicals are never drawn here); one tier up for the
@@ -248,11 +253,7 @@ public sealed class EncounterGenerator
         return id => TypesOf(id).Any(types.Contains);
     }
 
-    private IEnumerable<ElementType> TypesOf(int speciesId)
-    {
-        var species = catalog.ById(speciesId);
-        return species.Type2 is { } second ? [species.Type1, second] : [species.Type1];
-    }
+    private IEnumerable<ElementType> TypesOf(int speciesId) => BattleContext.Types(catalog.ById(speciesId));
 
     /// <summary>Each species at a free cell of the enemy's side, drawn in unit order: attackers in the
     /// back rows 6-7, the others in the front rows 4-5.</summary>
