@@ -149,9 +149,9 @@ public sealed class EncounterGenerator
             : Spec(e, u with { Giant = GiantSize.Huge }, match)).ToArray();
 
     /// <summary>The coach's extra unit: drawn like a wild one from the coach's own stream, at the
-    /// encounter's level, leaning to the arena's theme.</summary>
+    /// encounter's level, leaning to the arena's theme. Never a Ditto: it joins after the transforms are set.</summary>
     public UnitSpec Reinforcement(Encounter e, int act, DeterministicRandom coach, int mapAct, MatchFactors? match) =>
-        Spec(e, new EncounterUnit(DrawSpecies(TierWeights(act, stronger: false), RunRules.MapThemes(mapAct), null, e.ShownLevel, coach), 0, 0), match);
+        Spec(e, new EncounterUnit(DrawSpecies(TierWeights(act, stronger: false), RunRules.MapThemes(mapAct), id => id != Ditto, e.ShownLevel, coach), 0, 0), match);
 
     /// <summary>How an enemy Ditto's copy is scaled: by the strength match, or not at all.</summary>
     public static Func<UnitStats, UnitStats>? EnemyCopyStats(Encounter e, int act, MatchFactors? m) =>

@@ -21,7 +21,7 @@ public sealed record UpdateManifest(string Version, string Url, string Sha256, l
         manifest = null;
         if (string.IsNullOrEmpty(json)) return false;
         JsonObject? root;
-        try { root = JsonNode.Parse(json) as JsonObject; }
+        try { root = JsonNode.Parse(json, documentOptions: new JsonDocumentOptions { AllowDuplicateProperties = false }) as JsonObject; }
         catch (JsonException) { return false; }
         // Each field must have the right JSON type. A size written as a string, or a fractional
         // size, is refused.

@@ -37,6 +37,7 @@ public class UpdateTests
         Manifest(version: "\"1.4.0-beta\""),                   // unparseable version
         Manifest(sha256: "\"abc123\""),                        // not a SHA-256
         "{\"version\":\"1.4.0\"}",                             // incomplete
+        Manifest().Replace("{", "{\"version\":\"0.0.1\","),    // a repeated key
     };
 
     [Theory, MemberData(nameof(Refused))]
