@@ -13,11 +13,11 @@ public static class LearnText
 		var kept = news.Where(n => party.Find(n.MonsterId) is not null).ToArray();
 		foreach (var entry in kept.Where(n => n.LearnedSlot is not null))
 			lines.Add(Name(party, entry.MonsterId) + " learned " + party.Catalog.Spells[entry.Drawn].Name);
-		// From here on only unplaced entries remain, so a forgotten move is reported only when the
-		// drawn move was not placed.
-		kept = kept.Where(n => n.LearnedSlot is null).ToArray();
+		// A forgotten move is reported whether or not the drawn move was placed.
 		foreach (var entry in kept.Where(n => n.Forgotten is not null))
 			lines.Add(Name(party, entry.MonsterId) + " forgot " + party.Catalog.Spells[entry.Forgotten!].Name + " to make room.");
+		// From here on only unplaced entries remain.
+		kept = kept.Where(n => n.LearnedSlot is null).ToArray();
 		// One closing line per report: named when a single monster waits, counted when several do.
 		var unplaced = kept.Select(n => n.MonsterId).Distinct().ToArray();
 		if (unplaced.Length == 1) lines.Add(Name(party, unplaced[0]) + " has a move to learn");

@@ -174,8 +174,8 @@ public sealed class ChaseRoute
         }
         path = ChaseRoute.WithoutSpurs(path);
         List<int>? detour = ChaseRoute.LongestClear(path, grid);
-        // A null detour means every cell is clear or every cell is covered, so the whole loop is
-        // kept; otherwise only the longest clear stretch is used as an open route.
+        // A null detour means every cell is clear, or no two clear cells stand together, so the
+        // whole loop is kept; otherwise only the longest clear stretch is used as an open route.
         return detour is null ? new ChaseRoute(ChaseRoute.Turns(path.Select(grid.PointOf).ToList())) : new ChaseRoute(ChaseRoute.Ends(detour.Select(grid.PointOf).ToList()), false);
     }
 
@@ -271,7 +271,7 @@ public sealed class ChaseRoute
 
     /// <summary>The longest run of consecutive cells on the closed path whose runner does not stand on a
     /// scenery body, for the direction of either adjacent step; the run may continue past the wrap seam.
-    /// <c>null</c> where no cell or every cell is covered.</summary>
+    /// <c>null</c> where no cell is covered or no two cells in a row are clear.</summary>
     /// <param name="loop">The closed path with no spurs.</param>
     /// <param name="grid">The planning cells.</param>
     private static List<int>? LongestClear(List<int> loop, Grid grid)
@@ -314,7 +314,8 @@ public sealed class ChaseRoute
                 }
             }
         }
-        return best;
+        // A single clear cell makes no route to walk, so it counts as fully covered.
+        return best.Count > 1 ? best : null;
     }
 
     /// <summary>

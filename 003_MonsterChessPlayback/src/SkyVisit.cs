@@ -48,8 +48,8 @@ public sealed record SkyVisit(int Species, double Start, Vector2 From, Vector2 T
         var rightward = Unit(seed, 3) < 0.5;
         const float Low = Margin;
         // High is the top edge of the lowest lane that keeps the sprite inside the margin; a
-        // window shorter than 2 × 40 + 192 = 272 makes High fall below Low.
-        var High = height - Margin - Size;
+        // window shorter than 2 × 40 + 192 = 272 leaves only the Low lane.
+        var High = Math.Max(Low, height - Margin - Size);
         var lane = Low + (High - Low) * (float)Unit(seed, 4);
         var wobble = Math.Clamp(lane + MaxDrift * (2 * (float)Unit(seed, 5) - 1), Low, High);
 

@@ -61,9 +61,9 @@ public sealed class OfferBuilder
     {
         Species species = catalog.ById(speciesId);
         ElementType[] types = species.StoneTyping.Concat(species.Evolutions.SelectMany(step => step.StoneTypes)).Distinct().ToArray();
-        // A species with no stones or evolutions has an empty list here, so the 60% branch needs
-        // at least one typing to index into.
-        IReadOnlyList<ElementType> pool = rng.Chance(60) ? types : InPlayStoneTypes;
+        // A species with no stones or evolutions has an empty list here, so it always takes the
+        // in-play set.
+        IReadOnlyList<ElementType> pool = rng.Chance(60) && types.Length > 0 ? types : InPlayStoneTypes;
         return pool[rng.NextInt(pool.Count)];
     }
 
@@ -177,8 +177,10 @@ public sealed class OfferBuilder
         int tier = Math.Min(run.Tiers[wantedSpecies] + 1, 5);
         // A shop species one tier up (capped at five) that doesn't lead to the wanted species.
         int[] eligible = run.ShopByTier[tier - 1].Where(id => !InLine(id, wantedSpecies)).ToArray();
-        // If every species in that shop tier leads to the wanted one, eligible is empty and
-        // NextInt gets zero.
+        // If every species in that shop tier leads to the wanted one, the tiers below it are drawn
+        // from as well.
+        if (eligible.Length == 0)
+            eligible = run.ShopByTier.Take(tier).SelectMany(ids => ids).Where(id => !InLine(id, wantedSpecies)).ToArray();
         return eligible[rng.NextInt(eligible.Length)];
     }
 

@@ -19,6 +19,31 @@ public class HudRulesTests
         Assert.Equal(end, bar.ShieldEnd, 9);
     }
 
+    /// <summary>A window too short for the margins still gets a pass, along the top lane.</summary>
+    [Fact]
+    public void SkyVisitInAShortWindowFliesTheTopLane()
+    {
+        var visit = SkyVisit.At(144, 7, 0, 0, 800, 200);
+        Assert.Equal((40f, 40f), (visit.From.Y, visit.To.Y));
+    }
+
+    /// <summary>Scenery that leaves only single clear cells on the route keeps the whole loop for the runners.</summary>
+    [Fact]
+    public void ChaseRouteWithNoClearStretchKeepsTheLoop()
+    {
+        // Every grid row is covered, save the four cells under the loop's corners.
+        var scenery = new List<ChaseRoute.Box>();
+        for (var y = 0; y <= 100; y += 2)
+        {
+            double[] edges = y is 30 or 70 ? [-10, 30, 70, 110] : [-10, 110];
+            for (var i = 0; i + 1 < edges.Length; i++) scenery.Add(new(edges[i], y - 1, edges[i + 1], y + 1));
+        }
+        var feet = new ChaseRoute.Box(0, 0, 0, 0);
+        var route = ChaseRoute.Around(new(40, 40, 60, 60), scenery, new(0, 0, 100, 100), 10, feet, feet);
+        Assert.Equal((new BoardPoint(35, 30), new BoardPoint(1, 0)), route.Runner(0, 1, 5));
+        Assert.True(route.Closed);
+    }
+
     [Fact]
     public void DamageTrailHoldsThenDrainsToTheFillAndSnapsOnAHeal()
     {

@@ -34,6 +34,16 @@ public class GrowthTests
         Refused(run, () => run.UseRareCandy(eevee), Party.NoneOwnedReason(BoostRules.RareCandyName));
     }
 
+    /// <summary>A move learned by forgetting another reports both; a move left waiting closes the report.</summary>
+    [Fact]
+    public void DraftNewsNamesEveryLearnedAndForgottenMove()
+    {
+        var (run, caterpie) = Placed();
+        Assert.True(run.Party.Recruit(12, 1, out var butterfree).Ok);
+        Assert.Equal(["Butterfree learned Gust", "Butterfree forgot Tackle to make room.", "Caterpie has a move to learn"],
+            LearnText.News([new DraftNews(butterfree, "gust", "tackle", 1), new DraftNews(caterpie, "protect", null)], run.Party));
+    }
+
     /// <summary>A level-only step, a step paid in both of the form's types, and a branch the stone picks.</summary>
     [Theory]
     [InlineData(10, new ElementType[0], 11)]

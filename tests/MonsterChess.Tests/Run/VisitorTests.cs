@@ -2,6 +2,7 @@ using MonsterChess.Content;
 using MonsterChess.Meta;
 using MonsterChess.Meta.Modes.Capture;
 using MonsterChess.Meta.Run;
+using MonsterChess.Sim.Core;
 using MonsterChess.Sim.Types;
 using Xunit;
 using static MonsterChess.Tests.Run.RunTests;
@@ -89,6 +90,22 @@ public class VisitorTests
         Assert.Null(run.Party.Find(wanted));
         Assert.Equal(deal.RewardSpecies, run.Party.Find(reward)!.SpeciesId);
         Assert.Null(run.CollectorDealOpen);
+    }
+
+    /// <summary>A reward whose own pool is empty is drawn from the wider one: the collector's from the
+    /// tiers below, a stone for a species with no stone typing from the typings in play.</summary>
+    [Fact]
+    public void RewardsWithAnEmptyPoolDrawFromTheWiderOne()
+    {
+        var tierFive = new RunCatalog([10], GameData.Run.Pool, [[133], [], [], [], [10]], new Dictionary<int, int> { [10] = 5, [133] = 1 });
+        Assert.Equal(133, new OfferBuilder(GameData.Catalog, Tms.Library, tierFive)
+            .CollectorReward(10, 1, new DeterministicRandom(1), out _));
+
+        var plain = new Species(900, "plain", "Plain", ElementType.Steel, null, 0, Archetype.Defending, 50, 50, 50, 50, 50, 50);
+        var offers = new OfferBuilder(new SpeciesCatalog([.. GameData.Catalog.All, plain], GameData.Catalog.Spells.Values,
+            new Dictionary<int, IReadOnlyList<string>>(), new Dictionary<int, IReadOnlyList<string>>()), Tms.Library, GameData.Run);
+        for (ulong seed = 1; seed <= 20; seed++)
+            Assert.Contains(offers.StoneTypeFor(900, new DeterministicRandom(seed)), offers.InPlayStoneTypes);
     }
 
     [Fact]
