@@ -25,7 +25,7 @@ public sealed class Unit
     private int statusDamageCountdown;
 
     /// <summary>
-    /// The per-pulse damage of the single internal DoT slot (PORTING_NOTES.md §9.3). Applying a new DoT
+    /// The per-pulse damage of the single internal DoT slot. Applying a new DoT
     /// simply overwrites the slot (<see cref="ApplyDot"/>).
     /// </summary>
     private int dotDamage;
@@ -43,7 +43,7 @@ public sealed class Unit
     private int dotCountdown;
 
     /// <summary>
-    /// The healing percent of the DoT slot's drain (PORTING_NOTES.md §9.3): each pulse that removes HP
+    /// The healing percent of the DoT slot's drain: each pulse that removes HP
     /// heals the <see cref="DotDrainer"/> for this percent of it. Zero makes the DoT a plain one.
     /// </summary>
     private int dotDrainPercent;
@@ -120,10 +120,10 @@ public sealed class Unit
     /// <summary>The side this unit fights for — drives enemy/ally targeting and the objective outcome.</summary>
     public Team Team { get; }
 
-    /// <summary>The battle's current weather (PORTING_NOTES.md §7.7a), set when the unit is created.</summary>
+    /// <summary>The battle's current weather, set when the unit is created.</summary>
     public Weather Weather { get; init; }
 
-    /// <summary>Combat-relevant configuration for this unit (a projection of a roster <c>Instance</c> — PORTING_NOTES.md §5.6 / §5.7).</summary>
+    /// <summary>Combat-relevant configuration for this unit (a projection of a roster <c>Instance</c>).</summary>
     public UnitSpec Spec { get; private set; }
 
     /// <summary>Current position on the hex map. Settable so movement/transformation can relocate it (COMBAT_RULES.md §2.2 e).</summary>
@@ -153,7 +153,7 @@ public sealed class Unit
     public int Shield { get; private set; }
 
     /// <summary>
-    /// The live attack buff (PORTING_NOTES.md §16.2e): the clamped sum of its modifiers on attack.
+    /// The live attack buff: the clamped sum of its modifiers on attack.
     /// Damage is computed from <see cref="EffectiveSpec"/>, so a buff lands the tick it is applied.
     /// </summary>
     public int AttackBuff { get; private set; }
@@ -176,14 +176,14 @@ public sealed class Unit
     public int StatusTicks { get; private set; }
 
     /// <summary>
-    /// The blind effect (<c>config.blind</c>, PORTING_NOTES.md §16.2a): the percentage chance an action
+    /// The blind effect (<c>config.blind</c>): the percentage chance an action
     /// the unit would take is cancelled — zero when blind is off. Persistent until <see cref="Cleanse"/>
     /// (COMBAT_RULES.md §11).
     /// </summary>
     public int BlindChance { get; private set; }
 
     /// <summary>
-    /// Applies blind on a hit (PORTING_NOTES.md §16.2a): keeps the higher chance when one is already
+    /// Applies blind on a hit: keeps the higher chance when one is already
     /// walking.
     /// </summary>
     internal void Blind(int chance)
@@ -270,7 +270,7 @@ public sealed class Unit
 
     /// <summary>
     /// Consecutive ticks the unit wanted to move but couldn't (COMBAT_RULES.md §3.2) — the stand-still
-    /// counter (PORTING_NOTES.md §15).
+    /// counter.
     /// </summary>
     internal int StuckTicks { get; set; }
 
@@ -326,8 +326,7 @@ public sealed class Unit
     /// fields) so callers stay unaware of the slot's representation.</summary>
     public bool HasDot => dotPulsesLeft > 0;
 
-    /// <summary>The element the ticking DoT was inflicted as, or null when the slot is free (PROTOCOL_DESIGN.md §5.3;
-    /// PORTING_NOTES.md §17.2).</summary>
+    /// <summary>The element the ticking DoT was inflicted as, or null when the slot is free (PROTOCOL_DESIGN.md §5.3).</summary>
     public ElementType? DotType { get; private set; }
 
     /// <summary>The per-pulse damage of the DoT slot.</summary>
@@ -337,17 +336,17 @@ public sealed class Unit
     internal Unit DotDrainer { get; private set; }
 
     /// <summary>The unit whose ability applied the slot's DoT — the battle log's debuff "source"
-    /// (PROTOCOL_DESIGN.md §5.3 CONDITION; PORTING_NOTES.md §17.2b); separate from the drain target.</summary>
+    /// (PROTOCOL_DESIGN.md §5.3 CONDITION); separate from the drain target.</summary>
     internal Unit DotSource { get; private set; }
 
     /// <summary>
-    /// Whether the slot's DoT counts as a special strike rather than plain poison (PORTING_NOTES.md §9.3).
+    /// Whether the slot's DoT counts as a special strike rather than plain poison.
     /// </summary>
     internal bool DotSpecial { get; private set; }
 
     /// <summary>The unit whose strike last inflicted a status condition on this one (null when cleansed or
     /// self-inflicted) — the battle log's debuff "source" for a condition, mirroring <see cref="DotSource"/>
-    /// (PROTOCOL_DESIGN.md §5.3 CONDITION; PORTING_NOTES.md §17.2b).</summary>
+    /// (PROTOCOL_DESIGN.md §5.3 CONDITION).</summary>
     internal Unit StatusSource { get; private set; }
 
     /// <summary>The element effectiveness the slot's pulses deal under (PROTOCOL_DESIGN.md §5.6).</summary>
@@ -378,8 +377,7 @@ public sealed class Unit
     internal void Immunize(int ticks) => ImmuneTicks = Math.Max(ImmuneTicks, ticks);
 
     /// <summary>
-    /// Ticks the immunity down and reports whether it just came off — like <see cref="TickStun"/>
-    /// (PORTING_NOTES.md §9.3).
+    /// Ticks the immunity down and reports whether it just came off — like <see cref="TickStun"/>.
     /// </summary>
     internal bool TickImmunity()
     {
@@ -473,13 +471,13 @@ public sealed class Unit
     }
 
     /// <summary>
-    /// Applies a DoT to the unit's single internal slot (PORTING_NOTES.md §9.3) — the config-authored
+    /// Applies a DoT to the unit's single internal slot — the config-authored
     /// <c>poison</c> effect: up to <paramref name="pulses"/> pulses, each ticking
     /// <paramref name="damagePerPulse"/> HP under <paramref name="effectiveness"/>, the first after one
     /// rhythm. Applying over an occupying DoT overwrites it outright; a positive
     /// <paramref name="drainPercent"/> makes each pulse heal <paramref name="source"/>, which also names the
-    /// unit whose strike applied it (PORTING_NOTES.md §17.2b), and
-    /// <paramref name="special"/> marks the DoT as a special strike (PORTING_NOTES.md §9.3).
+    /// unit whose strike applied it, and
+    /// <paramref name="special"/> marks the DoT as a special strike.
     /// </summary>
     internal void ApplyDot(ElementType type, int damagePerPulse, int effectiveness, int pulses,
         Unit source = null, int drainPercent = 0, bool special = false)
@@ -504,15 +502,15 @@ public sealed class Unit
     }
 
     /// <summary>
-    /// Heals the DoT's drainer for the drain percent of <paramref name="removed"/> HP the slot dealt
-    /// (PORTING_NOTES.md §9.3). Returns the HP actually restored; zero when there is no drainer or it is
+    /// Heals the DoT's drainer for the drain percent of <paramref name="removed"/> HP the slot dealt.
+    /// Returns the HP actually restored; zero when there is no drainer or it is
     /// at full health.
     /// </summary>
     internal int Drain(int removed) => DotDrainer?.Heal(removed * dotDrainPercent / 100) ?? 0;
 
     /// <summary>
     /// Ticks the DoT slot down and reports whether a pulse just came due: <c>true</c> fires the
-    /// caller's damage step (PORTING_NOTES.md §9.3). The slot empties when its last pulse has been dealt.
+    /// caller's damage step. The slot empties when its last pulse has been dealt.
     /// </summary>
     internal bool TickDot()
     {
@@ -596,7 +594,7 @@ public sealed class Unit
 
     /// <summary>
     /// Records or refreshes a source-keyed hold (one per source and stat, the later application refreshing
-    /// its percent and tick count, PORTING_NOTES.md §16.2a), recounts the stats, and reports the stat's new
+    /// its percent and tick count), recounts the stats, and reports the stat's new
     /// total.
     /// </summary>
     private int Hold(BuffStat stat, int percent, string source, int ticks)
@@ -683,7 +681,7 @@ public sealed class Unit
         return changed;
     }
 
-    /// <summary>The stat's live total (its clamped modifier sum, PORTING_NOTES.md §16.2a) — the
+    /// <summary>The stat's live total (its clamped modifier sum) — the
     /// BUFF_NUDGE frame's <c>total</c> (PROTOCOL_DESIGN.md §7.8).</summary>
     public int BuffTotal(BuffStat stat) => stat switch
     {
@@ -694,7 +692,7 @@ public sealed class Unit
     };
 
     /// <summary>
-    /// Clamped per-stat sums (PORTING_NOTES.md §16.2a, -50..+100 for every stat), then the effective spec's
+    /// Clamped per-stat sums (-50..+100 for every stat), then the effective spec's
     /// rebuild with the burn attack-halving folded in last.
     /// </summary>
     private void Recount()
@@ -775,7 +773,7 @@ public sealed class Unit
     }
 
     /// <summary>
-    /// Sets the unit's HP to <paramref name="hp"/>, clamped to its max (PORTING_NOTES.md §16.2e); the caller
+    /// Sets the unit's HP to <paramref name="hp"/>, clamped to its max; the caller
     /// has checked that the unit may be revived.
     /// </summary>
     internal void Revive(int hp) => CurrentHp = Math.Min(hp, Spec.Stats.MaxHp);
@@ -784,7 +782,7 @@ public sealed class Unit
     public bool Transformed { get; private set; }
 
     /// <summary>Transmogrifies this unit into its configured form: its spec, health and moves become the new
-    /// form's and its energy empties (COMBAT_RULES.md §2.2 e, PORTING_NOTES.md §18.17) — stats follow the new form,
+    /// form's and its energy empties (COMBAT_RULES.md §2.2 e) — stats follow the new form,
     /// not the old. The move-rest bookkeeping resets too.</summary>
     internal void Transform()
     {
@@ -837,20 +835,19 @@ public sealed class Unit
     /// <summary>Attacks this unit has landed since battle start.</summary>
     public int AttacksLanded { get; private set; }
 
-    /// <summary>Casts this unit has committed (attacks and moves alike) this battle (PORTING_NOTES.md §16.3,
-    /// §16.6).</summary>
+    /// <summary>Casts this unit has committed (attacks and moves alike) this battle.</summary>
     public int CastsMade { get; private set; }
 
-    /// <summary>Counts one more committed cast (PORTING_NOTES.md §16.3, §16.6).</summary>
+    /// <summary>Counts one more committed cast.</summary>
     internal void AdvanceCastCount() => CastsMade++;
 
-    /// <summary>True once the meter is at its EnergyMax ceiling (PORTING_NOTES.md §16.3).</summary>
+    /// <summary>True once the meter is at its EnergyMax ceiling.</summary>
     public bool IsEnergyFull => CurrentEnergy >= Spec.Stats.EnergyMax;
 
     /// <summary>
     /// Per-slot reuse rests — index-aligned with <see cref="UnitSpec.Moves"/> (the wire's move_rests
     /// block, PROTOCOL_DESIGN.md §5.5). Zero means ready; after a cast the slot
-    /// re-rests that move's own <see cref="IBehaviour.RestBars"/> (PORTING_NOTES.md §16.2b).
+    /// re-rests that move's own <see cref="IBehaviour.RestBars"/>.
     /// </summary>
     public IReadOnlyList<int> MoveRests => moveRestsView;
 
@@ -891,7 +888,7 @@ public sealed class Unit
     public IBehaviour PendingMove => pendingIndex < 0 ? null : Spec.Moves[pendingIndex];
 
     /// <summary>
-    /// The cast decision (COMBAT_RULES.md §2.2 step 2, PORTING_NOTES.md §16.2b): the pending move while
+    /// The cast decision (COMBAT_RULES.md §2.2 step 2): the pending move while
     /// one is mid-cast (or awaiting Cast_Complete); else — energy gate satisfied — the first configured
     /// move off its reuse rest, scanning from <see cref="NextMove"/> and advancing the cursor past it;
     /// else null. When every move is resting, the charge is spent and every rest counts down one.
@@ -934,7 +931,7 @@ public sealed class Unit
     }
 
     /// <summary>
-    /// Spends the pending move (PROTOCOL_DESIGN.md §9.3x, PORTING_NOTES.md §16.2b/§16.2c): empties the
+    /// Spends the pending move (PROTOCOL_DESIGN.md §9.3x): empties the
     /// meter, counts one rest down from every configured move, then sets the cast slot's rest to the move's
     /// own <see cref="IBehaviour.RestBars"/> and clears the pending cast.
     /// </summary>
@@ -1028,7 +1025,7 @@ public sealed class Unit
     }
 
     /// <summary>Adds <paramref name="amount"/> to the meter, capped at the maximum — a no-op while immune
-    /// (PORTING_NOTES.md §18.17, COMBAT_RULES.md §14.6).</summary>
+    /// (COMBAT_RULES.md §14.6).</summary>
     private void AddEnergy(int amount)
     {
         // While immune, attack and damage gain are both lost; the per-tick bank is still cleared
@@ -1041,7 +1038,7 @@ public sealed class Unit
         CurrentEnergy = Math.Min(Spec.Stats.EnergyMax, CurrentEnergy + amount);
     }
 
-    /// <summary>Sum of the live modifiers of a stat, clamped to -50..+100 (PORTING_NOTES.md §16.2a).</summary>
+    /// <summary>Sum of the live modifiers of a stat, clamped to -50..+100.</summary>
     private int Bounded(BuffStat stat)
     {
         var total = 0;
@@ -1058,7 +1055,7 @@ public sealed class Unit
         return Math.Clamp(total, -50, 100);
     }
 
-    /// <summary>One live hold on a stat (PORTING_NOTES.md §16.2a): the source and stat are its identity,
+    /// <summary>One live hold on a stat: the source and stat are its identity,
     /// so a second application from the same source refreshes it; Percent is signed (negative for a
     /// debuff) and TicksLeft counts the hold's remaining lifetime down to the tick it lapses.</summary>
     private sealed class Modifier
