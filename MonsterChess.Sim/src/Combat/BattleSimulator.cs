@@ -36,7 +36,7 @@ public static partial class BattleSimulator
         DeterministicRandom rng = new(setup.Seed);
         List<Unit> units = SpawnUnits(setup, events);
         Projectiles projectiles = new();
-        bool[] occupancy = new bool[56];
+        bool[] occupancy = new bool[BoardGeometry.HexCount];
         // These arrays are indexed by unit Id. This works because every Id is the unit's index in
         // the list, for spawned and summoned units alike.
         int[] reportedEnergy = new int[units.Count];
@@ -62,7 +62,7 @@ public static partial class BattleSimulator
         int? mewtwoSeed = null;
         // The first Sudden Death strike lands at tick 2700 and the board collapse begins at tick
         // 3600. After that they repeat every 60 and every 30 ticks.
-        int nextMewtwo = 2700;
+        int nextMewtwo = SimConstants.MaxTicks;
         int nextCollapse = 3600;
         while (true)
         {
@@ -182,7 +182,7 @@ public static partial class BattleSimulator
             "mewtwo",
             ElementType.Normal,
             null,
-            new UnitStats(1, 0, 0, 100, 0, 0, 0, 0, 0, 0),
+            new UnitStats(1, 0, 0, MewtwoOffense, 0, 0, 0, 0, 0, 0),
             move);
         DamageResult damage = DamageCalculator.Compute(
             attacker, target.EffectiveSpec, move, DamageCalculator.RollFor(rng), weather);
@@ -202,7 +202,7 @@ public static partial class BattleSimulator
             }
             // The collapse deals a tenth of max HP and at least 1. MaxHp 45 takes 4, and MaxHp 5
             // takes 1. The amount dealt is capped at the HP the unit had.
-            int damage = Math.Max(1, unit.Spec.Stats.MaxHp * 10 / 100);
+            int damage = Math.Max(1, unit.Spec.Stats.MaxHp * SimConstants.SuddenDeathCollapsePercent / 100);
             int before = unit.CurrentHp;
             unit.TakeDamage(damage);
             int dealt = Math.Min(damage, before);
@@ -219,7 +219,7 @@ public static partial class BattleSimulator
             throw new ArgumentException("Both teams must field at least one unit.", nameof(setup));
         }
         List<Unit> units = new(setup.TeamA.Count + setup.TeamB.Count);
-        bool[] taken = new bool[56];
+        bool[] taken = new bool[BoardGeometry.HexCount];
         Place(setup.TeamA, Team.A, units, taken, setup);
         Place(setup.TeamB, Team.B, units, taken, setup);
         foreach (Unit unit in units)
@@ -249,7 +249,7 @@ public static partial class BattleSimulator
     {
         int players = 0;
         int bosses = 0;
-        bool[] taken = new bool[56];
+        bool[] taken = new bool[BoardGeometry.HexCount];
         foreach (Unit unit in units)
         {
             if (!unit.Alive)
@@ -492,7 +492,7 @@ public static partial class BattleSimulator
         {
             unit.ChannelCharging = false;
             unit.ChannelHit = nextHit + 1;
-            unit.ChannelTicks = 15;
+            unit.ChannelTicks = SimConstants.ChargedHitInterval;
         }
         else
         {
@@ -726,7 +726,7 @@ public static partial class BattleSimulator
                     unit.Revive(restored);
                     // After drinking, the same unit cannot drink again until 3 ticks have passed.
                     // A death within that window is resolved normally.
-                    potionCooldownUntil[unit.Id] = tick + 3;
+                    potionCooldownUntil[unit.Id] = tick + SimConstants.PotionCooldownTicks;
                     events.Add(new PotionUsed(tick, unit.Id, potion, restored, unit.CurrentHp));
                 }
                 else

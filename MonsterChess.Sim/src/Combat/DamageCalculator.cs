@@ -39,7 +39,7 @@ public static class DamageCalculator
 
         var primary = TypeChart.Effectiveness(move.Type, defender.Type1);
         // A defender with one type counts as neutral (4 quarters) against the second factor.
-        var secondary = defender.Type2 is { } second ? TypeChart.Effectiveness(move.Type, second) : 4;
+        var secondary = defender.Type2 is { } second ? TypeChart.Effectiveness(move.Type, second) : TypeChart.Neutral;
         var effectiveness = primary * secondary;
         // Any zero factor means immunity: zero damage, not the one-point floor applied below.
         if (effectiveness == 0)
@@ -76,7 +76,7 @@ public static class DamageCalculator
     /// <summary>
     /// The roll is 85 to 100 inclusive, given that NextInt(16) returns 0..15.
     /// </summary>
-    public static int RollFor(DeterministicRandom rng) => 85 + rng.NextInt(16);
+    public static int RollFor(DeterministicRandom rng) => SimConstants.MinDamageRollPercent + rng.NextInt(16);
 }
 
 /// <summary>

@@ -14,7 +14,7 @@ public static class Pathfinder
     /// The board's cell count; every index from BoardGeometry.IndexOf must fall below it for the
     /// stack buffers to hold.
     /// </summary>
-    private const int CellCount = 56;
+    private const int CellCount = BoardGeometry.HexCount;
 
     /// <summary>
     /// The first step on a shortest route from `from` to `goal` through cells `blocked`

@@ -36,18 +36,18 @@ internal sealed class Projectiles
             var elapsed = tick - flight.LaunchTick;
             // Steps land only on multiples of six ticks after launch. Step n covers Steps[n - 1],
             // so tick +6 is index 0.
-            if (elapsed <= 0 || elapsed % 6 != 0)
+            if (elapsed <= 0 || elapsed % SimConstants.WalkStepTicks != 0)
             {
                 continue;
             }
 
-            var step = elapsed / 6;
+            var step = elapsed / SimConstants.WalkStepTicks;
             Strike(flight, flight.Steps[step - 1], units, tick, events, rng);
         }
 
         // A flight is removed once its last step has fired. Example: 3 steps last until launch +
         // 18.
-        flights.RemoveAll(flight => tick - flight.LaunchTick >= flight.Steps.Count * 6);
+        flights.RemoveAll(flight => tick - flight.LaunchTick >= flight.Steps.Count * SimConstants.WalkStepTicks);
     }
 
     private static void Strike(Flight flight, IReadOnlyList<Hex> hexes, IReadOnlyList<Unit> units, int tick,

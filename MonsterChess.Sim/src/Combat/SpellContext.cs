@@ -124,7 +124,7 @@ public sealed class SpellContext
         // Uses the same quarter-based product as DamageCalculator; zero means the unit is immune
         // to the move's type.
         var outgoing = TypeChart.Effectiveness(move.Type, spec.Type1)
-                       * (spec.Type2 is { } type ? TypeChart.Effectiveness(move.Type, type) : 4);
+                       * (spec.Type2 is { } type ? TypeChart.Effectiveness(move.Type, type) : TypeChart.Neutral);
         if (outgoing == 0)
         {
             return;

@@ -25,7 +25,7 @@ public static partial class Targeting
             // whoever is nearest.
             Lock(self, FindTarget(self, units, occupancy, hunted: self.Spec.Hunts) ?? FindTarget(self, units, occupancy));
         }
-        else if (self.StuckTicks >= 30)
+        else if (self.StuckTicks >= SimConstants.StuckTicksBeforeRetarget)
         {
             // Stuck too long on this target: try anyone else, and keep this one if
             // nobody else is left (§3.2c).

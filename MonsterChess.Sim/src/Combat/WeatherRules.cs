@@ -16,7 +16,9 @@ public static class WeatherRules
     /// Fractions stay integer so results are exact and repeat across machines: a boosted 50 becomes
     /// 50 * 6 / 5 = 60, a cut one 50 * 4 / 5 = 40.
     /// </summary>
-    private static readonly (int, int) None = (1, 1), Boost = (6, 5), Cut = (4, 5);
+    private static readonly (int, int) None = (1, 1),
+        Boost = (SimConstants.WeatherBoostNumerator, SimConstants.WeatherDenominator),
+        Cut = (SimConstants.WeatherCutNumerator, SimConstants.WeatherDenominator);
 
     /// <summary>
     /// Weather's fraction of a move (§17.5): the numerator/denominator this move is
@@ -46,5 +48,5 @@ public static class WeatherRules
     };
 
     /// <summary>The chip amount (§17.6): 0.5% of max_hp, at least 1.</summary>
-    public static int Chip(UnitSpec unit) => Max(1, unit.Stats.MaxHp * 5 / 1000);
+    public static int Chip(UnitSpec unit) => Max(1, unit.Stats.MaxHp * SimConstants.WeatherChipPerMille / 1000);
 }

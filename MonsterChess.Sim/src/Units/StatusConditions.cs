@@ -45,12 +45,12 @@ public static class StatusConditions
     /// </remarks>
     public static int Duration(StatusCondition condition) => condition switch
     {
-        StatusCondition.Burn => 180,
-        StatusCondition.Poison => 180,
-        StatusCondition.Paralysis => 150,
-        StatusCondition.Sleep => 90,
-        StatusCondition.Confusion => 120,
-        StatusCondition.Slow => 90,
+        StatusCondition.Burn => SimConstants.BurnTicks,
+        StatusCondition.Poison => SimConstants.PoisonTicks,
+        StatusCondition.Paralysis => SimConstants.ParalysisTicks,
+        StatusCondition.Sleep => SimConstants.SleepTicks,
+        StatusCondition.Confusion => SimConstants.ConfusionTicks,
+        StatusCondition.Slow => SimConstants.SlowTicks,
         _ => throw new ArgumentOutOfRangeException(nameof(condition), condition, "Unhandled condition; add a case here."),
     };
 

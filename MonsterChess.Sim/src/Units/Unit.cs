@@ -302,7 +302,7 @@ public sealed class Unit
             // below 12. Example: interval 40 with +100 gives 20; at the -50 floor it gives 80.
             var interval = AttackSpeedBuff == 0
                 ? Spec.Stats.AttackInterval
-                : Math.Max(12, Spec.Stats.AttackInterval * 100 / (100 + AttackSpeedBuff));
+                : Math.Max(SimConstants.MinAttackInterval, Spec.Stats.AttackInterval * 100 / (100 + AttackSpeedBuff));
             // The status stretch applies after the floor of 12, so a paralysed unit can go to 18.
             return Slowed(interval);
         }
@@ -414,7 +414,7 @@ public sealed class Unit
         StatusTicks = StatusConditions.Duration(condition);
         // Reset on every application, so the first burn or poison pulse lands 30 ticks after it
         // takes hold.
-        statusDamageCountdown = 30;
+        statusDamageCountdown = SimConstants.StatusDamageInterval;
         // Only burn changes stats, so other conditions skip the rebuild; their interval stretch is
         // read live from Status.
         if (condition == StatusCondition.Burn)
@@ -445,7 +445,7 @@ public sealed class Unit
         if (condition is StatusCondition.Burn or StatusCondition.Poison &&
             --statusDamageCountdown == 0)
         {
-            statusDamageCountdown = 30;
+            statusDamageCountdown = SimConstants.StatusDamageInterval;
             // Example: max HP 100 gives 6 per pulse (100/16 truncated); any max HP below 32 still
             // loses 1.
             pulseDamage = Math.Max(1, Spec.Stats.MaxHp / 16);
@@ -498,7 +498,7 @@ public sealed class Unit
         dotEffectiveness = effectiveness;
         dotPulsesLeft = pulses;
         // Example: 3 pulses land on the 15th, 30th and 45th ticks after application.
-        dotCountdown = 15;
+        dotCountdown = SimConstants.DotPulseInterval;
     }
 
     /// <summary>
@@ -526,7 +526,7 @@ public sealed class Unit
             return false;
         }
 
-        dotCountdown = 15;
+        dotCountdown = SimConstants.DotPulseInterval;
         dotPulsesLeft--;
         if (dotPulsesLeft == 0)
         {
@@ -722,7 +722,7 @@ public sealed class Unit
         {
             Stats = Spec.Stats with
             {
-                Attack = burned ? baseAttack * 50 / 100 : baseAttack,
+                Attack = burned ? baseAttack * SimConstants.BurnAttackPercent / 100 : baseAttack,
                 Defense = Spec.Stats.Defense * (100 + DefenseBuff) / 100,
             },
         };
@@ -1052,7 +1052,7 @@ public sealed class Unit
 
         // The sum is clamped, not each modifier, so a large buff can cancel a debuff before the
         // floor or cap applies.
-        return Math.Clamp(total, -50, 100);
+        return Math.Clamp(total, -SimConstants.MaxDebuffPercent, SimConstants.MaxBuffPercent);
     }
 
     /// <summary>One live hold on a stat: the source and stat are its identity,
