@@ -59,7 +59,7 @@ public static partial class BattleSimulator
             startingHp += placement.Spec.Stats.MaxHp;
         }
         int battleTick = 0;
-        int? mewtwoSeed = null;
+        int? previousMewtwoPower = null;
         // The first Sudden Death strike lands at tick 2700 and the board collapse begins at tick
         // 3600. After that they repeat every 60 and every 30 ticks.
         int nextMewtwo = SimConstants.MaxTicks;
@@ -89,10 +89,10 @@ public static partial class BattleSimulator
                 // The first strike seeds its power from team B's living Special Attack, and every
                 // later strike grows from the previous power. For example, an average of 80 gives
                 // 80 * 130 / 100 = 104, then 119, then 136.
-                int power = mewtwoSeed == null
+                int power = previousMewtwoPower == null
                     ? SeedMewtwoPower(units)
-                    : GrowMewtwoPower(mewtwoSeed.Value);
-                mewtwoSeed = power;
+                    : GrowMewtwoPower(previousMewtwoPower.Value);
+                previousMewtwoPower = power;
                 StrikeMewtwo(units, power, battleTick, events, rng, setup.Weather);
                 nextMewtwo = battleTick + SuddenDeathCastIntervalTicks;
             }
@@ -134,20 +134,20 @@ public static partial class BattleSimulator
     /// </summary>
     private static int SeedMewtwoPower(List<Unit> units)
     {
-        long starting = 0;
+        long specialAttackSum = 0;
         int survivors = 0;
         for (int i = 0; i < units.Count; i++)
         {
             if (units[i].Team == Team.B && units[i].Alive)
             {
-                starting += units[i].Spec.Stats.SpecialAttack;
+                specialAttackSum += units[i].Spec.Stats.SpecialAttack;
                 survivors++;
             }
         }
         // Integer division truncates the average. With no living team B unit the average is 0, and
         // the Math.Max below lifts the power to 1.
-        int startingPower = survivors == 0 ? 0 : (int)(starting / survivors);
-        return Math.Max(1, startingPower * RepresentativeMovePower / 100);
+        int averageSpecialAttack = survivors == 0 ? 0 : (int)(specialAttackSum / survivors);
+        return Math.Max(1, averageSpecialAttack * RepresentativeMovePower / 100);
     }
 
     /// <summary>

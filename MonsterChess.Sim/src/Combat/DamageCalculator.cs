@@ -110,8 +110,8 @@ internal static class Hits
         }
 
         // The damage actually dealt, capped by the hit points the target had.
-        var reflected = Math.Min(amount, hpBefore);
-        events.Add(new DamageDealt(tick, target.Id, amount, effectiveness, target.CurrentHp, from, special, reflected));
+        var dealt = Math.Min(amount, hpBefore);
+        events.Add(new DamageDealt(tick, target.Id, amount, effectiveness, target.CurrentHp, from, special, dealt));
         // The shield event is logged only when absorption changed it, and it comes after the
         // damage event.
         if (target.Shield != shieldBefore)
@@ -121,6 +121,6 @@ internal static class Hits
 
         // The return is capped at the HP the target had, so overkill is not counted as damage
         // dealt.
-        return reflected;
+        return dealt;
     }
 }

@@ -123,9 +123,9 @@ public sealed class SpellContext
         var spec = unit.EffectiveSpec;
         // Uses the same quarter-based product as DamageCalculator; zero means the unit is immune
         // to the move's type.
-        var outgoing = TypeChart.Effectiveness(move.Type, spec.Type1)
-                       * (spec.Type2 is { } type ? TypeChart.Effectiveness(move.Type, type) : TypeChart.Neutral);
-        if (outgoing == 0)
+        var effectiveness = TypeChart.Effectiveness(move.Type, spec.Type1)
+                            * (spec.Type2 is { } type ? TypeChart.Effectiveness(move.Type, type) : TypeChart.Neutral);
+        if (effectiveness == 0)
         {
             return;
         }

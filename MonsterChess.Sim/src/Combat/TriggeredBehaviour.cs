@@ -31,7 +31,7 @@ public sealed record TriggerSpec
     public bool FiresFor(Unit unit) => On switch
     {
         TriggerOn.AttacksLanded => unit.AttacksLanded is var count && count > 0 && count % Every == 0,
-        TriggerOn.CastsMade => unit.CastsMade is var count2 && count2 > 0 && count2 % Every == 0,
+        TriggerOn.CastsMade => unit.CastsMade is var count && count > 0 && count % Every == 0,
         _ => throw new ArgumentOutOfRangeException(nameof(On), On, "Unhandled trigger kind; add a case here."),
     };
 }

@@ -39,15 +39,15 @@ public static class HexLine
         {
             // Scaled sample point from + (toward - from) * k / d; the nudges add to zero, so the
             // point stays on the plane Q + R + S == 0.
-            long s6q = (long)from.Q * d * Scale + (long)(toward.Q - from.Q) * k * Scale + NudgeQ;
-            long s6r = (long)from.R * d * Scale + (long)(toward.R - from.R) * k * Scale + NudgeR;
-            long s6s = (long)from.S * d * Scale + (long)(toward.S - from.S) * k * Scale + NudgeS;
+            long sampleQ = (long)from.Q * d * Scale + (long)(toward.Q - from.Q) * k * Scale + NudgeQ;
+            long sampleR = (long)from.R * d * Scale + (long)(toward.R - from.R) * k * Scale + NudgeR;
+            long sampleS = (long)from.S * d * Scale + (long)(toward.S - from.S) * k * Scale + NudgeS;
             // Rounding each coordinate on its own can break Q + R + S == 0; the one with the
             // largest error is rebuilt from the other two.
-            int q = RoundDiv(s6q, den), r = RoundDiv(s6r, den), s = RoundDiv(s6s, den);
-            long errQ = Math.Abs((long)q * den - s6q);
-            long errR = Math.Abs((long)r * den - s6r);
-            long errS = Math.Abs((long)s * den - s6s);
+            int q = RoundDiv(sampleQ, den), r = RoundDiv(sampleR, den), s = RoundDiv(sampleS, den);
+            long errQ = Math.Abs((long)q * den - sampleQ);
+            long errR = Math.Abs((long)r * den - sampleR);
+            long errS = Math.Abs((long)s * den - sampleS);
             if (errQ > errR && errQ > errS)
                 q = -r - s;
             else if (errR > errS)
