@@ -50,7 +50,6 @@ public static class DamageCalculator
         var special = move.IsSpecial;
         var attackStat = special ? attacker.Stats.SpecialAttack : attacker.Stats.Attack;
         var defenceStat = special ? defender.Stats.SpecialDefense : defender.Stats.Defense;
-        var burst = move.Power;
         // Same-type bonus: half again when the attacker shares the move's type.
         var bonusNumerator = attacker.HasType(move.Type) ? 3 : 2;
 
@@ -60,7 +59,7 @@ public static class DamageCalculator
         // to early rounding. Example: attack 100, power 80, bonus 3, effectiveness 16, roll 100,
         // multiplier 1 gives 384,000,000. With defence 100 that is over 200 × 32 × 100 × 1 =
         // 640,000, which is 600.
-        var numerator = (long)attackStat * burst * bonusNumerator * effectiveness * rollPercent * attackMultiplier;
+        var numerator = (long)attackStat * move.Power * bonusNumerator * effectiveness * rollPercent * attackMultiplier;
         var denominator = (long)(100 + defenceStat) * EffectivenessDenominator * 100 * defenceMultiplier;
         var damage = numerator / denominator;
         // Non-immune hits always deal at least 1.

@@ -45,9 +45,9 @@ public static class HexLine
             // Rounding each coordinate on its own can break Q + R + S == 0; the one with the
             // largest error is rebuilt from the other two.
             int q = RoundDiv(sampleQ, den), r = RoundDiv(sampleR, den), s = RoundDiv(sampleS, den);
-            long errQ = Math.Abs((long)q * den - sampleQ);
-            long errR = Math.Abs((long)r * den - sampleR);
-            long errS = Math.Abs((long)s * den - sampleS);
+            long errQ = Math.Abs(q * den - sampleQ);
+            long errR = Math.Abs(r * den - sampleR);
+            long errS = Math.Abs(s * den - sampleS);
             if (errQ > errR && errQ > errS)
                 q = -r - s;
             else if (errR > errS)
