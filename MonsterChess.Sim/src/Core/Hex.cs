@@ -1,7 +1,7 @@
 namespace MonsterChess.Sim.Core;
 
 /// <summary>
-/// A hex, flat-topped, axial coordinates.
+/// A hex, pointy-top, axial coordinates.
 /// </summary>
 /// <remarks>
 /// Only two of the three coordinates are stored (Q + R + S == 0).

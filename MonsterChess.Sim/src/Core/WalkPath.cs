@@ -90,7 +90,7 @@ public static class WalkPath
     public static WalkDirection Nearest(Hex from, Hex target)
     {
         Hex d = target - from;
-        // For a flat-topped hex, 2q + r is proportional to the horizontal offset and r times the
+        // For a pointy-top hex, 2q + r is proportional to the horizontal offset and r times the
         // square root of three to the vertical one.
         long level = 2 * (long)d.Q + d.R;
         // Squaring removes the irrational factor: d = (1, 1) gives level 3, 9 >= 3, so Right.
