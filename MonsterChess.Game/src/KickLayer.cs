@@ -103,7 +103,7 @@ public partial class KickLayer : Node2D
             // Homeward art at the surface's scale: cozy's dust is fat, cute's is crisp.
             var pixel = palette.KicksDrift
                 ? new Vector2(ArtPixel, ArtPixel)
-                : palette.Drift == PixelDrift.Fat
+                : palette.Grain == PixelGrain.Fat
                     ? new Vector2(ArtPixel, 2 * ArtPixel)
                     : new Vector2(2 * ArtPixel, 2 * ArtPixel);
             var rect = new Rect2(ArtGrid.Snap(p), pixel);
