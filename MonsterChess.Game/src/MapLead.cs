@@ -76,8 +76,8 @@ public partial class MapLead : Control
 		
 		// Alternates between frame columns 0 and 1 every StepSeconds, taken from the third row of
 		// the sheet.
-		int row = (int)(ArtClock.Seconds / StepSeconds) % 2;
-		var source = new Rect2(row * frame, 2 * frame, frame, frame);	
+		int column = (int)(ArtClock.Seconds / StepSeconds) % 2;
+		var source = new Rect2(column * frame, 2 * frame, frame, frame);	
 		// Puts the bottom centre of the art bounds on the foot. With the fallback bounds (8, 8,
 		// 32, 32) the offset is (24, 40) × 2 = (48, 80).
 		var position = foot - new Vector2(art.Position.X + art.Size.X / 2f, art.End.Y) * SpriteScale;

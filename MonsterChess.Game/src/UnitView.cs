@@ -126,7 +126,7 @@ public partial class UnitView : Node2D
 
         // Multiplies on top of whichever tint was chosen.
         if (frame.Transformed) Visual.Modulate *= TransformTint;
-        if (frame.Growth is { } g && Visual is MonsterVisual size)
+        if (frame.Growth is { } g && Visual is MonsterVisual figure)
         {
             //flickers between the previous size and the new one; from growth 1 on the new size holds
             cameAs ??= Size;
@@ -135,7 +135,7 @@ public partial class UnitView : Node2D
             var flicker = g >= 1.0 || (int)(g * GrowFlickers) % 2 == 1;
             var show = flicker ? GiantSize.Big : cameAs.Value;
             // Resize only when the shown size changes, not every frame.
-            if (show != Size) { Size = show; size.Resize(show); }
+            if (show != Size) { Size = show; figure.Resize(show); }
             //while still flickering, the new size is shown brighter
             if (flicker && g < 1.0) Visual.Modulate *= new Color(1.6f, 1.6f, 1.6f, 1f);
         }
@@ -201,13 +201,13 @@ public partial class UnitView : Node2D
         // bar + pips ALWAYS above the head: never drifts over the monster, clears Giants
         var barY = BarRise + (Visual is MonsterVisual m ? m.ExtraHeight : 0f);
         // The rect starts at -28, so the 56-wide bar is centred on the origin.
-        var center = new Vector2(-BarWidth / 2f, -barY);
-        HealthBarArt.Draw(this, new Rect2(center, new Vector2(BarWidth, BarHeight)), HpHeight, bar, trail.Fraction);
+        var barTopLeft = new Vector2(-BarWidth / 2f, -barY);
+        HealthBarArt.Draw(this, new Rect2(barTopLeft, new Vector2(BarWidth, BarHeight)), HpHeight, bar, trail.Fraction);
 
         // stunned: spinning stars above
         if (stunned)
         {
-            var stunCenter = new Vector2(0, center.Y - 8);
+            var stunCenter = new Vector2(0, barTopLeft.Y - 8);
             for (int i = 0; i < 3; i++)
             {
                 // 5 radians a second; the three stars sit 120 degrees apart on a flat ellipse,
@@ -221,7 +221,7 @@ public partial class UnitView : Node2D
         var x = 32f;     // right of the bar
         // Marks start just past the bar's right edge (28); each drawn mark moves x on by IconSize
         // so the rest pack leftward.
-        var iconY = center.Y + BarHeight / 2f;
+        var iconY = barTopLeft.Y + BarHeight / 2f;
         if (buffs.HasFlag(BuffFlags.Attack))
         {
             DrawTextureRect(AttackIcon, new Rect2(x, iconY - IconSize / 2f, IconSize, IconSize), false);
@@ -264,7 +264,7 @@ public partial class UnitView : Node2D
             {
                 // drifting z
                 var k = t % 1f;
-                PixelText.DrawOutlined(this, UiFonts.Kind.Value, new Vector2(8, center.Y - 6 - IconSize * k), "z", UiPalette.White with { A = 1f - k });
+                PixelText.DrawOutlined(this, UiFonts.Kind.Value, new Vector2(8, barTopLeft.Y - 6 - IconSize * k), "z", UiPalette.White with { A = 1f - k });
             }
             else if (status == StatusCondition.Slow && (int)(t * 6) % 3 == 0)
             {
