@@ -1,6 +1,7 @@
 using System.Linq;
 using Godot;
 using MonsterChess.Playback;
+using MonsterChess.Sim;
 using MonsterChess.Sim.Types;
 
 namespace MonsterChess.Game;
@@ -55,7 +56,7 @@ public partial class KickLayer : Node2D
             if (hit is null) continue;
             // With a missile, the burst starts 10 ticks later; before that, travel is negative and
             // nothing draws.
-            double travel = kick.Ticks - (SpellArt.For(hit.SpellId).Missile is null ? 0 : 10);
+            double travel = kick.Ticks - (SpellArt.For(hit.SpellId).Missile is null ? 0 : PlaybackTiming.SpellFlightTicks);
             var typed = TypedLandings.Contains(
                 screen.Content.Catalog.Spells[hit.SpellId].Type);
             landings += Burst(screen, palette, kick, travel,
@@ -79,8 +80,8 @@ public partial class KickLayer : Node2D
         float life = (float)(ticks / 8.0);
         // Motion time is ticks/30, separate from the fade; at ticks 4, t ≈ 0.133 and a Gravity
         // fall adds 0.5·900·0.0178 ≈ 8 px.
-        float t = (float)(ticks / 30.0);
-        var center = screen.ToScreen(HexLayout.ToPoint(kick.Hex)) + new Vector2(0, 18);
+        float t = (float)(ticks / SimConstants.TicksPerSecond);
+        var center = screen.ToScreen(HexLayout.ToPoint(kick.Hex)) + new Vector2(0, FeetUnits * ArenaLayout.HexPx * ArenaLayout.ViewScale);
         int seed = Seed(kick);
         int n = count + (typed.HasValue ? 3 + (int)(Scatter.Unit(seed, kick.StartTick, 98) * 2) : 0);
 
