@@ -57,7 +57,7 @@ public partial class MapLead : Control
 			// If the sprite's top would rise above the panel's padded top, stand it to the left of
 			// the node's icon, dropped by BesideDrop, so the whole sprite stays on the map.
 			if (foot.Y - drawn < panel.Position.Y + PanelPad)
-				foot = new Vector2(centre.X - drop - PanelPad - half, centre.Y + BesideDrop);
+				foot = new Vector2(centre.X - drop - Beside - half, centre.Y + BesideDrop);
         }
         else
         {
