@@ -16,7 +16,7 @@ public static class OfferStyle
 		MonsterOffer monster => TierStyle.BandCard(monster.Tier),
 		TmOffer tm => TierStyle.Card(content.Tms[tm.TmId].Tier),
 		StoneOffer _ => "CardStone",
-		Meta.Modes.Capture.PokeballOffer ball => TierStyle.Card(CaptureRules.BallTier(ball.Kind)),
+		PokeballOffer ball => TierStyle.Card(CaptureRules.BallTier(ball.Kind)),
 		ItemOffer _ => TierStyle.Card(1),
 		_ => "CardAmulet"
 	};

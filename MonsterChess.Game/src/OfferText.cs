@@ -14,8 +14,8 @@ public static class OfferText
 		StoneOffer { Count: 1 } stone => $"{stone.Type} stone",
 		StoneOffer stone => $"{stone.Count} {stone.Type} stones",
 		AmuletOffer amulet => content.Amulet(amulet.AmuletId).Name + "\n" + content.Amulet(amulet.AmuletId).Text,
-		Meta.Run.PotionOffer => "Potion\nHeals 2 HP, saves a fainting monster from the board",
-		Meta.Modes.Capture.PokeballOffer ball => CaptureRules.BallName(ball.Kind) + "\nDrag onto a wild or boss enemy: if it faints, the ball may catch it" + Boost(ball.Kind),
+		PotionOffer => "Potion\nHeals 2 HP, saves a fainting monster from the board",
+		PokeballOffer ball => CaptureRules.BallName(ball.Kind) + "\nDrag onto a wild or boss enemy: if it faints, the ball may catch it" + Boost(ball.Kind),
 		VitaminOffer vitamin => Meta.Boosts.BoostRules.Name(vitamin.Kind) + "\n" + Meta.Boosts.BoostRules.Text(vitamin.Kind),
 		EtherOffer ether => Meta.Boosts.BoostRules.Name(ether.Kind) + "\n" + Meta.Boosts.BoostRules.Text(ether.Kind),
 		_ => offer.ToString()
