@@ -95,7 +95,7 @@ public partial class UnitView : Node2D
         if (configuredSpecies is not null && screen.Content.SpeciesBySimId.TryGetValue(frame.SpeciesId, out var sp)
          && sp.Name != configuredSpecies) Configure(sp, frame.Team == Team.A ? Facing.Right : Facing.Left, configuredSeed);
         var target = screen.ToScreen(frame.Position);
-        // Measured before Position moves at 101: a first placement or a jump over MaxStep passes
+        // Measured before Position moves below: a first placement or a jump over MaxStep passes
         // 0, so the visual snaps instead of walking.
         var distance = target.DistanceTo(Position);
         ((IUnitVisual)Visual).Moved(new(
