@@ -90,7 +90,7 @@ public sealed class OwnedMonster
 		{
 			// Cuts on an empty move slot are dropped, so a berry cannot sit on a missing move.
 			if (Moves[slot] is null) continue;
-			castCuts[slot] = Math.Clamp(savedCastCuts[slot], 0, 3);
+			castCuts[slot] = Math.Clamp(savedCastCuts[slot], 0, BoostRules.MaxCastCut);
 		}
 	}
 

@@ -116,7 +116,7 @@ public sealed class Party
         if (result.Ok)
         {
             // A cut never goes past the full bar.
-            monster!.AddCastCut(slot, Math.Min(BoostRules.Cut(kind), 3 - monster.CastCut(slot)));
+            monster!.AddCastCut(slot, Math.Min(BoostRules.Cut(kind), BoostRules.MaxCastCut - monster.CastCut(slot)));
             ethers[kind] = EthersOf(kind) - 1;
         }
         return result;
@@ -133,7 +133,7 @@ public sealed class Party
         var move = monster.Moves[slot];
         if (move is null) return IntentResult.Refused(EmptyMoveSlotReason);
         // A slot cut to 3 or more is refused, so an ether is never used for nothing.
-        if (monster.CastCut(slot) >= 3) return IntentResult.Refused(AlreadyCutReason(Catalog.Spells[move].Name));
+        if (monster.CastCut(slot) >= BoostRules.MaxCastCut) return IntentResult.Refused(AlreadyCutReason(Catalog.Spells[move].Name));
         return IntentResult.Done;
     }
 
@@ -193,7 +193,7 @@ public sealed class Party
     {
         monster = Find(monsterId);
         if (monster is null) return IntentResult.Refused(NotInPartyReason);
-        if (rareCandies == 0) return IntentResult.Refused(NoneOwnedReason("Rare Candy"));
+        if (rareCandies == 0) return IntentResult.Refused(NoneOwnedReason(BoostRules.RareCandyName));
         return IntentResult.Done;
     }
 
@@ -201,9 +201,9 @@ public sealed class Party
 
     IntentResult SellRareCandyCore()
     {
-        if (rareCandies == 0) return IntentResult.Refused(NoneOwnedReason("Rare Candy"));
+        if (rareCandies == 0) return IntentResult.Refused(NoneOwnedReason(BoostRules.RareCandyName));
         rareCandies--;
-        Gold += 2;
+        Gold += BoostRules.RareCandySellPrice;
         return IntentResult.Done;
     }
     public IReadOnlyDictionary<int, int> Tiers { get; init; } = new Dictionary<int, int>();
@@ -347,7 +347,7 @@ public sealed class Party
     {
         var taken = alreadyTaken?.ToHashSet() ?? new HashSet<Location>();
         return Enumerable.Range(0, Limits.BenchSlots).Select(slot => (Location)new BenchLocation(slot))
-            .Concat(from row in Enumerable.Range(0, 4) from column in Enumerable.Range(0, 7) select (Location)new BoardLocation(new Cell(column, row)))
+            .Concat(from row in Enumerable.Range(0, BoardGeometry.RowsPerSide) from column in Enumerable.Range(0, BoardGeometry.Columns) select (Location)new BoardLocation(new Cell(column, row)))
             .First(at => MonsterAt(at) is null && !taken.Contains(at));
     }
 
@@ -862,7 +862,7 @@ public sealed class Party
     IntentResult BuyBenchSlotsCore(int count)
     {
         ArgumentOutOfRangeException.ThrowIfLessThan(count, 1);
-        if (Limits.BenchSlots + count > 12) return IntentResult.Refused(BenchAtMaxReason);
+        if (Limits.BenchSlots + count > PartyLimits.MaxBenchSlots) return IntentResult.Refused(BenchAtMaxReason);
         // Two slots at a price of 30 cost 60 in one spend, and both are added together.
         var paid = TrySpendGold(count * Progression.BenchSlotPrice);
         if (!paid.Ok) return paid;
@@ -1073,7 +1073,7 @@ public sealed class Party
 
     /// <summary>Whether <see cref="ArrangeInventory"/> would take these slots.</summary>
     public IntentResult CanArrangeInventory(int from, int to) => from < 0 || from >= inventory.Count || inventory[from] is null
-               || to < 0 || to >= 200 || to == from
+               || to < 0 || to >= InventoryLayout.MaxSlots || to == from
         ? IntentResult.Refused(NothingThereReason)
         : IntentResult.Done;
 
@@ -1160,7 +1160,7 @@ public sealed class Party
         Gold = Math.Max(0, SaveJson.Int(o, "gold"));
         // The bench never shrinks on load. With a current size of 5, a saved 3 stays 5, a saved 20
         // becomes 12, and a missing value keeps 5.
-        var savedSlots = Math.Clamp(SaveJson.Int(o, "benchSlots", Limits.BenchSlots), Limits.BenchSlots, 12);
+        var savedSlots = Math.Clamp(SaveJson.Int(o, "benchSlots", Limits.BenchSlots), Limits.BenchSlots, PartyLimits.MaxBenchSlots);
         // Growing before any monster is read lets a saved bench spot past the starting size pass
         // Fits.
         if (savedSlots > Limits.BenchSlots) GrowBench(savedSlots - Limits.BenchSlots);

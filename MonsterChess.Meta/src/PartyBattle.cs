@@ -26,7 +26,7 @@ public static class PartyBattle
     {
         if (party.Board.Count == 0)
         {
-            result = IntentResult.Refused("Place at least one monster on the board.");
+            result = IntentResult.Refused(Party.EmptyBoardReason);
             return null;
         }
 

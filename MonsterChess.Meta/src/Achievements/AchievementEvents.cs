@@ -1,6 +1,7 @@
 using MonsterChess.Content;
 using MonsterChess.Meta.Run;
 using MonsterChess.Meta.Saves;
+using MonsterChess.Sim;
 using MonsterChess.Sim.Battle;
 using MonsterChess.Sim.Types;
 using MonsterChess.Sim.Units;
@@ -205,7 +206,7 @@ public static class AchievementEvents
             delta.Add("army-wins", Once(mine >= ArmyBoard));
             // 2700 sits above the photo-finish threshold of 2610, so a battle of 2700 ticks or
             // more meets both counters.
-            delta.Add("timeout-wins", Once(result.Ticks >= 2700));
+            delta.Add("timeout-wins", Once(result.Ticks >= SimConstants.MaxTicks));
             delta.Add("seeing-double", Once(before.Enemies.Count(u => u.Shiny) >= SeeingDoubleShinies));
             delta.Add("growth-spurts", Once(before.Kind == NodeKind.Wild && growths >= GrowthSpurtGrowths));
             delta.Add("coach-regrets", Once(mightChange));

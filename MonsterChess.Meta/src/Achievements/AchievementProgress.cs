@@ -22,9 +22,9 @@ public sealed class AchievementProgress
 
     public long Value(string counter)
     {
-        if (counter.StartsWith("kinds:", StringComparison.Ordinal))
+        if (counter.StartsWith(AchievementCounters.KindsPrefix, StringComparison.Ordinal))
         {
-            string prefix = counter["kinds:".Length..];
+            string prefix = counter[AchievementCounters.KindsPrefix.Length..];
             // A "kinds:" query counts distinct counters with this prefix and a positive value, not
             // their sum.
             return counters.Count(c => c.Key.StartsWith(prefix, StringComparison.Ordinal) && c.Value > 0);

@@ -1,3 +1,4 @@
+using MonsterChess.Sim;
 using MonsterChess.Sim.Battle;
 using MonsterChess.Sim.Types;
 
@@ -60,7 +61,7 @@ public static class SfxCues
                 case SpellCast cast:
                     bell = e.Tick;
                     // Transform sounds a cue of its own rather than its type's.
-                    if (cast.SpellId == "transform")
+                    if (cast.SpellId == SimConstants.TransformSpellId)
                         Play(e.Tick, SfxCue.Transform);
                     else
                         Cast(cast.SpellId, e);

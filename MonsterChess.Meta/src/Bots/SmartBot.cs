@@ -1,5 +1,6 @@
 using MonsterChess.Content;
 using MonsterChess.Meta.Run;
+using MonsterChess.Sim.Core;
 using MonsterChess.Sim.Types;
 
 namespace MonsterChess.Meta.Bots;
@@ -222,8 +223,8 @@ public static class SmartBot
     private static Cell FirstEmptyCell(Party party)
     {
         // The player's half is 4 rows by 7 columns, 28 cells, scanned row by row.
-        for (var row = 0; row < 4; row++)
-            for (var column = 0; column < 7; column++)
+        for (var row = 0; row < BoardGeometry.RowsPerSide; row++)
+            for (var column = 0; column < BoardGeometry.Columns; column++)
             {
                 var cell = new Cell(column, row);
                 if (!party.Board.ContainsKey(cell))

@@ -59,7 +59,7 @@ public static class RunDigest
         if (run.Offers is { } offers)
             Add(bld, $"offers {string.Join(",", offers.Select(Show))}|");
         if (run.Encounter is { } fight)
-            Add(bld, $"enemy L{fight.Level}:{string.Join(",", fight.Units.Select(u => $"{Num(u.SpeciesId)}{(u.Lured ? "*" : "")}{(u.Shiny ? "^" : "")}@{Num(u.Column)},{Num(u.Row)}{(u.Giant == 0 ? "" : $" {u.Giant}")}"))}|");
+            Add(bld, $"enemy L{fight.Level}:{string.Join(",", fight.Units.Select(u => $"{Num(u.SpeciesId)}{(u.Lured ? "*" : "")}{(u.Shiny ? "^" : "")}@{Num(u.Column)},{Num(u.Row)}{(u.Giant == GiantSize.None ? "" : $" {u.Giant}")}"))}|");
         Add(bld, $"amulets {string.Join(",", run.Amulets.Select(a => a.Spec.Id + "x" + Num(a.Count)))}|");
         Add(bld, $"items {string.Join(",", run.BoardItems.Select(Show))}|");
         // The extension adds its own section only when Digest returns non-null text, which is
@@ -77,7 +77,7 @@ public static class RunDigest
             .Select(slot => Num(slot) + ":" + Num(m.CastCut(slot))));
         return (vit.Length > 0 ? " vitamins " + vit : "")
             + (cuts.Length > 0 ? " cuts " + cuts : "")
-            + (m.Giant == 0 ? "" : $" giant {m.Giant}")
+            + (m.Giant == GiantSize.None ? "" : $" giant {m.Giant}")
             + (m.HerdPermille > 0 ? " herd " + Num(m.HerdPermille) : "");
     }
 

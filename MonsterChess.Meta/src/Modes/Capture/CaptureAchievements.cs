@@ -29,13 +29,13 @@ public static class CaptureAchievements
             && caught.Select(c => c.EnemyIndex).Distinct().Count() == before.Enemies.Count;
         // Any one qualifying Poké Ball catch earns the single lucky-throw credit below; more
         // catches in the same battle add nothing.
-        var lucky = caught.Count(c => c.Kind == BallKind.Poke && (before.Mythicals.Contains(c.SpeciesId) || Giant(c) != 0));
+        var lucky = caught.Count(c => c.Kind == BallKind.Poke && (before.Mythicals.Contains(c.SpeciesId) || Giant(c) != GiantSize.None));
         return new AchievementDelta()
             .Add("big-catches", capture.Caught.Count >= FullHouseCatches ? 1 : 0)
             .Add("shinies-caught", capture.ShinyCaught.Count)
             .Add("shiny-doubles", capture.ShinyCaught.Count >= 2 ? 1 : 0)
             .Add("mythicals-caught", capture.Caught.Count(before.Mythicals.Contains))
-            .Add("giants-caught", caught.Count(c => Giant(c) != 0))
+            .Add("giants-caught", caught.Count(c => Giant(c) != GiantSize.None))
             .Add("huge-caught", caught.Count(c => Giant(c) == GiantSize.Huge))
             .Add("clean-sweeps", sweep ? 1 : 0)
             .Add("lucky-throws", lucky > 0 ? 1 : 0)

@@ -179,7 +179,7 @@ public sealed class CaptureBot : IRunBot
             BotIntent.Require(kit.SetBall(i, kind), "tie a ball");
         }
         foreach (var i in order)
-            while (kit.ChanceFor(i) < StackTargetPermille && kit.BallsOn(i).Count < 5)
+            while (kit.ChanceFor(i) < StackTargetPermille && kit.BallsOn(i).Count < CaptureRules.MaxBallsPerEnemy)
             {
                 if (Aim() is not { } kind) return;
                 BotIntent.Require(kit.SetBall(i, kind), "stack a ball");

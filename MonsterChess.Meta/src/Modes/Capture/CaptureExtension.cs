@@ -72,7 +72,7 @@ public sealed class CaptureExtension : ModeExtension
         if (!reason.Ok) return reason;
         // Five balls is the stack limit; BallsThatFit, CanMoveBall and ReadSnapshot use the same
         // limit.
-        if (BallsOn(enemyIndex).Count >= 5)
+        if (BallsOn(enemyIndex).Count >= CaptureRules.MaxBallsPerEnemy)
             return IntentResult.Refused(StackFullReason);
         return BallsOf(kind) == 0
             ? IntentResult.Refused(NotOwnedReason(kind))
@@ -82,7 +82,7 @@ public sealed class CaptureExtension : ModeExtension
     /// <summary>How many of the kind still fit on an enemy and in the bag.</summary>
     public int BallsThatFit(int enemyIndex, BallKind kind) =>
         CanTieTo(enemyIndex).Ok
-            ? Math.Max(0, Math.Min(BallsOf(kind), 5 - BallsOn(enemyIndex).Count))
+            ? Math.Max(0, Math.Min(BallsOf(kind), CaptureRules.MaxBallsPerEnemy - BallsOn(enemyIndex).Count))
             : 0;
 
     /// <summary>Ties a ball, taking one from the bag.</summary>
@@ -120,7 +120,7 @@ public sealed class CaptureExtension : ModeExtension
         var reason = CanTieTo(to);
         if (!reason.Ok) return reason;
         if (!setBalls.ContainsKey(from)) return IntentResult.Refused(NoBallHereReason);
-        if (from != to && BallsOn(to).Count >= 5)
+        if (from != to && BallsOn(to).Count >= CaptureRules.MaxBallsPerEnemy)
             return IntentResult.Refused(StackFullReason);
         return IntentResult.Done;
     }
@@ -278,8 +278,8 @@ public sealed class CaptureExtension : ModeExtension
     private IntentResult BringFromDepositCore(int slot, int speciesId, bool shiny, int level)
     {
         if (Run.Phase != RunPhase.ChoosingStarter) return Wrong();
-        if (slot < 0 || slot >= Run.Party.Limits.BenchSlots) return IntentResult.Refused("There is no such bench slot.");
-        if (!Run.Party.Tiers.ContainsKey(speciesId)) return IntentResult.Refused("No such species.");
+        if (slot < 0 || slot >= Run.Party.Limits.BenchSlots) return IntentResult.Refused(Party.NoSuchSlotReason);
+        if (!Run.Party.Tiers.ContainsKey(speciesId)) return IntentResult.Refused(Party.NoSuchSpeciesReason);
         if (level < 1) return IntentResult.Refused(NoSuchLevelReason);
         fromDeposit[slot] = new DepositEntry(speciesId, shiny);
         fromDepositLevels[slot] = level;
@@ -304,7 +304,7 @@ public sealed class CaptureExtension : ModeExtension
     private IntentResult StartFromDepositCore()
     {
         if (Run.Phase != RunPhase.ChoosingStarter) return Wrong();
-        if (fromDeposit.Count < 2)
+        if (fromDeposit.Count < CaptureRules.DepositStartersMin)
             return IntentResult.Refused(DepositTooSmallReason);
         // fromDeposit is sorted, so the lowest bench slot leads and sets the starter species.
         var lead = fromDeposit.Keys.First();
@@ -335,7 +335,7 @@ public sealed class CaptureExtension : ModeExtension
 
         // Every run starting through this mode begins with five Poke Balls, whether or not
         // monsters were brought.
-        GrantBalls(5);
+        GrantBalls(CaptureRules.StarterBalls);
     }
 
     internal override void BattleStarting() => captures = null;
@@ -399,7 +399,7 @@ public sealed class CaptureExtension : ModeExtension
             // A ball is retied only in placement or battle, on a valid enemy with room; otherwise
             // it goes to the bag, so no saved ball is lost.
             if (index >= 0 && index < count && Run.Phase is RunPhase.Placement or RunPhase.Battle
-                && BallsOn(index).Count < 5)
+                && BallsOn(index).Count < CaptureRules.MaxBallsPerEnemy)
                 Tie(index, kind); // back in the stack the ball came from
             else
                 bag[(int)kind]++; // nowhere to tie it back to

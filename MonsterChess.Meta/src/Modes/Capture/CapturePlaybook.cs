@@ -4,8 +4,8 @@ namespace MonsterChess.Meta.Modes.Capture;
 
 /// <summary>
 /// The capture mode's guide tab; every number it quotes is read from CaptureRules, Progression or
-/// GameMode, so the text follows the rules when they change, except the stone, TM, act 20, bench
-/// total, Rancher and vitamin figures written here as literals.
+/// GameMode, so the text follows the rules when they change, except the stone, TM, act 20 and
+/// Rancher figures written here as literals.
 /// </summary>
 internal static class CapturePlaybook
 {
@@ -62,7 +62,7 @@ internal static class CapturePlaybook
                 "From act 20 a bench seller may wait beside the board. He sells bench "
                 + "slots past the starting " + PartyLimits.Standard.BenchSlots + ", one or several at once, at "
                 + Progression.Standard.BenchSlotPrice + " gold each, up to "
-                + "12 in total."),
+                + PartyLimits.MaxBenchSlots + " in total."),
             new Playbook.PlaybookHeading("Rancher"),
             new Playbook.PlaybookParagraph(
                 "From act 20 the Rancher may wait beside the board. He raises "
@@ -83,9 +83,9 @@ internal static class CapturePlaybook
                 + $"({CaptureRules.BallPrice(BallKind.Great)}), Ultra Balls "
                 + $"({CaptureRules.BallPrice(BallKind.Ultra)}) "
                 + $"and Potions ({CaptureRules.PotionPrice} gold), and battles drop no Potions. "
-                + "A slot sometimes holds a vitamin (12 gold, Carbos "
-                + "24) "
-                + "or an Ether (18 gold, Max Ether 30) instead. "
+                + $"A slot sometimes holds a vitamin ({Boosts.BoostRules.VitaminPrice} gold, Carbos "
+                + $"{Boosts.BoostRules.CarbosPrice}) "
+                + $"or an Ether ({Boosts.BoostRules.EtherPrice} gold, Max Ether {Boosts.BoostRules.MaxEtherPrice}) instead. "
                 + "The ball crafter (from act 20) may hand out Premier Balls, "
                 + $"which count as 3 Ultra Balls."),
             new Playbook.PlaybookParagraph(
