@@ -42,9 +42,9 @@ public static class AchievementEvents
         BattleContext before, BattleReport report, BattleResult result, AfterBattle after)
     {
         AchievementDelta delta = new ();
-        delta.Best("best-act", before.Act);
-        delta.Best("best-level", after.BestLevel);
-        delta.Best("best-gold", after.Gold);
+        delta.Best(AchievementCounters.BestAct, before.Act);
+        delta.Best(AchievementCounters.BestLevel, after.BestLevel);
+        delta.Best(AchievementCounters.BestGold, after.Gold);
 
         // Ownership comes only from the spawn echo. No echo, no ownership: a unit the log
         // never introduces counts as the enemy's.
@@ -160,19 +160,19 @@ public static class AchievementEvents
         bool sacrifice = deathTick.Any(d => !IsMine(d.Key)
                                             && confusedHurtAt.GetValueOrDefault(d.Key, -1) == d.Value);
 
-        delta.Add("mutual-destructions", Once(report.Outcome == BattleOutcome.Draw));
-        delta.Add("mirror-matches", Once(mirror));
-        delta.Add("ditto-standoffs", Once(ditto));
-        delta.Add("self-knockouts", Once(sacrifice));
-        delta.Add("pocket-sand", Once(greatFall));
-        delta.Add("iron-wills", Once(conditionChanges.Values.Any(n => n >= IronWillResists)));
-        delta.Add("overcharged-hits", Once(overcharged));
-        delta.Add("crowd-control", Once(spread));
-        delta.Add("mythical-starts", Once(before.Depth == 1 && before.PartyHasMythical));
-        delta.Add("quad-hits", Once(quadMultiplier));
-        delta.Add("potion-saves", report.PotionSaves.Count);
-        delta.Add("pharmacist-battles", Once(report.PotionSaves.Count >= PharmacistSaves));
-        delta.Add("rich-moments", Once(after.Gold >= RichGold));
+        delta.Add(AchievementCounters.MutualDestructions, Once(report.Outcome == BattleOutcome.Draw));
+        delta.Add(AchievementCounters.MirrorMatches, Once(mirror));
+        delta.Add(AchievementCounters.DittoStandoffs, Once(ditto));
+        delta.Add(AchievementCounters.SelfKnockouts, Once(sacrifice));
+        delta.Add(AchievementCounters.PocketSand, Once(greatFall));
+        delta.Add(AchievementCounters.IronWills, Once(conditionChanges.Values.Any(n => n >= IronWillResists)));
+        delta.Add(AchievementCounters.OverchargedHits, Once(overcharged));
+        delta.Add(AchievementCounters.CrowdControl, Once(spread));
+        delta.Add(AchievementCounters.MythicalStarts, Once(before.Depth == 1 && before.PartyHasMythical));
+        delta.Add(AchievementCounters.QuadHits, Once(quadMultiplier));
+        delta.Add(AchievementCounters.PotionSaves, report.PotionSaves.Count);
+        delta.Add(AchievementCounters.PharmacistBattles, Once(report.PotionSaves.Count >= PharmacistSaves));
+        delta.Add(AchievementCounters.RichMoments, Once(after.Gold >= RichGold));
 
         if (report.Outcome is BattleOutcome.Win)
         {
@@ -184,35 +184,35 @@ public static class AchievementEvents
                           && hpByUnit.ContainsKey(survivors[0])
                           && hpByUnit[survivors[0]] * RichGold < maxByUnit[survivors[0]] * ClutchPercent;
 
-            delta.Add("wins", 1);
-            delta.Add("bosses-beaten", Once(boss));
-            delta.Add("flawless-wins", Once(!shed));
-            delta.Add("flawless-bosses", Once(!shed && boss));
-            delta.Add("solo-wins", Once(mine == 1));
-            delta.Add("underdog-wins", Once(mine < theirs));
-            delta.Add("giant-wins", Once(before.Enemies.Any(u => u.Giant != GiantSize.None)));
-            delta.Add("clutch-wins", Once(clutch));
+            delta.Add(AchievementCounters.Wins, 1);
+            delta.Add(AchievementCounters.BossesBeaten, Once(boss));
+            delta.Add(AchievementCounters.FlawlessWins, Once(!shed));
+            delta.Add(AchievementCounters.FlawlessBosses, Once(!shed && boss));
+            delta.Add(AchievementCounters.SoloWins, Once(mine == 1));
+            delta.Add(AchievementCounters.UnderdogWins, Once(mine < theirs));
+            delta.Add(AchievementCounters.GiantWins, Once(before.Enemies.Any(u => u.Giant != GiantSize.None)));
+            delta.Add(AchievementCounters.ClutchWins, Once(clutch));
             // Equality, not at-least, so the counter moves only on the battle that reaches exactly
             // this streak length.
-            delta.Add("streaks", Once(after.WinStreak == StreakLength));
-            delta.Add("long-streaks", Once(after.WinStreak == LongStreakLength));
-            delta.Add("late-streaks", Once(after.LateWinStreak == LongStreakLength));
-            delta.Add("perfect-wins", Once(!collision));
-            delta.Add("speedrun-wins", Once(result.Ticks < SpeedrunTicks));
-            delta.Add("photo-finish-wins", Once(result.Ticks > PhotoFinishTicks));
+            delta.Add(AchievementCounters.Streaks, Once(after.WinStreak == StreakLength));
+            delta.Add(AchievementCounters.LongStreaks, Once(after.WinStreak == LongStreakLength));
+            delta.Add(AchievementCounters.LateStreaks, Once(after.LateWinStreak == LongStreakLength));
+            delta.Add(AchievementCounters.PerfectWins, Once(!collision));
+            delta.Add(AchievementCounters.SpeedrunWins, Once(result.Ticks < SpeedrunTicks));
+            delta.Add(AchievementCounters.PhotoFinishWins, Once(result.Ticks > PhotoFinishTicks));
             // At least half of the starting side fell: 2 of 4 gives 4 >= 4.
-            delta.Add("comeback-wins", Once(mine >= 2 && mineShed * 2 >= mine));
-            delta.Add("specialist-bosses", Once(boss && SharesAType(before.BoardTypes)));
-            delta.Add("army-wins", Once(mine >= ArmyBoard));
+            delta.Add(AchievementCounters.ComebackWins, Once(mine >= 2 && mineShed * 2 >= mine));
+            delta.Add(AchievementCounters.SpecialistBosses, Once(boss && SharesAType(before.BoardTypes)));
+            delta.Add(AchievementCounters.ArmyWins, Once(mine >= ArmyBoard));
             // 2700 sits above the photo-finish threshold of 2610, so a battle of 2700 ticks or
             // more meets both counters.
-            delta.Add("timeout-wins", Once(result.Ticks >= SimConstants.MaxTicks));
-            delta.Add("seeing-double", Once(before.Enemies.Count(u => u.Shiny) >= SeeingDoubleShinies));
-            delta.Add("growth-spurts", Once(before.Kind == NodeKind.Wild && growths >= GrowthSpurtGrowths));
-            delta.Add("coach-regrets", Once(mightChange));
-            delta.Add("night-owls", Once(boss && before.Light == TimeOfDay.Night));
-            delta.Add("shiny-teams", Once(boss && before.BoardShinies >= ShinyTeamShinies));
-            delta.Add("hunted-survivals", Once(before.Hunted is { } hunt && survivors.Any(id
+            delta.Add(AchievementCounters.TimeoutWins, Once(result.Ticks >= SimConstants.MaxTicks));
+            delta.Add(AchievementCounters.SeeingDouble, Once(before.Enemies.Count(u => u.Shiny) >= SeeingDoubleShinies));
+            delta.Add(AchievementCounters.GrowthSpurts, Once(before.Kind == NodeKind.Wild && growths >= GrowthSpurtGrowths));
+            delta.Add(AchievementCounters.CoachRegrets, Once(mightChange));
+            delta.Add(AchievementCounters.NightOwls, Once(boss && before.Light == TimeOfDay.Night));
+            delta.Add(AchievementCounters.ShinyTeams, Once(boss && before.BoardShinies >= ShinyTeamShinies));
+            delta.Add(AchievementCounters.HuntedSurvivals, Once(before.Hunted is { } hunt && survivors.Any(id
                           => startSpecies.TryGetValue(id, out string? name)
                              && before.SpeciesOf(name) == hunt)));
 
@@ -230,19 +230,19 @@ public static class AchievementEvents
     public static AchievementDelta FromVisitor(EventReport report) =>
         new AchievementDelta()
             .Add(AchievementCounters.Visitor(report.EventId), 1)
-            .Add("gambler-wins", Once(report.EventId == GamblerId &&
+            .Add(AchievementCounters.GamblerWins, Once(report.EventId == GamblerId &&
                                       report.Effects.OfType<GoldChanged>().Any(g => g.Amount > 0)))
-            .Add("premier-crafts", Once(report.Effects.OfType<Crafted>()
+            .Add(AchievementCounters.PremierCrafts, Once(report.Effects.OfType<Crafted>()
                 .Any(c => c.Prize == CraftPrize.PremierBalls)));
 
     /// <summary>
     /// Only receiving a Mythical is what this counter records.
     /// </summary>
     public static AchievementDelta FromCollectorTrade(int rewardSpecies, IReadOnlySet<int> mythicals) =>
-        new AchievementDelta().Add("fair-trades", Once(mythicals.Contains(rewardSpecies)));
+        new AchievementDelta().Add(AchievementCounters.FairTrades, Once(mythicals.Contains(rewardSpecies)));
 
     public static AchievementDelta FromSkyVisit() =>
-        new AchievementDelta().Add("sky-watches", 1);
+        new AchievementDelta().Add(AchievementCounters.SkyWatches, 1);
 
     /// <summary>
     /// Needs at least three board entries, then checks whether some type is shared by every one of
@@ -257,11 +257,11 @@ public static class AchievementEvents
     private static int Once(bool done) => done ? 1 : 0;
 
     public static AchievementDelta FromEvolution(Species evolved) =>
-        new AchievementDelta().Add("evolutions", 1).Add("third-stage-evolutions", evolved.Stage == 2 ? 1 : 0);
+        new AchievementDelta().Add(AchievementCounters.Evolutions, 1).Add(AchievementCounters.ThirdStageEvolutions, evolved.Stage == 2 ? 1 : 0);
 
     /// <summary>
     /// Whole minutes, rounded down: 119999 ms gives 1.
     /// </summary>
     public static AchievementDelta FromStats(PlayStats stats) =>
-        new AchievementDelta().Best("battle-minutes", stats.BattleMilliseconds / 60000);
+        new AchievementDelta().Best(AchievementCounters.BattleMinutes, stats.BattleMilliseconds / 60000);
 }

@@ -18,8 +18,8 @@ public static class AchievementText
             _ when unlocked || def.Target == 1 => "",
             _ => def.Counter switch
             {
-                "best-act" => string.Create(CultureInfo.InvariantCulture, $"act {value}/{def.Target}"),
-                "battle-minutes" => string.Create(CultureInfo.InvariantCulture,
+                AchievementCounters.BestAct => string.Create(CultureInfo.InvariantCulture, $"act {value}/{def.Target}"),
+                AchievementCounters.BattleMinutes => string.Create(CultureInfo.InvariantCulture,
                     $"{value / 60}h/{def.Target / 60}h"),
                 _ => string.Create(CultureInfo.InvariantCulture, $"{value}/{def.Target}"),
             },

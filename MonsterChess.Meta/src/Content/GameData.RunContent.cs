@@ -1,3 +1,4 @@
+using MonsterChess.Meta.Achievements;
 using MonsterChess.Meta.Run;
 using MonsterChess.Sim.Types;
 
@@ -61,9 +62,9 @@ public static partial class GameData
 
     public static IReadOnlyList<AchievementDef> Achievements { get; } =
     [
-        new("first_win", "First Win", "Win a battle.", AchievementKind.Goal, "wins", 1, RewardLoadout: "great_balls"),
-        new("boss_hunter", "Boss Hunter", "Beat bosses.", AchievementKind.Tally, "bosses-beaten", 1, RewardAmulet: "amulet_gold"),
-        new("act_five", "Act Five", "Reach act 5.", AchievementKind.Goal, "best-act", 5),
+        new("first_win", "First Win", "Win a battle.", AchievementKind.Goal, AchievementCounters.Wins, 1, RewardLoadout: "great_balls"),
+        new("boss_hunter", "Boss Hunter", "Beat bosses.", AchievementKind.Tally, AchievementCounters.BossesBeaten, 1, RewardAmulet: "amulet_gold"),
+        new("act_five", "Act Five", "Reach act 5.", AchievementKind.Goal, AchievementCounters.BestAct, 5),
     ];
 
     /// <summary>One upgrade per kind.</summary>

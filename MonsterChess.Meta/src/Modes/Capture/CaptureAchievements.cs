@@ -31,15 +31,15 @@ public static class CaptureAchievements
         // catches in the same battle add nothing.
         var lucky = caught.Count(c => c.Kind == BallKind.Poke && (before.Mythicals.Contains(c.SpeciesId) || Giant(c) != GiantSize.None));
         return new AchievementDelta()
-            .Add("big-catches", capture.Caught.Count >= FullHouseCatches ? 1 : 0)
-            .Add("shinies-caught", capture.ShinyCaught.Count)
-            .Add("shiny-doubles", capture.ShinyCaught.Count >= 2 ? 1 : 0)
-            .Add("mythicals-caught", capture.Caught.Count(before.Mythicals.Contains))
-            .Add("giants-caught", caught.Count(c => Giant(c) != GiantSize.None))
-            .Add("huge-caught", caught.Count(c => Giant(c) == GiantSize.Huge))
-            .Add("clean-sweeps", sweep ? 1 : 0)
-            .Add("lucky-throws", lucky > 0 ? 1 : 0)
-            .Add("lured-catches", caught.Count(c => c.EnemyIndex < before.Enemies.Count && before.Enemies[c.EnemyIndex].Lured));
+            .Add(AchievementCounters.BigCatches, capture.Caught.Count >= FullHouseCatches ? 1 : 0)
+            .Add(AchievementCounters.ShiniesCaught, capture.ShinyCaught.Count)
+            .Add(AchievementCounters.ShinyDoubles, capture.ShinyCaught.Count >= 2 ? 1 : 0)
+            .Add(AchievementCounters.MythicalsCaught, capture.Caught.Count(before.Mythicals.Contains))
+            .Add(AchievementCounters.GiantsCaught, caught.Count(c => Giant(c) != GiantSize.None))
+            .Add(AchievementCounters.HugeCaught, caught.Count(c => Giant(c) == GiantSize.Huge))
+            .Add(AchievementCounters.CleanSweeps, sweep ? 1 : 0)
+            .Add(AchievementCounters.LuckyThrows, lucky > 0 ? 1 : 0)
+            .Add(AchievementCounters.LuredCatches, caught.Count(c => c.EnemyIndex < before.Enemies.Count && before.Enemies[c.EnemyIndex].Lured));
 
         // Guards an index past the pre-battle enemy list by treating it as not giant.
         Meta.Run.GiantSize Giant(CaptureRoll roll)
@@ -51,7 +51,7 @@ public static class CaptureAchievements
 
     /// <summary>Lifetime values observed from the complete player shelf after a successful deposit.</summary>
     public static AchievementDelta FromRanch(int herdPermille)
-        => new AchievementDelta().Add("ranches", 1).Best("best-herd-permille", herdPermille);
+        => new AchievementDelta().Add(AchievementCounters.Ranches, 1).Best(AchievementCounters.BestHerdPermille, herdPermille);
 
     /// <summary>
     /// Lifetime values observed from the complete player deposit. The deposit owns
@@ -61,15 +61,15 @@ public static class CaptureAchievements
     {
         // Every counter uses Best, so a smaller deposit never lowers a recorded value.
         var delta = new AchievementDelta()
-            .Best("pc-box-species", deposit.Counts.Keys.Count(id => deposit.Unlocked(id)))
-            .Best("kanto-pc-box-species", deposit.Counts.Keys.Count(id => id <= LastKantoDex && deposit.Unlocked(id)))
-            .Best("johto-pc-box-species", deposit.Counts.Keys.Count(id => id > LastKantoDex && id <= LastJohtoDex && deposit.Unlocked(id)))
-            .Best("species-caught", deposit.Counts.Count(c => c.Value > 0))
-            .Best("kanto-species-caught", deposit.Counts.Count(c => c.Key <= LastKantoDex && c.Value > 0))
-            .Best("johto-species-caught", deposit.Counts.Count(c => c.Key > LastKantoDex && c.Key <= LastJohtoDex && c.Value > 0))
-            .Best("catches", deposit.Counts.Values.Sum())
-            .Best("legendary-birds", LegendaryBirds.Count(id => deposit.Caught(id) > 0))
-            .Best("genetic-pair", GeneticPair.Count(id => deposit.Caught(id) > 0));
+            .Best(AchievementCounters.PcBoxSpecies, deposit.Counts.Keys.Count(id => deposit.Unlocked(id)))
+            .Best(AchievementCounters.KantoPcBoxSpecies, deposit.Counts.Keys.Count(id => id <= LastKantoDex && deposit.Unlocked(id)))
+            .Best(AchievementCounters.JohtoPcBoxSpecies, deposit.Counts.Keys.Count(id => id > LastKantoDex && id <= LastJohtoDex && deposit.Unlocked(id)))
+            .Best(AchievementCounters.SpeciesCaught, deposit.Counts.Count(c => c.Value > 0))
+            .Best(AchievementCounters.KantoSpeciesCaught, deposit.Counts.Count(c => c.Key <= LastKantoDex && c.Value > 0))
+            .Best(AchievementCounters.JohtoSpeciesCaught, deposit.Counts.Count(c => c.Key > LastKantoDex && c.Key <= LastJohtoDex && c.Value > 0))
+            .Best(AchievementCounters.Catches, deposit.Counts.Values.Sum())
+            .Best(AchievementCounters.LegendaryBirds, LegendaryBirds.Count(id => deposit.Caught(id) > 0))
+            .Best(AchievementCounters.GeneticPair, GeneticPair.Count(id => deposit.Caught(id) > 0));
         // Type totals use long so summing catch counts across every species cannot overflow int.
         var types = new Dictionary<ElementType, long>();
         // A species of two types adds its count to both, so type totals can sum past the catch
