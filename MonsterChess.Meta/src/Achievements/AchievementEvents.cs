@@ -182,7 +182,7 @@ public static class AchievementEvents
             // gives 1000, which fails.
             bool clutch = survivors.Length == 1
                           && hpByUnit.ContainsKey(survivors[0])
-                          && hpByUnit[survivors[0]] * RichGold < maxByUnit[survivors[0]] * ClutchPercent;
+                          && hpByUnit[survivors[0]] * 100 < maxByUnit[survivors[0]] * ClutchPercent;
 
             delta.Add(AchievementCounters.Wins, 1);
             delta.Add(AchievementCounters.BossesBeaten, Once(boss));

@@ -170,9 +170,7 @@ public static class BoostRules
     /// Ether 22 times and Max Ether 8.</summary>
     private static Vitamin? RollKind(DeterministicRandom rng, out EtherKind ether)
     {
-        // SecondOverflowCapPercent is used here only as the bound 100 for a percent roll. Changing
-        // that cap would change these odds too.
-        var roll = rng.NextInt(SecondOverflowCapPercent);
+        var roll = rng.NextInt(100);
         if (roll < 70)
         {
             // The out value must be set on this path too, even though callers ignore it when a

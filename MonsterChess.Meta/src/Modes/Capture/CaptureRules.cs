@@ -176,13 +176,12 @@ public static class CaptureRules
     /// <summary>The weights, in percent, by which the shop draws Poké, Great and Ultra Balls in an act.</summary>
     public static IReadOnlyList<int> BallWeights(int act)
     {
-        // Each row sums to 100; act 2 and 3 borrow ShopBallChancePercent and
-        // SellStackCatchPercent, so changing those constants also shifts the shop draw.
+        // Each row sums to 100; act 2 reads ShopBallChancePercent.
         return act switch
         {
             <= 1 => new[] { 75, 20, 5 },
             2 => new[] { ShopBallChancePercent, 30, 10 },
-            3 => new[] { SellStackCatchPercent, 35, 15 },
+            3 => new[] { 50, 35, 15 },
             _ => new[] { 40, 40, 20 }
         };
     }
