@@ -50,15 +50,15 @@ public static class AchievementEvents
         // never introduces counts as the enemy's.
         Dictionary<int, Team> teams = [];
         Dictionary<int, int> maxByUnit = [], hpByUnit = [];
-        int mine = 0, theirs = 0, mineShed = 0;
+        int mine = 0, theirs = 0, mineStartLost = 0;
         HashSet<int> mineStart = [];
-        bool collision = false, shed = false, greatFall = false, quadMultiplier = false, mirror = false;
-        bool overcharged = false, spread = false, mightChange = false;
+        bool mineHurt = false, mineLost = false, bossMissed = false, quadHit = false, mirror = false;
+        bool overcharged = false, spread = false, reinforced = false;
         int growths = 0;
 
         Dictionary<int, string> startSpecies = [];
-        HashSet<int> framesShed = [];
-        Dictionary<int, int> conditionChanges = [];
+        HashSet<int> empowered = [];
+        Dictionary<int, int> resists = [];
         Dictionary<int, int> confusedHurtAt = [], deathTick = [];
 
         // A unit without a spawn echo defaults to the enemy, so the player's side is never
@@ -72,7 +72,7 @@ public static class AchievementEvents
                 case UnitSpawned s:
                     teams[s.UnitId] = s.Team;
                     // Any enemy that spawns after tick 0 sets this flag.
-                    mightChange |= s.Tick > 0 && s.Team == Team.B;
+                    reinforced |= s.Tick > 0 && s.Team == Team.B;
                     if (s.Tick == 0)
                     {
                         startSpecies[s.UnitId] = s.SpeciesId;
@@ -94,8 +94,8 @@ public static class AchievementEvents
                     break;
                 case UnitTransformed t:
                     maxByUnit[t.UnitId] = t.MaxHp;
-                    mirror |= IsMine(t.UnitId) && before.SpeciesOf(t.SpeciesId) is { } f
-                              && before.Mythicals.Contains(f);
+                    mirror |= IsMine(t.UnitId) && before.SpeciesOf(t.SpeciesId) is { } species
+                              && before.Mythicals.Contains(species);
                     break;
                 case UnitGrew g:
                     // Only growths of units the log does not credit to the player are counted.
@@ -105,16 +105,16 @@ public static class AchievementEvents
                     break;
                 case DamageDealt d:
                     hpByUnit[d.TargetId] = d.RemainingHp;
-                    collision |= d.Removed > 0 && IsMine(d.TargetId);
+                    mineHurt |= d.Removed > 0 && IsMine(d.TargetId);
                     // Effectiveness is in sixteenths, so 64 is four times normal damage; negative
                     // source IDs never count.
-                    quadMultiplier |= d.EffectivenessSixteenths >= QuadEffective
+                    quadHit |= d.EffectivenessSixteenths >= QuadEffective
                                       && IsMine(d.SourceId)
                                       && d.SourceId >= 0;
                     // Remove both tests and clears the empowered mark, so only the first hit after
                     // an empowerment can count, and it counts only when that hit is at least quad
                     // effective.
-                    overcharged |= framesShed.Remove(d.SourceId) && d.EffectivenessSixteenths >= QuadEffective;
+                    overcharged |= empowered.Remove(d.SourceId) && d.EffectivenessSixteenths >= QuadEffective;
                     break;
                 case UnitHealed heal:
                     hpByUnit[heal.UnitId] = heal.RemainingHp;
@@ -123,25 +123,25 @@ public static class AchievementEvents
                     hpByUnit[potion.UnitId] = potion.RemainingHp;
                     break;
                 case UnitDied died:
-                    shed |= IsMine(died.UnitId);
+                    mineLost |= IsMine(died.UnitId);
                     // Only units present at tick 0 count toward the comeback share, so later
                     // arrivals don't inflate it.
-                    mineShed += mineStart.Contains(died.UnitId) ? 1 : 0;
+                    mineStartLost += mineStart.Contains(died.UnitId) ? 1 : 0;
                     deathTick[died.UnitId] = died.Tick;
                     break;
                 case UnitEmpowered up when IsMine(up.UnitId):
-                    framesShed.Add(up.UnitId);
+                    empowered.Add(up.UnitId);
                     break;
                 case StatusResisted resisted when IsMine(resisted.UnitId):
-                    conditionChanges[resisted.UnitId] =
-                        conditionChanges.GetValueOrDefault(resisted.UnitId) + 1;
+                    resists[resisted.UnitId] =
+                        resists.GetValueOrDefault(resisted.UnitId) + 1;
                     break;
                 case StatusHurt { Condition: StatusCondition.Confusion } hurt:
                     confusedHurtAt[hurt.UnitId] = hurt.Tick;
                     break;
                 // Only an enemy caster's miss counts, and only in a boss battle.
                 case SpellMissed miss when !IsMine(miss.CasterId) && before.Kind == NodeKind.Boss:
-                    greatFall = true;
+                    bossMissed = true;
                     break;
                 case SpellTargets hit when IsMine(hit.CasterId):
                     // Counts only targets not on the player's side; five or more in one cast sets
@@ -157,19 +157,19 @@ public static class AchievementEvents
                      && rivals.All(p => p.Value == "ditto");
 
         // An enemy that fell on the very tick its confusion hurt it.
-        bool sacrifice = deathTick.Any(d => !IsMine(d.Key)
+        bool selfKnockout = deathTick.Any(d => !IsMine(d.Key)
                                             && confusedHurtAt.GetValueOrDefault(d.Key, -1) == d.Value);
 
         delta.Add(AchievementCounters.MutualDestructions, Once(report.Outcome == BattleOutcome.Draw));
         delta.Add(AchievementCounters.MirrorMatches, Once(mirror));
         delta.Add(AchievementCounters.DittoStandoffs, Once(ditto));
-        delta.Add(AchievementCounters.SelfKnockouts, Once(sacrifice));
-        delta.Add(AchievementCounters.PocketSand, Once(greatFall));
-        delta.Add(AchievementCounters.IronWills, Once(conditionChanges.Values.Any(n => n >= IronWillResists)));
+        delta.Add(AchievementCounters.SelfKnockouts, Once(selfKnockout));
+        delta.Add(AchievementCounters.PocketSand, Once(bossMissed));
+        delta.Add(AchievementCounters.IronWills, Once(resists.Values.Any(n => n >= IronWillResists)));
         delta.Add(AchievementCounters.OverchargedHits, Once(overcharged));
         delta.Add(AchievementCounters.CrowdControl, Once(spread));
         delta.Add(AchievementCounters.MythicalStarts, Once(before.Depth == 1 && before.PartyHasMythical));
-        delta.Add(AchievementCounters.QuadHits, Once(quadMultiplier));
+        delta.Add(AchievementCounters.QuadHits, Once(quadHit));
         delta.Add(AchievementCounters.PotionSaves, report.PotionSaves.Count);
         delta.Add(AchievementCounters.PharmacistBattles, Once(report.PotionSaves.Count >= PharmacistSaves));
         delta.Add(AchievementCounters.RichMoments, Once(after.Gold >= RichGold));
@@ -186,8 +186,8 @@ public static class AchievementEvents
 
             delta.Add(AchievementCounters.Wins, 1);
             delta.Add(AchievementCounters.BossesBeaten, Once(boss));
-            delta.Add(AchievementCounters.FlawlessWins, Once(!shed));
-            delta.Add(AchievementCounters.FlawlessBosses, Once(!shed && boss));
+            delta.Add(AchievementCounters.FlawlessWins, Once(!mineLost));
+            delta.Add(AchievementCounters.FlawlessBosses, Once(!mineLost && boss));
             delta.Add(AchievementCounters.SoloWins, Once(mine == 1));
             delta.Add(AchievementCounters.UnderdogWins, Once(mine < theirs));
             delta.Add(AchievementCounters.GiantWins, Once(before.Enemies.Any(u => u.Giant != GiantSize.None)));
@@ -197,11 +197,11 @@ public static class AchievementEvents
             delta.Add(AchievementCounters.Streaks, Once(after.WinStreak == StreakLength));
             delta.Add(AchievementCounters.LongStreaks, Once(after.WinStreak == LongStreakLength));
             delta.Add(AchievementCounters.LateStreaks, Once(after.LateWinStreak == LongStreakLength));
-            delta.Add(AchievementCounters.PerfectWins, Once(!collision));
+            delta.Add(AchievementCounters.PerfectWins, Once(!mineHurt));
             delta.Add(AchievementCounters.SpeedrunWins, Once(result.Ticks < SpeedrunTicks));
             delta.Add(AchievementCounters.PhotoFinishWins, Once(result.Ticks > PhotoFinishTicks));
             // At least half of the starting side fell: 2 of 4 gives 4 >= 4.
-            delta.Add(AchievementCounters.ComebackWins, Once(mine >= 2 && mineShed * 2 >= mine));
+            delta.Add(AchievementCounters.ComebackWins, Once(mine >= 2 && mineStartLost * 2 >= mine));
             delta.Add(AchievementCounters.SpecialistBosses, Once(boss && SharesAType(before.BoardTypes)));
             delta.Add(AchievementCounters.ArmyWins, Once(mine >= ArmyBoard));
             // 2700 sits above the photo-finish threshold of 2610, so a battle of 2700 ticks or
@@ -209,7 +209,7 @@ public static class AchievementEvents
             delta.Add(AchievementCounters.TimeoutWins, Once(result.Ticks >= SimConstants.MaxTicks));
             delta.Add(AchievementCounters.SeeingDouble, Once(before.Enemies.Count(u => u.Shiny) >= SeeingDoubleShinies));
             delta.Add(AchievementCounters.GrowthSpurts, Once(before.Kind == NodeKind.Wild && growths >= GrowthSpurtGrowths));
-            delta.Add(AchievementCounters.CoachRegrets, Once(mightChange));
+            delta.Add(AchievementCounters.CoachRegrets, Once(reinforced));
             delta.Add(AchievementCounters.NightOwls, Once(boss && before.Light == TimeOfDay.Night));
             delta.Add(AchievementCounters.ShinyTeams, Once(boss && before.BoardShinies >= ShinyTeamShinies));
             delta.Add(AchievementCounters.HuntedSurvivals, Once(before.Hunted is { } hunt && survivors.Any(id
