@@ -22,19 +22,18 @@ public static class DittoTransform
 		// both ends land in the same engine frame.
 		var from = BoardGeometry.FromOffset(column, 7 - row);
 		int? best = null;
-		var bestDamage = int.MaxValue;
+		var bestDistance = int.MaxValue;
 		for (var i = 0; i < other.Count; i++)
 		{
 			// Skipping Dittos means two Dittos never copy each other; a side of only Dittos yields
 			// null.
 			if (IsDitto(other[i].Spec)) continue;
 			var distance = Hex.Distance(from, BoardGeometry.FromOffset(other[i].Column, other[i].Row));
-			// Strict less-than keeps the earliest placement on a tie. The variable holds a hex
-			// distance despite its name.
-			if (distance < bestDamage)
+			// Strict less-than keeps the earliest placement on a tie.
+			if (distance < bestDistance)
 			{
 				best = i;
-				bestDamage = distance;
+				bestDistance = distance;
 			}
 		}
 		return best;

@@ -964,14 +964,14 @@ public sealed class Party
         }
         var (minLevel, cost) = Progression.EvolutionCost(species, step);
         if (monster.Level < minLevel) return IntentResult.Refused($"{species.Name} must reach level {minLevel} to evolve.");
-        var stoneslack = step.StoneCosts(cost);
+        var stoneCosts = step.StoneCosts(cost);
         // Every stone the step needs is checked before any is spent, so EvolveCore never drives a
         // stone count below zero.
-        if (stoneslack.Any(c => StonesOf(c.Type) < c.Cost))
+        if (stoneCosts.Any(c => StonesOf(c.Type) < c.Cost))
         {
             // Name every stone needed next to what the party has.
-            var needs = string.Join(" and ", stoneslack.Select(c => $"{c.Cost} {c.Type}"));
-            var has = string.Join(" and ", stoneslack.Select(c => $"{StonesOf(c.Type)} {c.Type}"));
+            var needs = string.Join(" and ", stoneCosts.Select(c => $"{c.Cost} {c.Type}"));
+            var has = string.Join(" and ", stoneCosts.Select(c => $"{StonesOf(c.Type)} {c.Type}"));
             return IntentResult.Refused($"Evolving needs {needs} stones; you have {has}.");
         }
         return IntentResult.Done;

@@ -105,8 +105,8 @@ public static class PartyBattle
         {
             if (party.Bench[slot] is { } monsterId)
             {
-                var base_ = progression.BenchXp(slot, party.Find(monsterId)!.Level, boardAverage, won, elite);
-                Award(party, monsterId, base_ + extraXp, gained);
+                var benchXp = progression.BenchXp(slot, party.Find(monsterId)!.Level, boardAverage, won, elite);
+                Award(party, monsterId, benchXp + extraXp, gained);
             }
         }
         return gained;

@@ -37,7 +37,7 @@ public static class SfxCues
         // sounded.
         var poisoned = new HashSet<int>();
         // The tick of the last swing, cast or strike: a hit on that tick is its blow.
-        var bell = -1;
+        var strikeTick = -1;
         void Play(int tick, SfxCue cue)
         {
             if (played.Add((tick, cue)))
@@ -56,10 +56,10 @@ public static class SfxCues
                 // A swing or a landed projectile sounds nothing on its own; the following hit
                 // does.
                 case UnitAttacked or ProjectileStruck:
-                    bell = e.Tick;
+                    strikeTick = e.Tick;
                     continue;
                 case SpellCast cast:
-                    bell = e.Tick;
+                    strikeTick = e.Tick;
                     // Transform sounds a cue of its own rather than its type's.
                     if (cast.SpellId == SimConstants.TransformSpellId)
                         Play(e.Tick, SfxCue.Transform);
@@ -67,11 +67,11 @@ public static class SfxCues
                         Cast(cast.SpellId, e);
                     continue;
                 case TriggerFired fired:
-                    bell = e.Tick;
+                    strikeTick = e.Tick;
                     Cast(fired.EffectId, e);
                     continue;
                 case SpellRepeated repeated:
-                    bell = e.Tick;
+                    strikeTick = e.Tick;
                     Cast(repeated.SpellId, e);
                     continue;
                 case StatusHurt hurt:
@@ -80,12 +80,12 @@ public static class SfxCues
                     continue;
                 case DamageDealt damage:
                     // A status's own damage was already sounded by its StatusHurt.
-                    // Any other hit on the bell's tick sounds by how well it landed;
+                    // Any other hit on the strike's tick sounds by how well it landed;
                     // one off that tick sounds as a status tick.
                     if (poisoned.Remove(damage.TargetId))
                         continue;
-                    // This compares the damage event's own Tick with the bell's.
-                    Play(e.Tick, damage.Tick != bell ? SfxCue.StatusTick : ForHit(damage));
+                    // This compares the damage event's own Tick with the strike's.
+                    Play(e.Tick, damage.Tick != strikeTick ? SfxCue.StatusTick : ForHit(damage));
                     continue;
                 case UnitDied:
                     Play(e.Tick, SfxCue.Faint);

@@ -288,8 +288,8 @@ public static class SmartBot
     {
         // Puts up to eight kinds of stone into the slots, the most plentiful first.
         var types = Enum.GetValues<ElementType>().Where(t => party.StonesOf(t) > 0).OrderByDescending(party.StonesOf).Take(8).ToArray();
-        for (var round = 0; round < types.Length; round++)
-            BotIntent.Require(run.PutStones(round, types[round], party.StonesOf(types[round])), "put stones");
+        for (var slot = 0; slot < types.Length; slot++)
+            BotIntent.Require(run.PutStones(slot, types[slot], party.StonesOf(types[slot])), "put stones");
 
         // A healer is not paid while hp is still high.
         if (!(visitor.Outcomes is [HpOutcome] && run.Hp > 15) && run.CanPayStoneSlots().Ok)

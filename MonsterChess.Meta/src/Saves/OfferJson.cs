@@ -50,18 +50,18 @@ internal static class OfferJson
     /// listed, null included, goes to the mode.
     /// </summary>
     public static Offer? ReadOffer(JsonNode? node, SaveIds ids, GameMode mode) =>
-        node is not JsonObject object_ ? null : SaveJson.Str(object_, "kind") switch
+        node is not JsonObject saved ? null : SaveJson.Str(saved, "kind") switch
         {
-            "monster" => ids.Species(object_["species"]) is { } species
-                ? new MonsterOffer(species, Math.Max(1, SaveJson.Int(object_, "level", 1)), Math.Max(1, SaveJson.Int(object_, "tier", 1)), object_["moves"] is JsonArray moves ? ids.Moves(moves, species) : null)
+            "monster" => ids.Species(saved["species"]) is { } species
+                ? new MonsterOffer(species, Math.Max(1, SaveJson.Int(saved, "level", 1)), Math.Max(1, SaveJson.Int(saved, "tier", 1)), saved["moves"] is JsonArray moves ? ids.Moves(moves, species) : null)
                 : null,
-            "tm" => ids.Tm(SaveJson.Str(object_, "id")) is { } tm ? new TmOffer(tm) : null,
-            "stone" => SaveJson.Enum<ElementType>(SaveJson.Str(object_, "type")) is { } elem ? new StoneOffer(elem, Math.Max(1, SaveJson.Int(object_, "count", 1))) : null,
-            "amulet" => ids.Amulet(SaveJson.Str(object_, "id")) is { } amulet ? new AmuletOffer(amulet) : null,
+            "tm" => ids.Tm(SaveJson.Str(saved, "id")) is { } tm ? new TmOffer(tm) : null,
+            "stone" => SaveJson.Enum<ElementType>(SaveJson.Str(saved, "type")) is { } elem ? new StoneOffer(elem, Math.Max(1, SaveJson.Int(saved, "count", 1))) : null,
+            "amulet" => ids.Amulet(SaveJson.Str(saved, "id")) is { } amulet ? new AmuletOffer(amulet) : null,
             "potion" => new PotionOffer(),
-            "vitamin" => SaveJson.Enum<Vitamin>(SaveJson.Str(object_, "type")) is { } vit ? new VitaminOffer(vit) : null,
-            "ether" => SaveJson.Enum<EtherKind>(SaveJson.Str(object_, "type")) is { } ether ? new EtherOffer(ether) : null,
-            var kind => mode.ReadOffer(kind, object_),
+            "vitamin" => SaveJson.Enum<Vitamin>(SaveJson.Str(saved, "type")) is { } vit ? new VitaminOffer(vit) : null,
+            "ether" => SaveJson.Enum<EtherKind>(SaveJson.Str(saved, "type")) is { } ether ? new EtherOffer(ether) : null,
+            var kind => mode.ReadOffer(kind, saved),
         };
 
     /// <summary>
@@ -95,22 +95,22 @@ internal static class OfferJson
     /// </summary>
     public static BoardItem? ReadItem(JsonNode? node, SaveIds ids, GameMode mode)
     {
-        if (node is not JsonObject object_ || SaveJson.Hex(object_["at"]) is not { } at) return null;
+        if (node is not JsonObject saved || SaveJson.Hex(saved["at"]) is not { } at) return null;
         // Unlike the offer fields, "tick" is read without an explicit default.
-        var tick = SaveJson.Int(object_, "tick");
+        var tick = SaveJson.Int(saved, "tick");
 
         // A missing "kind" returns null here rather than reaching the mode, unlike ReadOffer.
-        return SaveJson.Str(object_, "kind") switch
+        return SaveJson.Str(saved, "kind") switch
         {
-            "stone" => SaveJson.Enum<ElementType>(SaveJson.Str(object_, "type")) is { } elem ? new StoneItem(at, tick, elem) : null,
-            "tm" => ids.Tm(SaveJson.Str(object_, "id")) is { } tm ? new TmItem(at, tick, tm) : null,
-            "amulet" => ids.Amulet(SaveJson.Str(object_, "id")) is { } amulet ? new AmuletItem(at, tick, amulet) : null,
+            "stone" => SaveJson.Enum<ElementType>(SaveJson.Str(saved, "type")) is { } elem ? new StoneItem(at, tick, elem) : null,
+            "tm" => ids.Tm(SaveJson.Str(saved, "id")) is { } tm ? new TmItem(at, tick, tm) : null,
+            "amulet" => ids.Amulet(SaveJson.Str(saved, "id")) is { } amulet ? new AmuletItem(at, tick, amulet) : null,
             "potion" => new PotionItem(at, tick),
-            "vitamin" => SaveJson.Enum<Vitamin>(SaveJson.Str(object_, "type")) is { } vit ? new VitaminItem(at, tick, vit) : null,
-            "ether" => SaveJson.Enum<EtherKind>(SaveJson.Str(object_, "type")) is { } ether ? new EtherItem(at, tick, ether) : null,
+            "vitamin" => SaveJson.Enum<Vitamin>(SaveJson.Str(saved, "type")) is { } vit ? new VitaminItem(at, tick, vit) : null,
+            "ether" => SaveJson.Enum<EtherKind>(SaveJson.Str(saved, "type")) is { } ether ? new EtherItem(at, tick, ether) : null,
             "rareCandy" => new RareCandyItem(at, tick),
             null => null,
-            var kind => mode.ReadItem(kind, object_, at, tick),
+            var kind => mode.ReadItem(kind, saved, at, tick),
         };
     }
 

@@ -25,7 +25,7 @@ public static class RunDigest
         Add(bld, $"here coach {run.CoachHere} seller {run.SellerHere} tms {run.TmSellerHere} trader {run.TraderHere} visitor {run.Visitor?.Id} tutor {run.TutorHere}|");
         // Optional sections appear only when present, so a run without them digests the same as
         // before they existed.
-        if (run.LureDepth is { } lureStage) Add(bld, $"lure {Num(lureStage)}|");
+        if (run.LureDepth is { } lureDepth) Add(bld, $"lure {Num(lureDepth)}|");
         if (run.CollectorHere || run.CollectorOffer is not null || run.CollectorDealOpen is not null)
             Add(bld, $"collector {run.CollectorHere} offer {Show(run.CollectorOffer)} deal {Show(run.CollectorDealOpen)}|");
         Party p = run.Party;

@@ -99,8 +99,8 @@ public sealed record RunSnapshot(string Mode, ulong Seed,
 		// The DeflateStream must be disposed before ToArray, or its last block is not yet flushed
 		// into the file.
 		byte[] compressed;
-		using (var gzip = new DeflateStream(file, CompressionLevel.Optimal, leaveOpen: true))
-			gzip.Write(Encoding.UTF8.GetBytes(ToJson()));
+		using (var deflate = new DeflateStream(file, CompressionLevel.Optimal, leaveOpen: true))
+			deflate.Write(Encoding.UTF8.GetBytes(ToJson()));
 		compressed = file.ToArray();
 		// The MAC covers magic, version and body together, so a change to any of them fails the
 		// check.
@@ -132,9 +132,9 @@ public sealed record RunSnapshot(string Mode, ulong Seed,
 		try {
 			// The body starts after the magic and the version byte and runs to just before the
 			// MAC.
-			using var gzip = new DeflateStream(new MemoryStream(compressed, Magic.Length + 1,
+			using var deflate = new DeflateStream(new MemoryStream(compressed, Magic.Length + 1,
 				compressed.Length - Magic.Length - 1), CompressionMode.Decompress);
-			using var reader = new StreamReader(gzip, Encoding.UTF8);
+			using var reader = new StreamReader(deflate, Encoding.UTF8);
 			// A body that is not valid JSON comes back as null from FromJson; a body that does
 			// not decompress is caught below.
 			return FromJson(reader.ReadToEnd());

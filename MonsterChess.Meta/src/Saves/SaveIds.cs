@@ -198,9 +198,9 @@ internal static class SaveJson
 		}
 
 		// A valid cell is preferred over a bench slot when an object carries both keys.
-		if (o["cell"] is JsonArray c && c.Count is 2 && c[0] is JsonValue cx && cx.TryGetValue(out int q)
-		    && c[1] is JsonValue cy && cy.TryGetValue(out int r)) {
-			return new BoardLocation(new Cell(q, r));
+		if (o["cell"] is JsonArray c && c.Count is 2 && c[0] is JsonValue cx && cx.TryGetValue(out int column)
+		    && c[1] is JsonValue cy && cy.TryGetValue(out int row)) {
+			return new BoardLocation(new Cell(column, row));
 		}
 
 		return o["bench"] is JsonValue bv && bv.TryGetValue(out int slot) ? new BenchLocation(slot) : null;

@@ -422,7 +422,7 @@ public sealed class CaptureExtension : ModeExtension
         // resolving match what is granted.
         var rolls = RollCaptures(result);
         var outcomes = new List<CaptureRoll>(rolls.Count);
-        var levelUpers = new HashSet<int>();
+        var caughtIds = new HashSet<int>();
         var shinyCaught = new List<int>();
         foreach (var roll in rolls)
         {
@@ -436,21 +436,21 @@ public sealed class CaptureExtension : ModeExtension
                 encounter.Kind == NodeKind.Boss, species.Id,
                 SizeIn(roll.EnemyIndex, result));
             var at = roll.LandsAt;
-            var unit = at != null
+            var landedAt = at != null
                 ? Run.Party.RecruitCaught(species.Id, encounter.ShownLevel, moves, at, out var caughtId, size, foe.Shiny)
                 : Run.Party.RecruitCaught(species.Id, encounter.ShownLevel, moves, out caughtId, size, foe.Shiny);
-            levelUpers.Add(caughtId);
+            caughtIds.Add(caughtId);
             if (foe.Shiny) shinyCaught.Add(species.Id);
             // The roll's landing spot is replaced with where the unit actually ended up.
-            outcomes.Add(roll with { LandsAt = unit });
+            outcomes.Add(roll with { LandsAt = landedAt });
         }
 
-        // Catch experience scales with the number caught: three catches award three times CatchXp,
-        // shared among the caught units.
-        var ups = levelUpers.Count == 0
+        // Catch experience scales with the number caught: three catches award three times CatchXp
+        // to every monster but the ones caught.
+        var ups = caughtIds.Count == 0
             ? Array.Empty<LevelUp>()
             : PartyBattle.AwardAll(
-                Run.Party, Run.Party.Progression.CatchXp * levelUpers.Count, levelUpers);
+                Run.Party, Run.Party.Progression.CatchXp * caughtIds.Count, caughtIds);
         Caught += outcomes.Count(c => c.Caught);
         // Balls on monsters that never fell go back in the bag.
         foreach (var (enemyIndex, stack) in setBalls.ToArray())
