@@ -21,7 +21,7 @@ public static class InventoryLayout
 		{
 			// Arranged old owned things keep their place and the nulls among them fill
 			// first; a new catch takes the first null, else appends.
-			var at = grid.IndexOf((string?)null);
+			var at = grid.IndexOf(null);
 			if (at < 0) grid.Add(id);
 			else grid[at] = id;
 		}

@@ -50,11 +50,9 @@ public sealed class UpgradeProgress
 
     public bool Buy(UpgradeDef def)
     {
-        int price;
         // A purchase goes through only when a price exists and the balance covers it. On failure
         // nothing changes.
-        if (NextPrice(def) is not { } p || Balance < p) return false;
-        price = p;
+        if (NextPrice(def) is not { } price || Balance < price) return false;
         Balance -= price;
         ranks[def.Id] = Rank(def.Id) + 1;
         return true;
