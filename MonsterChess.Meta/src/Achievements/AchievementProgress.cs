@@ -53,8 +53,7 @@ public sealed class AchievementProgress
             counters[change.Counter] = change.Op == AchievementOp.Add ? now + change.Value : Math.Max(now, change.Value);
         }
 
-        IReadOnlyList<AchievementDef> unlocked = before.Where(IsUnlocked).ToArray();
-        return unlocked;
+        return before.Where(IsUnlocked).ToArray();
     }
 
     public byte[] ToBytes()
