@@ -111,21 +111,21 @@ public static class AmuletEffects
     {
         return stat switch
         {
-            AmuletStat.Hp                  => s with { MaxHp = N(s.MaxHp) },
-            AmuletStat.Attack              => s with { Attack = N(s.Attack) },
-            AmuletStat.Defense             => s with { Defense = N(s.Defense) },
-            AmuletStat.SpecialAttack       => s with { SpecialAttack = N(s.SpecialAttack) },
-            AmuletStat.SpecialDefense      => s with { SpecialDefense = N(s.SpecialDefense) },
-            AmuletStat.Energy              => s with { EnergyMax = N(s.EnergyMax) },
-            AmuletStat.EnergyOnHit         => s with { EnergyPerAttack = N(s.EnergyPerAttack) },
-            AmuletStat.AttackSpeed         => s with { AttackInterval = N(s.AttackInterval) },
-            AmuletStat.MovementSpeed       => s with { MoveInterval = N(s.MoveInterval) },
+            AmuletStat.Hp                  => s with { MaxHp = Changed(s.MaxHp) },
+            AmuletStat.Attack              => s with { Attack = Changed(s.Attack) },
+            AmuletStat.Defense             => s with { Defense = Changed(s.Defense) },
+            AmuletStat.SpecialAttack       => s with { SpecialAttack = Changed(s.SpecialAttack) },
+            AmuletStat.SpecialDefense      => s with { SpecialDefense = Changed(s.SpecialDefense) },
+            AmuletStat.Energy              => s with { EnergyMax = Changed(s.EnergyMax) },
+            AmuletStat.EnergyOnHit         => s with { EnergyPerAttack = Changed(s.EnergyPerAttack) },
+            AmuletStat.AttackSpeed         => s with { AttackInterval = Changed(s.AttackInterval) },
+            AmuletStat.MovementSpeed       => s with { MoveInterval = Changed(s.MoveInterval) },
             _ => throw new ArgumentOutOfRangeException(nameof(stat), stat, "Not a changeable stat."),
         };
 
         // Shrinking divides rather than subtracts, so the interval never reaches zero: +1000
         // permille halves 800 to 400, where growing would double it.
-        int N(int value) => Shrinks(stat)
+        int Changed(int value) => Shrinks(stat)
             ? (int)Math.Max(1, (long)value * 1000 / (1000 + permille))
             : (int)Math.Max(1, (long)value * (1000 + permille) / 1000);
     }

@@ -84,19 +84,19 @@ public sealed class AchievementProgress
     /// </summary>
     public static AchievementProgress FromBytes(byte[]? file)
     {
-        AchievementProgress empty = new ();
+        AchievementProgress book = new ();
         // The minimum size is the magic, the version byte, the count and the tag; anything shorter
         // cannot be a valid book.
         if (file == null || file.Length < Magic.Length + 1 + sizeof(int) + MacLength)
         {
-            return empty;
+            return book;
         }
 
         byte[] body = file[..^MacLength];
         // The tag is checked before any parsing, with a fixed-time comparison.
         if (!CryptographicOperations.FixedTimeEquals(HMACSHA256.HashData(Key, body), file.AsSpan()[^MacLength..]))
         {
-            return empty;
+            return book;
         }
 
         try
@@ -106,7 +106,7 @@ public sealed class AchievementProgress
             if (!reader.ReadBytes(Magic.Length).SequenceEqual(Magic) ||
                 reader.ReadByte() != Version)
             {
-                return empty;
+                return book;
             }
 
             int count = reader.ReadInt32();
@@ -114,7 +114,7 @@ public sealed class AchievementProgress
             {
                 string name = reader.ReadString();
                 // A duplicated name takes its last value.
-                empty.counters[name] = reader.ReadInt64();
+                book.counters[name] = reader.ReadInt64();
             }
         }
         catch (Exception exc) when (exc is EndOfStreamException or IOException or FormatException)
@@ -123,6 +123,6 @@ public sealed class AchievementProgress
             return new AchievementProgress();
         }
 
-        return empty;
+        return book;
     }
 }
