@@ -138,7 +138,7 @@ public sealed partial class RoguelikeRun : IRunMode
             string[] moves = draw.ElementAtOrDefault(1) is JsonArray offered
                 ? SaveJson.Strings(offered)
                     .Where(id => Party.Catalog.Spells.ContainsKey(id) && Party.Catalog.CanLearn(owner.SpeciesId, id))
-                    .Take(4)
+                    .Take(TutorOfferCount)
                     .ToArray()
                 : Array.Empty<string>();
             if (moves.Length != 0)

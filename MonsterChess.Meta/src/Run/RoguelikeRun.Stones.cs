@@ -250,18 +250,17 @@ public sealed partial class RoguelikeRun : IRunMode
         if (Phase != RunPhase.Placement) return Wrong();
         if (Visitor is null) return IntentResult.Refused(NoVisitorReason);
         if (Visitor.Accepts != EventAccepts.Stones) return IntentResult.Refused(NotStonesReason);
-        // The visitor has eight slots. This bound must match the other checks against 8 and the
-        // length of stoneSlots.
-        if (slot < 0 || slot >= 8) return IntentResult.Refused(NoSuchSlotReason);
+        // The visitor has StoneSlotCount slots, the length of stoneSlots.
+        if (slot < 0 || slot >= StoneSlotCount) return IntentResult.Refused(NoSuchSlotReason);
         // The check goes through StoneSlot, so a slot whose stones have all been spent no longer
         // blocks its type elsewhere. Re-putting the same type into its own slot is allowed.
-        if (Enumerable.Range(0, 8).Any(i => i != slot && StoneSlot(i) is { Type: var t } && t == type)) return IntentResult.Refused(SlotTakenTypeReason);
+        if (Enumerable.Range(0, StoneSlotCount).Any(i => i != slot && StoneSlot(i) is { Type: var t } && t == type)) return IntentResult.Refused(SlotTakenTypeReason);
         return count < 1 || count > Party.StonesOf(type) ? IntentResult.Refused(NotEnoughHeldReason) : IntentResult.Done;
     }
 
     public IntentResult TakeStonesBack(int slot) => Journal.Intent(nameof(TakeStonesBack), () =>
     {
-        if (slot < 0 || slot >= 8) return IntentResult.Refused(NoSuchSlotReason);
+        if (slot < 0 || slot >= StoneSlotCount) return IntentResult.Refused(NoSuchSlotReason);
         // Clearing a slot needs no phase or visitor check, and clearing an empty slot still
         // succeeds.
         stoneSlots[slot] = null;
@@ -295,7 +294,7 @@ public sealed partial class RoguelikeRun : IRunMode
         // the slots empty.
         var units = StoneUnits;
         var owed = units * StonePrice;
-        var slots = Enumerable.Range(0, 8).Select(StoneSlot).ToArray();
+        var slots = Enumerable.Range(0, StoneSlotCount).Select(StoneSlot).ToArray();
         foreach (var slot in slots.OfType<(ElementType Type, int Count)>())
         {
             // Every slot listed here holds at least one stone, because StoneSlot returns null for
@@ -353,6 +352,6 @@ public sealed partial class RoguelikeRun : IRunMode
         recentDamage.Add(byType);
         // Only the last three battles are kept, so older damage stops counting toward the top
         // type.
-        if (recentDamage.Count > 3) recentDamage.RemoveAt(0);
+        if (recentDamage.Count > StreakDamageBattles) recentDamage.RemoveAt(0);
     }
 }

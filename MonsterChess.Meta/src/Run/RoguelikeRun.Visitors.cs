@@ -26,7 +26,7 @@ public sealed partial class RoguelikeRun : IRunMode
         recentDamage.Clear();
         // Only the last three battles are kept, matching the strip's length; non-array entries are
         // dropped before the cut, so they never use up one of the three places.
-        foreach (JsonArray battle in SaveJson.Arr(state, "recentDamage").OfType<JsonArray>().TakeLast(3))
+        foreach (JsonArray battle in SaveJson.Arr(state, "recentDamage").OfType<JsonArray>().TakeLast(StreakDamageBattles))
         {
             var standing = new Dictionary<ElementType, int>();
             foreach (JsonArray pair in battle.OfType<JsonArray>())
@@ -394,11 +394,11 @@ public sealed partial class RoguelikeRun : IRunMode
         List<string> fresh = [.. pick.Where(id => !avoid.Contains(id))];
         // The avoided moves are dropped only if at least four others remain; with 6 candidates and
         // 4 avoided, just 2 are fresh, so all 6 stay in the pool.
-        if (fresh.Count >= 4) pick = fresh;
+        if (fresh.Count >= TutorOfferCount) pick = fresh;
         List<string> drawn = [];
         // Each pick is removed from the pool, so the drawn moves are distinct and at most four
         // long.
-        while (drawn.Count < 4 && pick.Count > 0)
+        while (drawn.Count < TutorOfferCount && pick.Count > 0)
         {
             int index = random.Tutor.NextInt(pick.Count);
             drawn.Add(pick[index]);

@@ -154,10 +154,10 @@ public sealed partial class RoguelikeRun : IRunMode
     /// offers 2.
     /// </summary>
     public int BenchSlotsForSale =>
-        Math.Min(4, 12 - Party.Limits.BenchSlots);
+        Math.Min(4, PartyLimits.MaxBenchSlots - Party.Limits.BenchSlots);
 
     private bool BenchSellerBelongsHere =>
-        Mode.HasBenchSeller && Act >= 20 && Party.Limits.BenchSlots < 12;
+        Mode.HasBenchSeller && Act >= 20 && Party.Limits.BenchSlots < PartyLimits.MaxBenchSlots;
 
     public IntentResult CanBuyBenchSlots(int count) =>
         Phase != RunPhase.Placement
