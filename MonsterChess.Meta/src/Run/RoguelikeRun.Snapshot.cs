@@ -69,7 +69,7 @@ public sealed partial class RoguelikeRun : IRunMode
             ? Map.Node(nodeId)
             : null;
         visited.AddRange(SaveJson.Ints(SaveJson.Arr(state, "visited")).Where(id => id >= 0 && id < Map.Nodes.Count));
-        LureDepth = state["lure"] is JsonValue lure && lure.TryGetValue(out int lureDepth) ? (int?)Math.Max(0, lureDepth) : null;
+        LureDepth = state["lure"] is JsonValue lure && lure.TryGetValue(out int lureDepth) ? Math.Max(0, lureDepth) : null;
         Mythicals.EarlySeen = SaveJson.Bool(state, "earlyMythical");
 
         foreach (var saved in SaveJson.Arr(state, "encounters").OfType<JsonObject>())

@@ -94,16 +94,16 @@ public sealed partial class RoguelikeRun : IRunMode
     static JsonObject WriteMimicUnit(MimicUnit unit)
     {
         var unitSave = new JsonObject();
-        unitSave["species"] = (JsonNode)unit.SpeciesId;
-        unitSave["level"] = (JsonNode)unit.Level;
+        unitSave["species"] = unit.SpeciesId;
+        unitSave["level"] = unit.Level;
         unitSave["moves"] = OfferJson.Moves(unit.Moves);
         unitSave["castCuts"] = SaveJson.Ints(unit.CastCuts);
         unitSave["stats"] = SaveJson.Ints(new[] { unit.Stats.MaxHp, unit.Stats.Attack, unit.Stats.Defense, unit.Stats.SpecialAttack,
             unit.Stats.SpecialDefense, unit.Stats.EnergyMax, unit.Stats.EnergyPerAttack, unit.Stats.AttackInterval, unit.Stats.MoveInterval, unit.Stats.Range });
-        unitSave["giant"] = (JsonNode)unit.Giant.ToString();
-        unitSave["shiny"] = (JsonNode)unit.Shiny;
-        unitSave["column"] = (JsonNode)unit.Column;
-        unitSave["row"] = (JsonNode)unit.Row;
+        unitSave["giant"] = unit.Giant.ToString();
+        unitSave["shiny"] = unit.Shiny;
+        unitSave["column"] = unit.Column;
+        unitSave["row"] = unit.Row;
         return unitSave;
     }
     static MimicUnit? ReadMimicUnit(JsonObject saved, SaveIds ids)
