@@ -17,7 +17,7 @@ public sealed record MonsterOffer(int SpeciesId, int Level, int Tier = 1,
 public sealed record TmOffer(string TmId) : Offer;
 public sealed record StoneOffer(ElementType Type, int Count) : Offer;
 public sealed record AmuletOffer(string AmuletId) : Offer;
-/// <summary>An offer to gain a whole battle-item (#126).</summary>
+/// <summary>An offer to gain a whole battle-item.</summary>
 public abstract record ItemOffer : Offer { public abstract BoardItem Item { get; } }
 /// <summary>
 /// Each read builds a fresh item at the default hex with 0 in its second argument, so callers that
