@@ -28,7 +28,7 @@ public sealed partial class RoguelikeRun
         var node = CurrentNode.Kind;
         // Captured before pending is cleared; unit ids at or above this count belong to the enemy
         // team, which the loss cost uses to count enemy survivors.
-        var mimicTeamA = pending.Setup.TeamA.Count;
+        var teamACount = pending.Setup.TeamA.Count;
         // Drops are rolled while the battle is still pending, because RollDrops throws outside the
         // Battle phase or once pending is null; a second call returns the same rolled list.
         var drops = RollDrops(result);
@@ -79,7 +79,7 @@ public sealed partial class RoguelikeRun
             BattleOutcome.Win => 0,
             BattleOutcome.Draw => boss ? 2 : 0,
             _ => RunRules.LossHpCost(Act, RunRules.SurvivorsWorth(node, Encounter!.Depth,
-                Encounter.Units.Count, result.SurvivingUnitIds.Count(id => id >= mimicTeamA))),
+                Encounter.Units.Count, result.SurvivingUnitIds.Count(id => id >= teamACount))),
         };
         // Coach sparring applies only when the fight wasn't won and the coach sent help.
         var coachSpars = outcome != BattleOutcome.Win && CoachSentHelp(result);
@@ -571,10 +571,10 @@ public sealed partial class RoguelikeRun
         {
             // The TM goes to the last enemy to fall and the amulet to the first; ties on tick
             // break by enemy index.
-            var dealt = sites.OrderBy(d => d.Tick).ThenBy(d => d.EnemyIndex).Last();
-            drops.Add(new TmItem(dealt.At, dealt.Tick, offers.Tm(Act + 1, random.Drops, Party).TmId));
-            var kept = sites.OrderBy(d => d.Tick).ThenBy(d => d.EnemyIndex).First();
-            drops.Add(new AmuletItem(kept.At, kept.Tick, DrawAmulets(count: 1, random.Amulets)[0].Id));
+            var lastToFall = sites.OrderBy(d => d.Tick).ThenBy(d => d.EnemyIndex).Last();
+            drops.Add(new TmItem(lastToFall.At, lastToFall.Tick, offers.Tm(Act + 1, random.Drops, Party).TmId));
+            var firstToFall = sites.OrderBy(d => d.Tick).ThenBy(d => d.EnemyIndex).First();
+            drops.Add(new AmuletItem(firstToFall.At, firstToFall.Tick, DrawAmulets(count: 1, random.Amulets)[0].Id));
             // A boost drops on a seeded death site.
             var at = sites[random.Boosts.NextInt(sites.Count)];
             drops.Add(BoostRules.Draw(random.Boosts, at.At, at.Tick));

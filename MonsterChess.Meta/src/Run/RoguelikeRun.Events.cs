@@ -37,14 +37,14 @@ public sealed partial class RoguelikeRun : IRunMode
         // The cost is charged before take() runs, and take() runs before any recruit or outcome is
         // applied.
         take();
-        if (recruitAt is { } left)
+        if (recruitAt is { } at)
         {
             // A stray recruits its own species. Other recruit events must hold exactly one
             // RecruitOutcome, or Single throws.
             int species = def.IsStray ? VisitorSpecies!.Value
                 : def.Outcomes.OfType<RecruitOutcome>().Single().SpeciesId;
             int level = RunRules.ShopLevel(Act, Party.Progression);
-            RequireGrantAccepted(Party.Recruit(species, level, left, out _, null, false));
+            RequireGrantAccepted(Party.Recruit(species, level, at, out _, null, false));
             effects.Add(new Recruited(species, level));
         }
         else if (def.Accepts == EventAccepts.Stones) PayFromSlots(def, effects);
@@ -86,15 +86,15 @@ public sealed partial class RoguelikeRun : IRunMode
             return events[random.Events.NextInt(events.Count)];
         // Counts party monsters whose species has at least one evolution. Each one adds a point of
         // weight to the stone miner.
-        int unevolvable = CountUnevolvableWithEvolutions();
-        var bonus = new int[events.Count];
+        int evolvable = CountEvolvable();
+        var weights = new int[events.Count];
         int total = 0;
         for (int i = 0; i < events.Count; i++)
         {
             // Example: three events with two counted monsters gives weights 1, 3 and 1, for a
             // total of 5.
-            bonus[i] = events[i].Id == "stone_miner" ? 1 + unevolvable : 1;
-            total += bonus[i];
+            weights[i] = events[i].Id == "stone_miner" ? 1 + evolvable : 1;
+            total += weights[i];
         }
 
         // d falls in [0, total). Each event takes a run of d values as long as its weight, so with
@@ -102,26 +102,26 @@ public sealed partial class RoguelikeRun : IRunMode
         int d = random.Events.NextInt(total);
         for (int i = 0; i < events.Count; i++)
         {
-            if (d < bonus[i])
+            if (d < weights[i])
                 return events[i];
-            d -= bonus[i];
+            d -= weights[i];
         }
         // Every d below total is matched inside the loop; this return only keeps the compiler
         // satisfied.
         return events[0];
     }
 
-    private int CountUnevolvableWithEvolutions()
+    private int CountEvolvable()
     {
-        int unevolvable = 0;
+        int evolvable = 0;
         foreach (var m in Party.Monsters)
         {
             var s = catalog.ById(m.SpeciesId);
             if (s.Evolutions.Count > 0)
-                unevolvable++;
+                evolvable++;
         }
 
-        return unevolvable;
+        return evolvable;
     }
 
     internal void ApplyOutcomes(IReadOnlyList<EventOutcome> outcomes, List<EventEffect> effects, int? givenMonster = null)

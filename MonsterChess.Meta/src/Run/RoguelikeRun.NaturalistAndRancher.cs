@@ -283,7 +283,7 @@ public sealed partial class RoguelikeRun : IRunMode
         foreach ((string name, DeterministicRandom stream) in this.random.Lasting())
             random[name] = SaveJson.Words(stream);
 
-        JsonObject job = new()
+        JsonObject snapshot = new()
         {
             ["phase"] = Phase.ToString(),
             ["hp"] = Hp,
@@ -339,6 +339,6 @@ public sealed partial class RoguelikeRun : IRunMode
             ["mimicFormation"] = LastBattleFormation == null ? null : new JsonArray(LastBattleFormation.Select(u => WriteMimicUnit(u)).ToArray()),
             ["enemyMatch"] = EnemyMatch == null ? null : WriteMatch(EnemyMatch),
         };
-        return job;
+        return snapshot;
     }
 }

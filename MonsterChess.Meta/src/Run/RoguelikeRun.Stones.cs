@@ -26,7 +26,7 @@ public sealed partial class RoguelikeRun : IRunMode
         var themes = SaveJson.Arr(saved, "themes");
         // A "themes" array takes precedence. Older saves carry a single "theme", and a missing or
         // unreadable theme yields none. Unknown types in the array are skipped.
-        var olds = themes.Count > 0
+        var themeTypes = themes.Count > 0
             ? themes.Select(t => SaveJson.Enum<ElementType>(SaveJson.Str(t))).OfType<ElementType>().ToArray()
             : SaveJson.Enum<ElementType>(SaveJson.Str(saved, "theme")) is { } one ? new[] { one } : [];
         var hunted = saved["hunted"] is { } h ? ids.Species(h) : null;
@@ -48,7 +48,7 @@ public sealed partial class RoguelikeRun : IRunMode
             .Where(e => e is not null).ToArray();
         if (units.Length == 0) return null!;
         // A missing or zero level is raised to 1.
-        return new Encounter(kind, SaveJson.Int(saved, "depth"), Math.Max(1, SaveJson.Int(saved, "level", 1)), olds, units!)
+        return new Encounter(kind, SaveJson.Int(saved, "depth"), Math.Max(1, SaveJson.Int(saved, "level", 1)), themeTypes, units!)
             { Hunted = hunted,
               Herd = saved["herd"] is JsonValue vH && vH.TryGetValue(out bool h2) && h2,
               Strong = saved["strong"] is JsonValue vS && vS.TryGetValue(out bool s2) && s2,

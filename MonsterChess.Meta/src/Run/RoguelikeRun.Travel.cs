@@ -248,8 +248,8 @@ public sealed partial class RoguelikeRun : IRunMode
 			LureDepth = null;
 			// The matching keys are copied to a list first, because entries are removed from
 			// nodeEncounters while they are being walked.
-			foreach (var kv in nodeEncounters.Where(kv => kv.Key != node.Id && kv.Value.Units.Any(u => u.Lured)).Select(kv => kv.Key).ToList())
-				nodeEncounters.Remove(kv);
+			foreach (var staleId in nodeEncounters.Where(kv => kv.Key != node.Id && kv.Value.Units.Any(u => u.Lured)).Select(kv => kv.Key).ToList())
+				nodeEncounters.Remove(staleId);
 		}
 		BuildEnemy();
 		// Depth advances only after the enemy is built for the encounter at the old depth.
@@ -410,12 +410,12 @@ public sealed partial class RoguelikeRun : IRunMode
 		if (CurrentNode!.Kind != NodeKind.Mimic) LastBattleFormation = CaptureFormation(prepared);
 
 		// The potions on the board, the enemy's growth from the battle seed, and the weather ride the setup.
-		var pills = boardItems.OfType<PotionItem>().Select(p => p.At).ToArray();
+		var potions = boardItems.OfType<PotionItem>().Select(p => p.At).ToArray();
 		prepared = prepared with
 		{
 			Setup = prepared.Setup with
 			{
-				TeamAPotions = pills,
+				TeamAPotions = potions,
 				TeamBGrowth = RollGrowth(battleSeed),
 				Weather = Weather,
 			},
