@@ -493,8 +493,7 @@ public sealed partial class RoguelikeRun : IRunMode
     public IntentResult GiveGold(out EventReport report)
     {
         EventReport? got = null;
-        IntentResult r = Journal.Intent("GiveGold", () => { IntentResult c = CanGiveGold();
-            return Use(c, () => { }, out got); });
+        IntentResult r = Journal.Intent("GiveGold", () => Use(CanGiveGold(), () => { }, out got));
         report = got!;
         return r;
     }
@@ -506,8 +505,7 @@ public sealed partial class RoguelikeRun : IRunMode
     public IntentResult TakeVisitor(Location at, out EventReport report)
     {
         EventReport? got = null;
-        IntentResult r = Journal.Intent("TakeVisitor", () => { IntentResult c = CanTakeVisitor(at);
-            return Use(c, () => { }, out got, null, at); }, at);
+        IntentResult r = Journal.Intent("TakeVisitor", () => Use(CanTakeVisitor(at), () => { }, out got, null, at), at);
         report = got!;
         return r;
     }
