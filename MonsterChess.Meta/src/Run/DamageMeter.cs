@@ -24,9 +24,9 @@ public static class DeathSites
 
         // Holds the last known hex of each Team B unit. It starts from the setup position and is
         // overwritten by spawn and move events.
-        var startAt = new Hex[teamB];
-        for (int i = 0; i < startAt.Length; i++)
-            startAt[i] = BoardGeometry.FromOffset(
+        var lastAt = new Hex[teamB];
+        for (int i = 0; i < lastAt.Length; i++)
+            lastAt[i] = BoardGeometry.FromOffset(
                 setup.TeamB[i].Column, setup.TeamB[i].Row);
 
         var sites = new List<DeathSite>();
@@ -37,16 +37,16 @@ public static class DeathSites
                 // Team B ids follow Team A's, so the index is UnitId - teamA. With teamA = 3 and
                 // teamB = 2, ids 3 and 4 map to indexes 0 and 1.
                 case UnitSpawned x when x.UnitId >= teamA && x.UnitId < teamA + teamB:
-                    startAt[x.UnitId - teamA] = x.At;
+                    lastAt[x.UnitId - teamA] = x.At;
                     break;
                 case UnitMoved x when x.UnitId >= teamA && x.UnitId < teamA + teamB:
-                    startAt[x.UnitId - teamA] = x.To;
+                    lastAt[x.UnitId - teamA] = x.To;
                     break;
                 // The death site is whatever hex was last recorded before this event, so the
                 // events must be in order.
                 case UnitDied x when x.UnitId >= teamA && x.UnitId < teamA + teamB:
                     sites.Add(new DeathSite(
-                        x.UnitId - teamA, startAt[x.UnitId - teamA], x.Tick));
+                        x.UnitId - teamA, lastAt[x.UnitId - teamA], x.Tick));
                     break;
             }
         }
