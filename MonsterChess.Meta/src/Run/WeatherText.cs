@@ -1,3 +1,4 @@
+using MonsterChess.Sim;
 using MonsterChess.Sim.Battle;
 
 namespace MonsterChess.Meta.Run;
@@ -10,10 +11,10 @@ public static class WeatherText
     /// <summary>
     /// 6/5 reads as "1.2", and Cut's 4/5 reads as "0.8".
     /// </summary>
-    private static string Boost => OneDecimal(6, 5);
-    private static string Cut => OneDecimal(4, 5);
+    private static string Boost => OneDecimal(SimConstants.WeatherBoostNumerator, SimConstants.WeatherDenominator);
+    private static string Cut => OneDecimal(SimConstants.WeatherCutNumerator, SimConstants.WeatherDenominator);
     // In tenths of a percent: 5 reads as 0.5.
-    private static string Chip => TrimmedTenth(5);
+    private static string Chip => TrimmedTenth(SimConstants.WeatherChipPerMille);
 
     /// <summary>
     /// The tenths digit is truncated, not rounded, so 7/6 reads "1.1". Only non-negative inputs
