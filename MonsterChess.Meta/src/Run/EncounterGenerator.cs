@@ -23,7 +23,7 @@ namespace MonsterChess.Meta.Run;
 public sealed class EncounterGenerator
 {
     /// <summary>Ditto takes its foe's size, so it never grows.</summary>
-    private const int Ditto = 132;
+    internal const int Ditto = 132;
 
     /// <summary>The sets a mythical boss comes as: the three legendary birds, or Mewtwo and Mew.</summary>
     private static readonly int[][] LegendarySets = [[144, 145, 146], [150, 151]];

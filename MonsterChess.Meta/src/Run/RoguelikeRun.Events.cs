@@ -12,7 +12,7 @@ public sealed partial class RoguelikeRun : IRunMode
     public int? GiantMakerPrice(int monsterId)
     {
         var m = Party.Find(monsterId);
-        return m == null || m.SpeciesId == 132 || m.Giant == GiantSize.Huge
+        return m == null || m.SpeciesId == EncounterGenerator.Ditto || m.Giant == GiantSize.Huge
             ? null
             : RunRules.GiantMakerStones(m.Giant);
     }

@@ -609,8 +609,8 @@ public sealed partial class RoguelikeRun : IRunMode
     private IntentResult CheckGiantMaker(int monsterId)
     {
         OwnedMonster monster = Party.Find(monsterId)!;
-        // Species 132 is refused outright, before size and stones are checked.
-        if (monster.SpeciesId == 132) return IntentResult.Refused(DittoGrowReason);
+        // Ditto is refused outright, before size and stones are checked.
+        if (monster.SpeciesId == EncounterGenerator.Ditto) return IntentResult.Refused(DittoGrowReason);
         if (monster.Giant == GiantSize.Huge) return IntentResult.Refused(HugeAlreadyReason);
         IReadOnlyList<ElementType> types = GiantTypesOf(monster);
         // The stone count depends on the monster's current giant size, and any of its one or two
