@@ -21,6 +21,6 @@ public sealed record BattleReport(
     /// <summary>BP banked this battle.</summary>
     public int Bp { get; init; }
 
-    /// <summary>HP lost to the Mimic.</summary>
+    /// <summary>Gold lost to the Mimic.</summary>
     public int MimicLoss { get; init; }
 }

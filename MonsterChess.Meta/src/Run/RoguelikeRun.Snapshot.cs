@@ -81,8 +81,8 @@ public sealed partial class RoguelikeRun : IRunMode
         ReadTank(state);
         ReadDamage(state);
 
-        // Each charm is a [id, count] pair; unknown ids, counts of zero or less and repeated ids
-        // are skipped, and the first pair kept sets the charm's order.
+        // Each amulet is a [id, count] pair; unknown ids, counts of zero or less and repeated ids
+        // are skipped, and the first pair kept sets the amulet's order.
         foreach (var pair in SaveJson.Arr(state, "amulets").OfType<JsonArray>())
         {
             if (pair.Count != 2)

@@ -55,7 +55,7 @@ public sealed partial class RoguelikeRun : IRunMode
               SquadName = SaveJson.Str(saved, "squad") };
     }
 
-    // A seller's trades, as a fixed-order quadruple.
+    // A collector's deal, as a fixed-order quadruple.
     static JsonNode? WriteDeal(CollectorDeal? deal) => deal is null ? null
         : new JsonArray(deal.WantedSpecies, deal.RewardSpecies, deal.RewardMythical, deal.TradeAct);
     static CollectorDeal? ReadDeal(JsonNode node, SaveIds ids)
