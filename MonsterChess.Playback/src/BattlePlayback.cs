@@ -164,9 +164,9 @@ public sealed class BattlePlayback
                 case DotPulsed pulsed:
                     // A pulse is named by the spell that applied the DoT; one with no known spell
                     // shows nothing.
-                    if (lastSpell.TryGetValue(pulsed.UnitId, out var isSpell))
+                    if (lastSpell.TryGetValue(pulsed.UnitId, out var spellId))
                         pulses.Add(new TimedPulse(pulsed.Tick, HexLayout.ToPoint(hexOf[pulsed.UnitId]),
-                            isSpell, pulsed.UnitId));
+                            spellId, pulsed.UnitId));
                     break;
 
                 case StatusHurt hurt when hurt.Condition is StatusCondition.Burn or StatusCondition.Poison:
@@ -217,12 +217,12 @@ public sealed class BattlePlayback
                     byId[blindEnded.UnitId].SetBlind(blindEnded.Tick, 0);
                     break;
 
-                case UnitEmpowered em:
-                    byId[em.UnitId].SetEmpower(em.Tick, em.Percent, em.Type);
+                case UnitEmpowered empowered:
+                    byId[empowered.UnitId].SetEmpower(empowered.Tick, empowered.Percent, empowered.Type);
                     break;
 
-                case EmpowerEnded end2:
-                    byId[end2.UnitId].SetEmpower(end2.Tick, 0, null);
+                case EmpowerEnded empowerEnded:
+                    byId[empowerEnded.UnitId].SetEmpower(empowerEnded.Tick, 0, null);
                     break;
 
                 case SpellMissed missed:
