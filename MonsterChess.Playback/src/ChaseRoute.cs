@@ -189,8 +189,8 @@ public sealed class ChaseRoute
             BoardPoint at = path[i];
             BoardPoint after = path[i + 1];
             // A point counts as a turn unless its neighbours line up with it on one axis.
-            bool turn = !(before.X != at.X || at.X != after.X) || (before.Y == at.Y && at.Y == after.Y);
-            if (!turn)
+            bool straight = !(before.X != at.X || at.X != after.X) || (before.Y == at.Y && at.Y == after.Y);
+            if (!straight)
             {
                 ends.Add(at);
             }
@@ -212,8 +212,8 @@ public sealed class ChaseRoute
             BoardPoint before = path[(i + path.Count - 1) % path.Count];
             BoardPoint after = path[(i + 1) % path.Count];
             BoardPoint at = path[i];
-            bool turn = !(before.X != at.X || at.X != after.X) || (before.Y == at.Y && at.Y == after.Y);
-            if (!turn)
+            bool straight = !(before.X != at.X || at.X != after.X) || (before.Y == at.Y && at.Y == after.Y);
+            if (!straight)
             {
                 turns.Add(at);
             }
@@ -276,16 +276,16 @@ public sealed class ChaseRoute
     /// <param name="grid">The planning cells.</param>
     private static List<int>? LongestClear(List<int> loop, Grid grid)
     {
-        int source = loop.Count;
-        bool[] covered = new bool[source];
-        for (int j = 0; j < source; j++)
+        int count = loop.Count;
+        bool[] covered = new bool[count];
+        for (int j = 0; j < count; j++)
         {
-            int before = loop[((j + source) - 1) % source];
+            int before = loop[((j + count) - 1) % count];
             int vertex = loop[j];
-            int after = loop[(j + 1) % source];
+            int after = loop[(j + 1) % count];
             // A cell counts as covered if the runner's extent touches scenery for the direction of
             // either step beside it, arriving or leaving.
-            covered[j] = grid.Covers(vertex, Departs(before, vertex, ref grid)) || grid.Covers(vertex, Departs(vertex, after, ref grid));
+            covered[j] = grid.Covers(vertex, Vertical(before, vertex, ref grid)) || grid.Covers(vertex, Vertical(vertex, after, ref grid));
         }
         // The scan begins just after a covered cell, so a clear run that crosses the seam is
         // gathered whole.
@@ -296,9 +296,9 @@ public sealed class ChaseRoute
         }
         List<int> best = [];
         List<int> run = [];
-        for (int step = 1; step <= source; step++)
+        for (int step = 1; step <= count; step++)
         {
-            int j = (start + step) % source;
+            int j = (start + step) % count;
             if (covered[j])
             {
                 run = [];
@@ -321,7 +321,7 @@ public sealed class ChaseRoute
     /// <summary>
     /// True while <paramref name="from"/> and <paramref name="to"/> share a column - a vertical step.
     /// </summary>
-    private static bool Departs(int from, int to, ref ChaseRoute.Grid grid) => grid.CellOf(grid.PointOf(from)).X == grid.CellOf(grid.PointOf(to)).X;
+    private static bool Vertical(int from, int to, ref ChaseRoute.Grid grid) => grid.CellOf(grid.PointOf(from)).X == grid.CellOf(grid.PointOf(to)).X;
 
     /// <summary>The plane's four cardinal neighbours, in the order the grid's headings use.</summary>
     private static readonly System.ValueTuple<int, int>[] Directions = [(1, 0), (0, 1), (-1, 0), (0, -1)];
