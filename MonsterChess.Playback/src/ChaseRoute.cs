@@ -285,7 +285,7 @@ public sealed class ChaseRoute
             int after = loop[(j + 1) % count];
             // A cell counts as covered if the runner's extent touches scenery for the direction of
             // either step beside it, arriving or leaving.
-            covered[j] = grid.Covers(vertex, Vertical(before, vertex, ref grid)) || grid.Covers(vertex, Vertical(vertex, after, ref grid));
+            covered[j] = grid.Covers(vertex, Vertical(before, vertex, grid)) || grid.Covers(vertex, Vertical(vertex, after, grid));
         }
         // The scan begins just after a covered cell, so a clear run that crosses the seam is
         // gathered whole.
@@ -321,7 +321,7 @@ public sealed class ChaseRoute
     /// <summary>
     /// True while <paramref name="from"/> and <paramref name="to"/> share a column - a vertical step.
     /// </summary>
-    private static bool Vertical(int from, int to, ref ChaseRoute.Grid grid) => grid.CellOf(grid.PointOf(from)).X == grid.CellOf(grid.PointOf(to)).X;
+    private static bool Vertical(int from, int to, ChaseRoute.Grid grid) => grid.CellOf(grid.PointOf(from)).X == grid.CellOf(grid.PointOf(to)).X;
 
     /// <summary>The plane's four cardinal neighbours, in the order the grid's headings use.</summary>
     private static readonly System.ValueTuple<int, int>[] Directions = [(1, 0), (0, 1), (-1, 0), (0, -1)];
