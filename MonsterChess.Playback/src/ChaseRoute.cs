@@ -189,7 +189,7 @@ public sealed class ChaseRoute
             BoardPoint at = path[i];
             BoardPoint after = path[i + 1];
             // A point counts as a turn unless its neighbours line up with it on one axis.
-            bool straight = !(before.X != at.X || at.X != after.X) || (before.Y == at.Y && at.Y == after.Y);
+            bool straight = (before.X == at.X && at.X == after.X) || (before.Y == at.Y && at.Y == after.Y);
             if (!straight)
             {
                 ends.Add(at);
@@ -212,7 +212,7 @@ public sealed class ChaseRoute
             BoardPoint before = path[(i + path.Count - 1) % path.Count];
             BoardPoint after = path[(i + 1) % path.Count];
             BoardPoint at = path[i];
-            bool straight = !(before.X != at.X || at.X != after.X) || (before.Y == at.Y && at.Y == after.Y);
+            bool straight = (before.X == at.X && at.X == after.X) || (before.Y == at.Y && at.Y == after.Y);
             if (!straight)
             {
                 turns.Add(at);
