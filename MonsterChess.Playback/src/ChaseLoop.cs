@@ -42,7 +42,7 @@ public sealed class ChaseLoop(double left, double top, double right, double bott
     /// Where a runner standing at <paramref name="distance"/> is, and the unit vector it faces.
     /// </summary>
     /// <param name="distance">Measured from the top-left corner along the top edge first, in board units.</param>
-    public System.ValueTuple<BoardPoint, BoardPoint> At(double distance)
+    public (BoardPoint, BoardPoint) At(double distance)
     {
         double horizontal = Right - Left;
         double vertical = Bottom - Top;

@@ -86,7 +86,7 @@ public sealed class ChaseRoute
     /// units further on, and which way it faces - evenly offset on a closed route, or spaced and
     /// bouncing out and back on an open one.
     /// </summary>
-    public System.ValueTuple<BoardPoint, BoardPoint> Runner(int index, int count, double distance)
+    public (BoardPoint, BoardPoint) Runner(int index, int count, double distance)
     {
         if (this.Closed)
         {
@@ -225,7 +225,7 @@ public sealed class ChaseRoute
     /// Where a runner standing at <paramref name="distance"/> is, and the unit vector it faces.
     /// </summary>
     /// <param name="distance">Measured from the route's first point, in board units; wrapped on a closed route, clamped on an open one.</param>
-    public System.ValueTuple<BoardPoint, BoardPoint> At(double distance)
+    public (BoardPoint, BoardPoint) At(double distance)
     {
         double along = this.Closed ? distance % this.Perimeter : Math.Clamp(distance, 0, this.Perimeter);
         if (along < 0)
@@ -324,7 +324,7 @@ public sealed class ChaseRoute
     private static bool Vertical(int from, int to, ChaseRoute.Grid grid) => grid.CellOf(grid.PointOf(from)).X == grid.CellOf(grid.PointOf(to)).X;
 
     /// <summary>The plane's four cardinal neighbours, in the order the grid's headings use.</summary>
-    private static readonly System.ValueTuple<int, int>[] Directions = [(1, 0), (0, 1), (-1, 0), (0, -1)];
+    private static readonly (int, int)[] Directions = [(1, 0), (0, 1), (-1, 0), (0, -1)];
 
     /// <summary>A rectangular extent - the menu's, the scenery bodies', the ground's, or a runner's off its feet.</summary>
     public readonly record struct Box(double Left, double Top, double Right, double Bottom)

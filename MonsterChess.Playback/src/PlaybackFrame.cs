@@ -8,8 +8,8 @@ using System.Collections.Generic;
 /// </summary>
 public sealed record PlaybackFrame(
     double Tick,
-    System.Collections.Generic.IReadOnlyList<UnitFrame> Units,
-    System.Collections.Generic.IReadOnlyList<EffectFrame> Effects,
+    IReadOnlyList<UnitFrame> Units,
+    IReadOnlyList<EffectFrame> Effects,
     Team? Winner,
     Scenery Scenery
 );

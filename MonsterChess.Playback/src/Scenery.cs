@@ -10,7 +10,7 @@ public sealed record Kick(Hex Hex, KickKind Kind, int StartTick, double Ticks);
 /// FlareA and FlareB are shared by the whole scenery; a Kick holds no flare value of its own.
 /// </summary>
 public sealed record Scenery(
-    System.Collections.Generic.IReadOnlyList<GroundMark> Marks,
-    System.Collections.Generic.IReadOnlyList<Kick> Kicks,
+    IReadOnlyList<GroundMark> Marks,
+    IReadOnlyList<Kick> Kicks,
     double FlareA,
     double FlareB);
