@@ -67,9 +67,9 @@ public static class CloudShade
     {
         // Floor rather than truncation keeps negative coordinates in the right block, e.g. x = -1
         // lands in block -1, not 0.
-        var cell = new Vector2(MathF.Floor(groundPx.X / 2), MathF.Floor(groundPx.Y / 2));
+        var cell = new Vector2(MathF.Floor(groundPx.X / ArtPixel), MathF.Floor(groundPx.Y / ArtPixel));
         // Sampling the block center gives all four pixels one value, e.g. block 3 samples pixel 7.
-        float v = Field((cell + new Vector2(0.5f)) * 2, seconds, offset);
+        float v = Field((cell + new Vector2(0.5f)) * ArtPixel, seconds, offset);
         if (v >= CoreLevel)
         {
             return 1;
