@@ -65,7 +65,7 @@ public sealed class BattlePlayback
                     // Later spawns get one that starts 12 ticks early, so the effect is already
                     // under way when the unit appears.
                     if (spawned.Tick > 0)
-                        summons.Add(new TimedSummon(spawned.Tick - 12,
+                        summons.Add(new TimedSummon(spawned.Tick - PlaybackTiming.SummonLeadTicks,
                             HexLayout.ToPoint(spawned.At)));
                     break;
 
@@ -133,8 +133,8 @@ public sealed class BattlePlayback
                     EndCharge(chargeOf, cast.CasterId, cast.Tick);
                     // The caster pulses on its own body, so every cast reads as animating even when
                     // the spell has no visible payload.
-                    byId[cast.CasterId].AddPulse(cast.Tick, 12, 1.0);
-                    byId[cast.CasterId].AddCastMotion(cast.Tick, 12, 1.0);
+                    byId[cast.CasterId].AddPulse(cast.Tick, PlaybackTiming.CastPulseTicks, 1.0);
+                    byId[cast.CasterId].AddCastMotion(cast.Tick, PlaybackTiming.CastPulseTicks, 1.0);
                     current = OpenCastAt(cast.Tick, cast.CasterId, cast.SpellId, byId, hexOf);
                     break;
 
@@ -262,8 +262,8 @@ public sealed class BattlePlayback
 
                 case TriggerFired trigger:
                     // The actor "casts" the reaction: a smaller wind-up pulse plus a named cast card.
-                    byId[trigger.UnitId].AddPulse(trigger.Tick, 8, 0.5);
-                    byId[trigger.UnitId].AddCastMotion(trigger.Tick, 8, 0.5);
+                    byId[trigger.UnitId].AddPulse(trigger.Tick, PlaybackTiming.TriggerPulseTicks, PlaybackTiming.TriggerPulseStrength);
+                    byId[trigger.UnitId].AddCastMotion(trigger.Tick, PlaybackTiming.TriggerPulseTicks, PlaybackTiming.TriggerPulseStrength);
                     // A reaction opens a cast just like a spell, so its same-tick damage and
                     // statuses are credited to the trigger's effect.
                     current = OpenCastAt(trigger.Tick, trigger.UnitId, trigger.EffectId, byId, hexOf);
@@ -351,9 +351,9 @@ public sealed class BattlePlayback
         // Playback runs on until the last effect has faded.
         EndTick = new[]
         {
-            spellHits.Select(static hit => hit.Start + 10 + 36).Append(0).Max(),
+            spellHits.Select(static hit => hit.Start + PlaybackTiming.SpellFlightTicks + PlaybackTiming.SpellEffectTicks).Append(0).Max(),
             endedAt + new[] { 24, 18, 30, 36 }.Max(),
-            summons.Select(static summon => summon.Start + 33).Append(0).Max(),
+            summons.Select(static summon => summon.Start + PlaybackTiming.SummonTicks).Append(0).Max(),
             walks.Where(static walk => walk.Steps > 0)
                  .Select(static walk => walk.Start + walk.Steps * 6 + 36)
                  .Append(0).Max(),
@@ -545,9 +545,9 @@ public sealed class BattlePlayback
             if (attack.Melee)
             {
                 // age/8 runs from 0 to just below 1 across the 8-tick swipe.
-                if (age is >= 0 and < 8)
+                if (age is >= 0 and < PlaybackTiming.SwipeTicks)
                     effects.Add(new Swipe(attack.To, attack.Heading, attack.SpeciesId,
-                        age / 8));
+                        age / PlaybackTiming.SwipeTicks));
             }
             else if (age is >= 0 and < 6)
             {
@@ -567,13 +567,13 @@ public sealed class BattlePlayback
         foreach (var hit in spellHits)
         {
             var age = tick - hit.Start;
-            if (age is >= 0 and < 46)
+            if (age is >= 0 and < PlaybackTiming.SpellFlightTicks + PlaybackTiming.SpellEffectTicks)
                 effects.Add(new SpellHit(hit.From, hit.To, hit.Heading, hit.SpellId, age));
         }
 
         foreach (var name in spellNames)
         {
-            var progress = (tick - name.Start) / 30;
+            var progress = (tick - name.Start) / PlaybackTiming.SpellNameTicks;
             if (progress is >= 0 and < 1) effects.Add(new SpellName(name.At, name.SpellId, progress, name.Stack));
         }
 
@@ -602,13 +602,13 @@ public sealed class BattlePlayback
 
         foreach (var heal in heals)
         {
-            var progress = (tick - heal.Start) / 24;
+            var progress = (tick - heal.Start) / PlaybackTiming.DamageNumberTicks;
             if (progress is >= 0 and < 1) effects.Add(new HealNumber(heal.At, heal.Amount, progress));
         }
 
         foreach (var number in damageNumbers)
         {
-            var progress = (tick - number.Start) / 24;
+            var progress = (tick - number.Start) / PlaybackTiming.DamageNumberTicks;
             if (progress is >= 0 and < 1)
                 effects.Add(new DamageNumber(number.At, number.Amount, number.Effectiveness, progress,
                     number.SpellId));
@@ -617,7 +617,7 @@ public sealed class BattlePlayback
         foreach (var summon in summons)
         {
             var age = tick - summon.Start;
-            if (age is >= 0 and < 33)
+            if (age is >= 0 and < PlaybackTiming.SummonTicks)
                 effects.Add(new SummonEffect(summon.At, age));
         }
 
@@ -654,7 +654,7 @@ public sealed class BattlePlayback
         foreach (var flashAt in catastrophes)
         {
             var age = tick - flashAt;
-            if (age is >= 0 and < 30)
+            if (age is >= 0 and < PlaybackTiming.CatastropheTicks)
                 effects.Add(new CatastropheFlash(age));
         }
 
