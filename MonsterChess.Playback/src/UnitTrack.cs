@@ -106,7 +106,7 @@ internal sealed class UnitTrack {
       }
     }
 
-    glides.Add(new() { Start = tick, Duration = 8, From = from, To = to });
+    glides.Add(new() { Start = tick, Duration = PlaybackTiming.MaxGlideTicks, From = from, To = to });
   }
 
   /// <summary>
@@ -215,7 +215,7 @@ internal sealed class UnitTrack {
   /// <summary>
   /// The window opens three ticks early so the wind-up shows before the recorded strike.
   /// </summary>
-  public void AddAttackMotion(int tick, BoardPoint heading, bool melee) => attackWindows.Add(new(tick - 3, heading, melee));
+  public void AddAttackMotion(int tick, BoardPoint heading, bool melee) => attackWindows.Add(new(tick - PlaybackTiming.WindUpTicks, heading, melee));
 
   public void AddHitMotion(int tick, BoardPoint from) => hitWindows.Add(new(tick, from));
 
@@ -274,7 +274,7 @@ internal sealed class UnitTrack {
 
     // The fade is linear. Example: nine ticks after death the alpha is 0.5, and from eighteen
     // ticks on it is 0.
-    return diedAt is { } at && tick > at ? Math.Max(0, 1 - ((tick - at) / 18)) : 1;
+    return diedAt is { } at && tick > at ? Math.Max(0, 1 - ((tick - at) / PlaybackTiming.DeathFadeTicks)) : 1;
   }
 
   public UnitFrame Sample(double tick)
@@ -411,7 +411,7 @@ internal sealed class UnitTrack {
       if (hpSteps[i].Start > tick) continue;
 
       // Example: a step from 80 to 50 at tick 10 shows 65 at tick 13, and 50 from tick 16 on.
-      var t = Math.Min(1, (tick - hpSteps[i].Start) / 6);
+      var t = Math.Min(1, (tick - hpSteps[i].Start) / PlaybackTiming.HpEaseTicks);
       return hpSteps[i].From + ((hpSteps[i].To - hpSteps[i].From) * t);
     }
 
@@ -424,7 +424,7 @@ internal sealed class UnitTrack {
       if (hits[i] <= tick) {
         // The flash from the latest hit fades from 1 to 0 over six ticks; earlier hits are
         // ignored.
-        return Math.Max(0, 1 - ((tick - hits[i]) / 6));
+        return Math.Max(0, 1 - ((tick - hits[i]) / PlaybackTiming.FlashTicks));
       }
     }
 
@@ -449,10 +449,10 @@ internal sealed class UnitTrack {
         continue;
       }
 
-      var u = (tick - start) / 6;
+      var u = (tick - start) / PlaybackTiming.AttackTicks;
       // The offset follows a half sine: it peaks at 0.3 tile along the direction at u = 0.5 and
       // returns to zero at u = 1.
-      return u >= 1 ? default : dir * (0.3 * Math.Sin(Math.PI * u));
+      return u >= 1 ? default : dir * (PlaybackTiming.LungeDistance * Math.Sin(Math.PI * u));
     }
 
     return default;
