@@ -171,7 +171,7 @@ public sealed class BattlePlayback
 
                 case StatusHurt hurt when hurt.Condition is StatusCondition.Burn or StatusCondition.Poison:
                     // Burn and poison damage pulse under the condition's own name.
-                    var condition = hurt.Condition == StatusCondition.Burn ? "burn" : "poison";
+                    var condition = hurt.Condition == StatusCondition.Burn ? ConditionPulse.Burn : ConditionPulse.Poison;
                     pulses.Add(new TimedPulse(hurt.Tick, HexLayout.ToPoint(hexOf[hurt.UnitId]),
                         condition, hurt.UnitId));
                     break;
