@@ -36,16 +36,16 @@ public static class PlaybackTiming
     /// <summary>A new actor: small at first, growing to full size.</summary>
     public const int GrowTicks = 30;
 
-    /// <summary>The vitality plate sliding to its new value after damage or healing.</summary>
+    /// <summary>The health bar sliding to its new value after damage or healing.</summary>
     public const int HpEaseTicks = 6;
 
     /// <summary>A damage or healing number: up and gone.</summary>
     public const int DamageNumberTicks = 24;
 
-    /// <summary>The big aura pulse each matched pattern gets: out and back to the actor's own colour.</summary>
+    /// <summary>The big aura pulse each cast gets: out and back to the actor's own colour.</summary>
     public const int CastPulseTicks = 12;
 
-    /// <summary>The first wedge's burst, when a match passed the daily trigger: an out-and-back pulse, over before the cast pulse.</summary>
+    /// <summary>The burst when a trigger fires: an out-and-back pulse, over before the cast pulse.</summary>
     public const int TriggerPulseTicks = 8;
     /// <summary>
     /// A fraction of the cast pulse's full strength, so the trigger burst reads as smaller.
@@ -69,7 +69,7 @@ public static class PlaybackTiming
     /// </summary>
     public const int FaintTicks = 18;
 
-    /// <summary>How long a pattern's name shows: a second.</summary>
+    /// <summary>How long a spell's name shows: a second.</summary>
     public const int SpellNameTicks = 30;
 
     /// <summary>A cast's missile: how long it takes to cross from the sender to the defender.</summary>
@@ -93,7 +93,7 @@ public static class PlaybackTiming
     /// <summary>How long a standing mark takes to kindle after the streak that earns it.</summary>
     public const int MarkFadeInTicks = 4;
 
-    /// <summary>What one daily trigger looks like, in frames (30 a second): a lead, then the summon.</summary>
+    /// <summary>What one summon looks like, in frames (30 a second): a lead, then the summon.</summary>
     public const int SummonLeadTicks = 12;
     /// <summary>
     /// The summon itself, after the twelve-frame lead: 45 frames, a second and a half, in all.
