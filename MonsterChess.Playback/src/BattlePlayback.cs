@@ -1,3 +1,4 @@
+using MonsterChess.Sim;
 using MonsterChess.Sim.Battle;
 using MonsterChess.Sim.Core;
 using MonsterChess.Sim.Types;
@@ -355,7 +356,7 @@ public sealed class BattlePlayback
             endedAt + new[] { 24, 18, 30, 36 }.Max(),
             summons.Select(static summon => summon.Start + PlaybackTiming.SummonTicks).Append(0).Max(),
             walks.Where(static walk => walk.Steps > 0)
-                 .Select(static walk => walk.Start + walk.Steps * 6 + 36)
+                 .Select(static walk => walk.Start + walk.Steps * SimConstants.WalkStepTicks + 36)
                  .Append(0).Max(),
         }.Max();
     }
@@ -437,8 +438,8 @@ public sealed class BattlePlayback
             // A walked projectile lands on a new cell every 6 ticks, so a strike belongs to a walk
             // only on one of those step ticks. For example, Start 100 with Steps 3 matches ticks
             // 106, 112 and 118, but not 100 or 124.
-            if (step > 0 && step <= walk.Steps * 6
-                         && step % 6 == 0)
+            if (step > 0 && step <= walk.Steps * SimConstants.WalkStepTicks
+                         && step % SimConstants.WalkStepTicks == 0)
                 return walk.From;
         }
 
@@ -626,7 +627,7 @@ public sealed class BattlePlayback
             // Walks with no steps draw nothing and add nothing to EndTick.
             if (walk.Steps <= 0) continue;
             var age = tick - walk.Start;
-            var span = walk.Steps * 6;
+            var span = walk.Steps * SimConstants.WalkStepTicks;
             var heading = Heading(walk.Direction);
             var stepLength = WalkStepLength(walk.Direction);
             // The head is still drawn at age == span, on the final cell.
@@ -634,7 +635,7 @@ public sealed class BattlePlayback
             {
                 // The position moves continuously, by age/6 steps of stepLength each. For a
                 // horizontal walk at age 9, it is 1.5 × √3 ≈ 2.6 from From.
-                var position = walk.From + heading * (age / 6) * stepLength;
+                var position = walk.From + heading * (age / SimConstants.WalkStepTicks) * stepLength;
                 effects.Add(new WalkEffect(position, walk.Direction, walk.SpellId, age));
             }
 
@@ -643,7 +644,7 @@ public sealed class BattlePlayback
             {
                 // left is how long ago the walk passed step `step`. Each cell's spark lasts 36
                 // ticks after that.
-                var left = age - step * 6;
+                var left = age - step * SimConstants.WalkStepTicks;
                 if (left is >= 0 and < 36)
                     effects.Add(new WalkTrail(walk.From + heading * step * stepLength,
                         walk.SpellId, left));
