@@ -97,7 +97,7 @@ public sealed class Party
         monster = Find(monsterId);
         if (monster is null) return IntentResult.Refused(NotInPartyReason);
         // Ditto copies its foe's stats, so a vitamin would do nothing.
-        if (monster.SpeciesId == 132) return IntentResult.Refused(DittoVitaminReason);
+        if (monster.SpeciesId == EncounterGenerator.Ditto) return IntentResult.Refused(DittoVitaminReason);
         if (VitaminsOf(kind) == 0) return IntentResult.Refused(NoneOwnedReason(BoostRules.Name(kind)));
         return IntentResult.Done;
     }
@@ -128,7 +128,7 @@ public sealed class Party
         if (monster is null) return IntentResult.Refused(NotInPartyReason);
         // Move slots are 0 to 3. The range is checked before the slot is read from Moves.
         if (slot is < 0 or >= 4) return IntentResult.Refused(NoSuchMoveSlotReason);
-        if (monster.SpeciesId == 132) return IntentResult.Refused(DittoEtherReason);
+        if (monster.SpeciesId == EncounterGenerator.Ditto) return IntentResult.Refused(DittoEtherReason);
         if (EthersOf(kind) == 0) return IntentResult.Refused(NoneOwnedReason(BoostRules.Name(kind)));
         var move = monster.Moves[slot];
         if (move is null) return IntentResult.Refused(EmptyMoveSlotReason);

@@ -66,9 +66,9 @@ public static class CaptureRules
         ? permille / BossChanceDivisor
         : giant == GiantSize.None ? permille : permille * 100 / GiantDivisorHundredths(act));
 
-    /// <summary>A catch's size: a caught boss comes out Giant, save species 132; any other catch keeps its size.</summary>
+    /// <summary>A catch's size: a caught boss comes out Giant, save Ditto; any other catch keeps its size.</summary>
     public static GiantSize CaughtSize(bool boss, int speciesId, GiantSize giant) =>
-        boss ? speciesId == 132 ? GiantSize.None : GiantSize.Big : giant;
+        boss ? speciesId == EncounterGenerator.Ditto ? GiantSize.None : GiantSize.Big : giant;
 
     /// <summary>
     /// The catch chance of a tier's base form, in permille: 40.0% for tiers 1 and 2, 24.0% for 3 and 4, 12.0% for
